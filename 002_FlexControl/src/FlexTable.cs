@@ -7,11 +7,6 @@ using System.Collections;
 using System.Globalization;
 
 using FlexControl;
-using FlexControl.FlexXML;
-using FlexControl.FlexAnim;
-using FlexControl.FlexInterpreter;
-using FlexControl.FlexInterop;
-using FlexControl.FlexSound;
 
 namespace FlexControl
 {

@@ -3,11 +3,6 @@ using System.Windows.Forms;
 using System.Xml.XPath;
 
 using FlexControl;
-using FlexControl.FlexXML;
-using FlexControl.FlexAnim;
-using FlexControl.FlexInterpreter;
-using FlexControl.FlexInterop;
-using FlexControl.FlexSound;
 
 namespace FlexControl
 {

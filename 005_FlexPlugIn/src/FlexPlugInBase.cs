@@ -296,8 +296,9 @@ namespace FlexPlugIn
             open     = 0;
             close    = 0;
             GetInBetweenBrackets(argValue, ref open, ref close);
-            // Rejects values where the frame is missing or the close lies before the open.
-            if (open < 0 || close < open || close < REQUEST_OPEN_FRAME.Length + REQUEST_CLOSE_FRAME.Length - 1)
+            // Rejects values where the frame is missing (the close then spans the whole value) or
+            // the close lies before the open.
+            if (open < 0 || close < open || close >= argValue.Length || close < REQUEST_OPEN_FRAME.Length + REQUEST_CLOSE_FRAME.Length - 1)
             {
               return (null);
             }

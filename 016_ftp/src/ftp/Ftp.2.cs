@@ -468,6 +468,14 @@ namespace ftp
 		}
 
 		/// <summary>
+		/// Same as FtpEvent(connection, type, info, false): the event is not concated with the previous one
+		/// </summary>
+		public void FtpEvent(FtpConnection connection, FTP_EVENT_TYPE type, string info)
+		{
+			FtpEvent(connection, type, info, false);
+		}
+
+		/// <summary>
 		/// Method that hooks event that was occured
 		/// </summary>
 		/// <returns>true if event was hooked and diplayed</returns>

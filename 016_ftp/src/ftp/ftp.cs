@@ -16,6 +16,19 @@ public enum FTP_ERR
 	ALREADY_LISTENING,			// ftp alerady listening
 	NEGATIVE_REPLY,				// got negative reply
 	FILEOPEN,					// file is already open
+	WRONG_FORMAT,				// wrong format, command not sent
+	// aliases: the callers' spellings (007, 008, 014, 017, 020)
+	FTP_ERR_OK = OK,
+	FTPERR_OK = OK,
+	FTP_OK = OK,
+	FTP_UNEXPECTED_ERROR = UNKNOWN,
+	FTP_SOCKET_ERROR = SOCKET,
+	FTP_SOCKET_ERR = SOCKET,
+	FTP_TIMEOUT = TIMEOUT,
+	FTP_DISCONNECTED = DISCONNECTED,
+	FTP_ERR_NOT_VALID = DISCONNECTED,
+	FTP_ERR_NOK = NEGATIVE_REPLY,
+	FTP_INVALID_FILE = FILEOPEN,
 }
 
 /// <summary>
@@ -30,6 +43,18 @@ public enum FTP_EVENT_TYPE
 	LIST,				// list of directory
 	ERROR,				// error occured
 	UNKNOWN_COMMAND,	// unknown command [info - full command]
+	// aliases: the callers' spellings (007, 008, 014, 017, 020)
+	DATA_OUT = SEND,
+	FTP_EVENT_TYPE_RS = SEND,
+	DATA_IN = RECEIVE,
+	FTP_EVENT_DATACONN_RECEIVE = RECEIVE,
+	FTPEVENT_COMMAND = RECEIVE,
+	INFO = MESSAGE,
+	FTP_EVENT_INFO = MESSAGE,
+	FTP_EVENT_TYPE_DEBUG = MESSAGE,
+	FTP_EVENT_TYPE_LIST = LIST,
+	FTP_EVENT_ERROR = ERROR,
+	FTPEVENT_ERROR = ERROR,
 }
 
 namespace ftp

@@ -105,6 +105,8 @@ namespace FlexControl
 		public const string XPATH_MENU = "menu";
 		public const string XPATH_MENU_ITEM = "menuitem";
 		public const string XPATH_WEBBROWSER = "webbrowser";
+		public const string XPATH_TABCONTROL = "tabcontrol";
+		public const string XPATH_DATAGRIDVIEW = "datagridview";
 		public const string XPATH_FONT = "font";
 		public const string XPATH_TIMER = "timer";
 		public const string XPATH_INTERVAL = "interval";
@@ -716,6 +718,16 @@ namespace FlexControl
 							case XPATH_WEBBROWSER:
 								{
 									new FlexWebBrowser(newIter, this, m_iFlexControl);
+									break;
+								}
+							case XPATH_TABCONTROL:
+								{
+									new FlexTabControl(newIter, this, m_iFlexControl);
+									break;
+								}
+							case XPATH_DATAGRIDVIEW:
+								{
+									new FlexDataGridView(newIter, this, m_iFlexControl);
 									break;
 								}
 							case XPATH_MENU:

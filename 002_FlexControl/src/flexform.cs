@@ -225,7 +225,17 @@ namespace FlexControl
 		{
 			try
 			{
-				int wndNow= GetForegroundWindow();
+				int wndNow;
+				try
+				{
+					wndNow= GetForegroundWindow();
+				}
+				catch(Exception)
+				{
+					// Hosts without user32 (Mono on Linux): the active form of this program stands
+					// for the foreground window.
+					wndNow= (Form.ActiveForm != null) ? Form.ActiveForm.Handle.ToInt32() : 0;
+				}
                 // Runs the event on every tick while another window is in front, not only when the
                 // foreground changes; m_wndPrevious keeps the last such handle. ToInt32 throws on
                 // a 64-bit handle that does not fit.

@@ -24,6 +24,12 @@ namespace FlexGUI
    {
       private const string CONFIG_FILE = "flexgui.xml";
 
+      [STAThread]
+      public static void Main(string[] args)
+      {
+         new FlexGUIApp().Go(args);
+      }
+
       /// <summary>
       /// The inits GUI, creates and shows a 'move able form GUI'.
       /// </summary>

@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using FlexControl;
+
+namespace FlexGUI.Tests
+{
+  /// <summary>
+  /// Runs FlexGUI as the program does (FlexGUIApp.Go on a file), with a script run once the main
+  /// form shows; message boxes (errors) are recorded and closed so that nothing waits on a user.
+  /// </summary>
+  public class GuiRunner : IDisposable
+  {
+    public readonly string Dir = Path.Combine(Path.GetTempPath(), "flexgui-test-" + Guid.NewGuid().ToString("N"));
+    public readonly List<string> Messages = new List<string>();
+    readonly Timer m_timer = new Timer();
+    static readonly FieldInfo s_msgboxText = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm")
+      .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+
+    public GuiRunner()
+    {
+      Directory.CreateDirectory(Dir);
+      m_timer.Interval = 20;
+      m_timer.Tick += delegate { CloseMessageBoxes(); };
+      m_timer.Start();
+    }
+
+    public string Write(string name, string xml)
+    {
+      string path = Path.Combine(Dir, name);
+      File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" + xml);
+      return path;
+    }
+
+    void CloseMessageBoxes()
+    {
+      foreach (Form form in new List<Form>(OpenForms()))
+      {
+        if (s_msgboxText.DeclaringType.IsInstanceOfType(form))
+        {
+          Messages.Add((string)s_msgboxText.GetValue(form));
+          form.Close();
+        }
+      }
+    }
+
+    static IEnumerable<Form> OpenForms()
+    {
+      foreach (Form form in Application.OpenForms) yield return form;
+    }
+
+    /// <summary>
+    /// Starts FlexGUIApp.Go with args; script gets the running FlexGUI and its main form, then the
+    /// main form is closed, which ends Go. Returns whether the main form was shown.
+    /// </summary>
+    public bool Run(string[] args, Action<FlexGUI, FlexForm> script)
+    {
+      bool b_shown = false;
+      EventHandler tick = null;
+      tick = delegate
+      {
+        foreach (Form form in OpenForms())
+        {
+          FlexForm main = form as FlexForm;
+          if (main != null && main.IsMainForm && main.Visible && !b_shown)
+          {
+            b_shown = true;
+            m_timer.Tick -= tick;
+            try { script?.Invoke((FlexGUI)main.FlexControl.IFlexControl, main); }
+            finally { main.Close(); }
+            return;
+          }
+        }
+      };
+      m_timer.Tick += tick;
+      string cwd = Environment.CurrentDirectory;
+      Environment.CurrentDirectory = Dir;
+      try { new FlexGUIApp().Go(args); }
+      finally { Environment.CurrentDirectory = cwd; m_timer.Tick -= tick; }
+      return b_shown;
+    }
+
+    public bool Run(string xml, Action<FlexGUI, FlexForm> script, params string[] args)
+    {
+      string path = Write("flexgui.xml", xml);
+      List<string> all = new List<string>(args);
+      all.Insert(0, path);
+      return Run(all.ToArray(), script);
+    }
+
+    /// <summary>
+    /// The FlexGUI of an XML file, read as FlexGUIApp.Go reads it, without showing a form.
+    /// </summary>
+    public FlexGUI Load(string xml)
+    {
+      System.Xml.XPath.XPathNodeIterator flexgui = new System.Xml.XPath.XPathDocument(Write("flexgui.xml", xml)).CreateNavigator().Select("flexgui");
+      flexgui.MoveNext();
+      System.Xml.XPath.XPathNodeIterator tracing = flexgui.Current.Select("tracing");
+      string cwd = Environment.CurrentDirectory;
+      Environment.CurrentDirectory = Dir;
+      try
+      {
+        FlexGUI gui = new FlexGUI(flexgui, tracing.MoveNext() ? tracing : null);
+        System.Xml.XPath.XPathNodeIterator section = flexgui.Current.Select("global");
+        while (section.MoveNext()) gui.ReadGlobalSection(section);
+        gui.OverrideVariables(null);
+        section = flexgui.Current.Select("gui");
+        while (section.MoveNext()) gui.ReadGuiSection(section, null);
+        return gui;
+      }
+      finally { Environment.CurrentDirectory = cwd; }
+    }
+
+    /// <summary>
+    /// Lets pending messages run, so a message box opened by a call is recorded and closed.
+    /// </summary>
+    public static void Pump()
+    {
+      for (int i = 0; i < 5; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+    }
+
+    public void Dispose()
+    {
+      m_timer.Dispose();
+      try { Directory.Delete(Dir, true); } catch { }
+    }
+  }
+}

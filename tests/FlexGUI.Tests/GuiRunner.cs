@@ -16,6 +16,9 @@ namespace FlexGUI.Tests
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "flexgui-test-" + Guid.NewGuid().ToString("N"));
     public readonly List<string> Messages = new List<string>();
     readonly Timer m_timer = new Timer();
+    // A tick does not come again while its handler runs, so the script has a timer of its own
+    // and a message box it opens is still closed by m_timer.
+    readonly Timer m_scriptTimer = new Timer();
     static readonly FieldInfo s_msgboxText = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm")
       .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
 
@@ -25,6 +28,8 @@ namespace FlexGUI.Tests
       m_timer.Interval = 20;
       m_timer.Tick += delegate { CloseMessageBoxes(); };
       m_timer.Start();
+      m_scriptTimer.Interval = 20;
+      m_scriptTimer.Start();
     }
 
     public string Write(string name, string xml)
@@ -67,18 +72,18 @@ namespace FlexGUI.Tests
           if (main != null && main.IsMainForm && main.Visible && !b_shown)
           {
             b_shown = true;
-            m_timer.Tick -= tick;
+            m_scriptTimer.Tick -= tick;
             try { script?.Invoke((FlexGUI)main.FlexControl.IFlexControl, main); }
             finally { main.Close(); }
             return;
           }
         }
       };
-      m_timer.Tick += tick;
+      m_scriptTimer.Tick += tick;
       string cwd = Environment.CurrentDirectory;
       Environment.CurrentDirectory = Dir;
       try { new FlexGUIApp().Go(args); }
-      finally { Environment.CurrentDirectory = cwd; m_timer.Tick -= tick; }
+      finally { Environment.CurrentDirectory = cwd; m_scriptTimer.Tick -= tick; }
       return b_shown;
     }
 
@@ -124,6 +129,7 @@ namespace FlexGUI.Tests
     public void Dispose()
     {
       m_timer.Dispose();
+      m_scriptTimer.Dispose();
       try { Directory.Delete(Dir, true); } catch { }
     }
   }

@@ -365,6 +365,11 @@ namespace FlexGUI
 			{
 				m_flexTracing.TraceEvent(flexControl, name, info);
 			}
+			// A control that passes no trigger list (FlexDataGridView's row events) means its own.
+			if(flexTriggerList == null && flexControl != null)
+			{
+				flexTriggerList = flexControl.TriggerList;
+			}
 			FlexTask task = FindTrigger(flexTriggerList, name);
 			// The tracing triggers have no defaults.
 			if(flexTriggerList != m_flexTracing.TriggerList)

@@ -151,8 +151,14 @@ namespace FlexGUI
 		{
 			base.OnGotFocus (e);
 			// The caret is hidden again on every focus gain, because Windows shows it each time
-			// the box is focused.
-			HideCaret(this.Handle);
+			// the box is focused. Hosts without user32 (Mono on Linux) keep their caret.
+			try
+			{
+				HideCaret(this.Handle);
+			}
+			catch(Exception)
+			{
+			}
 		}
 
 		protected override void  WndProc(ref Message m)

@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using System.Xml.XPath;
 using FlexControl;
@@ -101,6 +103,42 @@ namespace FlexGUI
 			}
 			OnError(plugInControl, "Unknown method '" + method + "' of plugin '" + plugIn + "'.");
 			return null;
+		}
+
+		/// <summary>
+		/// The loaded plug-ins with their methods and properties, shown in a read-only view and
+		/// returned as text.
+		/// </summary>
+		private string PlugInDump()
+		{
+			StringBuilder dump = new StringBuilder();
+			foreach(PlugInControl plugInControl in m_plugInControlList)
+			{
+				FlexPlugInHandler handler = plugInControl.FlexPlugInHandler;
+				dump.Append(plugInControl.Name + " (" + handler.FlexPlugInType.Type + ", " + handler.FlexPlugInType.Dll + ")\r\n");
+				foreach(FlexPlugInMethod method in handler.MethodList)
+				{
+					string parameters = "";
+					foreach(ParameterInfo parameter in method.ParameterInfoList)
+					{
+						parameters += (parameters == "" ? "" : ", ") + parameter.ParameterType.Name + " " + parameter.Name;
+					}
+					dump.Append("  method " + method.MethodInfo.ReturnType.Name + " " + method.MethodInfo.Name + "(" + parameters + ")\r\n");
+				}
+				foreach(PropertyInfo property in handler.PropertyInfoList)
+				{
+					dump.Append("  property " + property.PropertyType.Name + " " + property.Name + "\r\n");
+				}
+			}
+			Form form = new Form();
+			form.Text = "Plugin dump";
+			form.SetBounds(0, 0, 600, 400);
+			TextboxNoEdit view = new TextboxNoEdit();
+			view.Dock = DockStyle.Fill;
+			view.Text = dump.ToString();
+			form.Controls.Add(view);
+			form.Show();
+			return dump.ToString();
 		}
 
 		public bool FlexPlugInHandlerEvent(FlexPlugInHandler flexPlugInHandler, string pluginEvent, FlexArgList eventArgs, string info)

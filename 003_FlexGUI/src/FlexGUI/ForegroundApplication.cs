@@ -36,18 +36,6 @@ namespace FlexGUI
 		private string m_application;
 		private string m_parameterList;
 
-		[DllImport("user32")]
-		public static extern int GetSystemMetrics(int abc);
-
-		[DllImport("user32")]
-		public static extern int SetForegroundWindow(int hwnd);
-		
-		[DllImport("user32")]
-		public static extern int SetActiveWindow(int hWnd);
-
-		[DllImport("user32")]
-		public static extern int ShowWindow(int hWnd, int nCmdShow);
-		
 		public ForegroundApplication(FlexGUI flexGUI)
 		{
 			m_flexGUI = flexGUI;
@@ -60,8 +48,8 @@ namespace FlexGUI
 				ControlBox = false;
 				BackColor = System.Drawing.Color.Black;
 				FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-				// The form is sized to the primary screen only, from SM_CXSCREEN and SM_CYSCREEN.
-				SetBounds(0, 0, GetSystemMetrics(SM_CXSCREEN) , GetSystemMetrics(SM_CYSCREEN));
+				// The form is sized to the primary screen only.
+				SetBounds(0, 0, Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height);
 				Show();
 				
 				System.Threading.Thread.Sleep(100);
@@ -97,11 +85,10 @@ namespace FlexGUI
 			try
 			{
 				// If no process was ever started, Stop does nothing and the overlay stays open.
-				if(m_process != null)
+				// Otherwise ThreadWait closes the overlay once the program has ended.
+				if(m_process != null && !m_process.HasExited)
 				{
 					m_process.Kill();
-					Close();
-					Dispose();
 				}
 			}
 			catch (Exception exception)
@@ -137,9 +124,7 @@ namespace FlexGUI
 		{
 			try
 			{
-				SetForegroundWindow((int) m_process.MainWindowHandle);
-				SetActiveWindow((int) m_process.MainWindowHandle);
-				ShowWindow((int) m_process.MainWindowHandle, SW_SHOWNORMAL);
+				Microsoft.VisualBasic.Interaction.AppActivate(m_process.Id);
 			}
 			catch (Exception exception)
 			{

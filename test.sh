@@ -11,11 +11,10 @@ if [ -n "$missing" ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null
 fi
 dotnet build FlexGUI.sln -nologo -v q
-dotnet build tests/FlexGUI.Tests/FlexGUI.Tests.csproj -nologo -v q
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 export MONO_IOMAP=all
 set +e
-xvfb-run -a mono "$runner" bin/FlexGUI.Tests.dll -parallel none -noshadow | tee /tmp/flexgui-tests.log
+timeout 1200 xvfb-run -a mono "$runner" bin/FlexGUI.Tests.dll -parallel none -noshadow | tee /tmp/flexgui-tests.log
 rc=${PIPESTATUS[0]}
 awk '/Total: [0-9]+/ { gsub(",", ""); for (i = 1; i <= NF; i++) { if ($i == "Total:") t = $(i+1); if ($i == "Failed:") f = $(i+1); if ($i == "Errors:") e = $(i+1) } }
      END { printf "%d passed, %d failed\n", t - f - e, f + e }' /tmp/flexgui-tests.log

@@ -119,10 +119,8 @@ namespace FlexGUI
 							m_fontList.Add(new FlexFont(child, this));
 							break;
 						case FlexControl.FlexControl.XPATH_PLUGIN:
-							if(!m_flexPlugInManager.AddPlugInType(child.Clone()))
-							{
-								OnError(null, "Invalid plugin type declaration '" + FlexXML.FlexXML.GetAttributeString(child, "type", "") + "'.");
-							}
+							// The manager reports what it can't take.
+							m_flexPlugInManager.AddPlugInType(child.Clone());
 							break;
 						case FlexControl.FlexControl.XPATH_USERCONFIG:
 							ReadUserConfigSection(child);
@@ -308,8 +306,8 @@ namespace FlexGUI
 				case FlexControl.FlexControl.VARIABLE_MINUTE:		return now.Minute.ToString();
 				case FlexControl.FlexControl.VARIABLE_SECOND:		return now.Second.ToString();
 			}
-			FlexValue variable = m_variableList.Find(attribute, m_flexTracing);
-			return (variable != null && variable.Value != null) ? variable.Value : "";
+			string value = GetVariableStringValue(attribute);
+			return (value != null) ? value : "";
 		}
 
 		/// <summary>

@@ -29,17 +29,6 @@ namespace FlexGUI.Tests
     }
 
     /// <summary>
-    /// Loads the file, clicks the button and lets the message boxes it opened be recorded.
-    /// </summary>
-    static FlexGUI Click(GuiRunner runner, string actions)
-    {
-      FlexGUI gui = runner.Load(Xml(actions));
-      gui.FindFlexControl("btn").HandleEvent(null, "click", null, "", true);
-      GuiRunner.Pump();
-      return gui;
-    }
-
-    /// <summary>
     /// Runs an action as a remote request does: name, then attribute names and values.
     /// </summary>
     static void Act(FlexGUI gui, string name, params string[] attributes)
@@ -60,7 +49,7 @@ namespace FlexGUI.Tests
     {
       using (GuiRunner runner = new GuiRunner())
       {
-        FlexGUI gui = Click(runner, @"
+        FlexGUI gui = runner.Click(Xml(@"
 <action name='regexp' p1='order 66 of 99' p2='(\d+) of (\d+)' return='match'/>
 <action name='regexp' p1='order 66 of 99' p2='(\d+) of (\d+)' p3='2' return='group'/>
 <action name='substring' p1='FlexGUI' p2='4' return='tail'/>
@@ -69,7 +58,7 @@ namespace FlexGUI.Tests
 <action name='splitstring' p1='a;b;c' p2=';' p3='7' return='none'/>
 <action name='splitstring' p1='a,b,c' return='parts'/>
 <action name='stringlength' p1='FlexGUI' return='length'/>
-<action name='textappend' control='txt' p1='cd'/>");
+<action name='textappend' control='txt' p1='cd'/>"));
         AssertVariables(gui, "match", "66 of 99", "group", "99", "tail", "GUI", "head", "Flex",
           "part", "b", "none", "", "parts", "3", "length", "7", "txt.text", "abcd");
         Assert.Empty(runner.Messages);
@@ -81,7 +70,7 @@ namespace FlexGUI.Tests
     {
       using (GuiRunner runner = new GuiRunner())
       {
-        FlexGUI gui = Click(runner, @"
+        FlexGUI gui = runner.Click(Xml(@"
 <action name='add' p1='1.5' p2='2' p3='3' return='add'/>
 <action name='sub' p1='10' p2='3' p3='2' return='sub'/>
 <action name='mul' p1='2' p2='3' p3='4' return='mul'/>
@@ -91,7 +80,7 @@ namespace FlexGUI.Tests
 <action name='min' p1='3' p2='9' p3='-4' return='min'/>
 <action name='randomnumber' p1='5' p2='5' return='random'/>
 <action name='crc16' p1='AB' return='crc16'/>
-<action name='crc32' p1='123456789' return='crc32'/>");
+<action name='crc32' p1='123456789' return='crc32'/>"));
         AssertVariables(gui, "add", "6.5", "sub", "5", "mul", "24", "div", "3.5", "sign", "-1",
           "max", "9", "min", "-4", "random", "5", "crc16", "0083", "crc32", "CBF43926");
         Assert.Empty(runner.Messages);
@@ -104,11 +93,11 @@ namespace FlexGUI.Tests
       using (GuiRunner runner = new GuiRunner())
       {
         string dir = Path.Combine(runner.Dir, "a", "b");
-        FlexGUI gui = Click(runner, @"
+        FlexGUI gui = runner.Click(Xml(@"
 <action name='createdirectory' p1='" + dir + @"' return='dir'/>
 <action name='invokestatic' p1='sh' p2='-c ""exit 3""' return='code'/>
 <action name='invoke' p1='sleep' p2='30' id='sleeper' return='pid'/>
-<action name='invokeembedded' p1='sleep' p2='30' id='embedded'/>");
+<action name='invokeembedded' p1='sleep' p2='30' id='embedded'/>"));
         AssertVariables(gui, "dir", dir, "code", "3");
         Assert.True(Directory.Exists(dir));
         Process sleeper = Process.GetProcessById(int.Parse(gui.GetReferenceValue(null, "pid")));
@@ -129,10 +118,10 @@ namespace FlexGUI.Tests
       using (GuiRunner runner = new GuiRunner())
       {
         Stopwatch watch = Stopwatch.StartNew();
-        FlexGUI gui = Click(runner, @"
+        FlexGUI gui = runner.Click(Xml(@"
 <action name='msgbox' p1='Hello there' p2='Title' p3='yesno' return='answer'/>
 <action name='help' control='txt' return='help'/>
-<action name='timeout' p1='300'/>");
+<action name='timeout' p1='300'/>"));
         Assert.True(watch.ElapsedMilliseconds >= 300);
         AssertVariables(gui, "help", "Type here");
         Assert.Equal(new[] { "Hello there", "Type here" }, runner.Messages);
@@ -144,13 +133,13 @@ namespace FlexGUI.Tests
     {
       using (GuiRunner runner = new GuiRunner())
       {
-        Click(runner, @"
+        runner.Click(Xml(@"
 <action name='mouseshow' p1='false'/>
 <action name='mouseshow' p1='true'/>
 <action name='mousemovesim' p1='20' p2='30'/>
 <action name='keysim' p1='x'/>
 <action name='mouseclicksim'/>
-<action name='mouserightclicksim'/>");
+<action name='mouserightclicksim'/>"));
         Assert.Equal(new Point(20, 30), Cursor.Position);
         Assert.Equal(2, runner.Messages.Count);
         Assert.All(runner.Messages, m => Assert.Contains("is not available on this host", m));
@@ -190,13 +179,13 @@ namespace FlexGUI.Tests
     {
       using (GuiRunner runner = new GuiRunner())
       {
-        FlexGUI gui = Click(runner, @"
+        FlexGUI gui = runner.Click(Xml(@"
 <action name='lock' p1='v' return='locked'/>
 <action name='lock' p1='v' p2='false'/>
 <action name='lock' p1='v' return='relocked'/>
 <action name='event' control='btn' p1='ping'/>
 <action name='driveserial' p1='C:'/>
-<action name='shutdown' p1='reboot'/>");
+<action name='shutdown' p1='reboot'/>"));
         AssertVariables(gui, "locked", "true", "relocked", "true", "pinged", "yes");
         Assert.Equal(2, runner.Messages.Count);
         Assert.Contains("The serial number of drive 'C:' can't be read on this host.", runner.Messages[0]);
@@ -209,12 +198,12 @@ namespace FlexGUI.Tests
     {
       using (GuiRunner runner = new GuiRunner())
       {
-        Click(runner, @"
+        runner.Click(Xml(@"
 <action name='div' p1='1' p2='0'/>
 <action name='regexp' p1='x' p2='(x'/>
 <action name='frobnicate'/>
 <action name='invoke' p1='/no/such/program'/>
-<action name='kill' id='nobody'/>");
+<action name='kill' id='nobody'/>"));
         Assert.Equal(5, runner.Messages.Count);
         Assert.Equal("Control 'btn': Division by zero in action 'div'.", runner.Messages[0]);
         Assert.StartsWith("Control 'btn': Invalid regular expression '(x'.", runner.Messages[1]);

@@ -119,6 +119,17 @@ namespace FlexGUI.Tests
     }
 
     /// <summary>
+    /// Loads the file, clicks its button "btn" and lets the message boxes it opened be recorded.
+    /// </summary>
+    public FlexGUI Click(string xml)
+    {
+      FlexGUI gui = Load(xml);
+      gui.FindFlexControl("btn").HandleEvent(null, "click", null, "", true);
+      Pump();
+      return gui;
+    }
+
+    /// <summary>
     /// Lets pending messages run, so a message box opened by a call is recorded and closed.
     /// </summary>
     public static void Pump()

@@ -56,26 +56,18 @@ namespace FlexGUI.Tests
     <button name='btn'><event name='click'>" + events + @"</event></button>
   </form></gui></flexgui>";
 
-    static FlexGUI Click(GuiRunner runner, string events)
-    {
-      FlexGUI gui = runner.Load(Xml(events));
-      gui.FindFlexControl("btn").HandleEvent(null, "click", null, "", true);
-      GuiRunner.Pump();
-      return gui;
-    }
-
     [Fact]
     public void ActionCallsPlugInMethodWithConvertedArgumentsAndProperties()
     {
       using (GuiRunner runner = new GuiRunner())
       {
-        FlexGUI gui = Click(runner, @"
+        FlexGUI gui = runner.Click(Xml(@"
           <action name='calc.Multiply' a='6' b='1.5' return='r1'/>
           <property name='calc' Scale='2'/>
           <action name='calc.Multiply' a='#[%[r1]+1]' b='0.25' return='r2'/>
           <variable name='scale' value='%[calc.Scale]'/>
           <action name='calc.Nothing'/>
-          <action name='nobody.Multiply'/>");
+          <action name='nobody.Multiply'/>"));
         Assert.Equal("9", gui.GetReferenceValue(null, "r1"));
         Assert.Equal("5", gui.GetReferenceValue(null, "r2"));
         Assert.Equal("2", gui.GetReferenceValue(null, "scale"));
@@ -121,14 +113,14 @@ namespace FlexGUI.Tests
     {
       using (GuiRunner runner = new GuiRunner())
       {
-        FlexGUI gui = Click(runner, @"
+        FlexGUI gui = runner.Click(Xml(@"
           <action name='flexgui.HandleRequest' request=""action name='[calc.Remember] value='[remembered]""/>
           <action name='flexgui.HandleRequest' request=""property name='[lbl] text='[remote]""/>
           <action name='flexgui.HandleRequest' request=""variable name='[v] value='[7]""/>
           <action name='flexgui.HandleRequest' request=""function name='[f]""/>
           <action name='flexgui.HandleRequest' request=""event name='[calc.fired] text='[by event]""/>
           <action name='flexgui.HandleRequest' request=""variable name=x""/>
-          <action name='flexgui.HandleRequest' request=""event name='[calc]""/>");
+          <action name='flexgui.HandleRequest' request=""event name='[calc]""/>"));
         Assert.Equal("remembered", gui.GetReferenceValue(null, "calc.Last"));
         Assert.Equal("remote", gui.GetReferenceValue(null, "lbl.text"));
         Assert.Equal("7", gui.GetReferenceValue(null, "v"));

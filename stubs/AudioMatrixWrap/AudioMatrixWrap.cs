@@ -307,8 +307,6 @@ namespace AudioMatrixWrap
 			{
 				using (StreamWriter writer = new StreamWriter(fileName))
 				{
-					foreach (KeyValuePair<int, string> i in m_interfaces)
-						writer.WriteLine("# interface " + i.Key + " " + i.Value);
 					foreach (KeyValuePair<int, Block> b in m_blocks)
 					{
 						writer.WriteLine("[blockadd," + b.Key + "," + b.Value.Interface + "]");

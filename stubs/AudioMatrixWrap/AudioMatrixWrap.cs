@@ -428,7 +428,10 @@ namespace AudioMatrixWrap
 			}
 			if (!b_input && name == "newfilename")
 			{
-				// The file written so far is closed; the next samples start the new file.
+				// The file written so far is closed and the next samples start the new file; the
+				// name of the file being written goes on with it.
+				if (value == point.Param("filename"))
+					return true;
 				Close(point);
 				name = "filename";
 			}

@@ -51,12 +51,14 @@ namespace FlexGUI.Tests
     <variable name='dir' value='" + dir + @"'/>
     <variable name='offsets' value=''/>
     <variable name='offset' value='0'/>
+    <variable name='empty' value=''/>
     <variable name='levels' value=''/>
   </global>
   <gui><form name='main'>
     <plugin type='audiomatrix' name='am'>
       <event name='input.offset'><variable name='offset' value='%[value]'/><variable name='offsets' value='%[offsets] %[value]'/></event>
       <event name='input.EOS'><variable name='eos' value='%[value]'/></event>
+      <event name='input.bufempty'><variable name='empty' value='%[value]'/></event>
       <event name='block.s'><variable name='levels' value='%[levels] %[id]:%[value]'/></event>
     </plugin>
     <button name='load'><event name='click'>
@@ -115,6 +117,7 @@ namespace FlexGUI.Tests
         for (int i = 1; i < offsets.Length; i++) Assert.True(int.Parse(offsets[i]) > int.Parse(offsets[i - 1]), Value(gui, "offsets"));
         Assert.Equal("800", offsets[offsets.Length - 1]);
         Assert.Contains("1:48", Value(gui, "levels").Split(' '));
+        Assert.Equal("ZALROREN_TRUE", Value(gui, "empty"));
         Assert.Equal(pcm, Pcm(Path.Combine(runner.Dir, "out.wav")));
         Assert.Empty(runner.Messages);
         gui.Dispose();
@@ -122,7 +125,7 @@ namespace FlexGUI.Tests
     }
 
     [Fact]
-    public void SeekByNewOffsetMovesTheClock()
+    public void SeekByNewOffsetMovesTheClockAndBufferEventsCanBeSwitchedOff()
     {
       using (GuiRunner runner = new GuiRunner())
       {
@@ -130,6 +133,7 @@ namespace FlexGUI.Tests
         WriteWav(wav, 3000);
         FlexGUI gui = runner.Load(Xml(runner.Dir, wav, "<action name='am.IODeSerializeConfiguration' configuration='[inputparamset idinput=1 name=newoffset value=2600/]'/>"));
         Click(gui, "load");
+        Plugin(gui).IOEnableBufferEvent(-1, "bufempty", false);
         Plugin(gui).Start();
         WaitFor(() => int.Parse(Value(gui, "offset")) > 0);
         Plugin(gui).Pause(true);
@@ -141,6 +145,8 @@ namespace FlexGUI.Tests
         string[] offsets = Value(gui, "offsets").Trim().Split(' ');
         Assert.True(int.Parse(offsets[offsets.Length - 2]) >= 2600, Value(gui, "offsets"));
         Assert.True(int.Parse(offsets[0]) < 1000, Value(gui, "offsets"));
+        GuiRunner.Pump();
+        Assert.Equal("", Value(gui, "empty"));
         gui.Dispose();
       }
     }

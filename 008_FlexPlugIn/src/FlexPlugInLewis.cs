@@ -196,7 +196,7 @@ namespace FlexPlugIn
 		}
 		
 		/// <summary>
-		/// Force a lewis instance to be closed if nothing happens within 1 second
+		/// Force a lewis instance to be closed if nothing happens within the connection time-out
 		/// </summary>
 		private void CloseTimedoutLewis()
 		{
@@ -205,10 +205,10 @@ namespace FlexPlugIn
 				TimeSpan deltaTime;
 				foreach(Lewis lewis in m_lewisList)
 				{
-					if (lewis.IsSending == false)
+					if (lewis.IsFree == false && lewis.IsSending == false)
 					{
 						deltaTime = DateTime.Now - lewis.LastAction;
-						if (deltaTime.Ticks > new TimeSpan(0,0,1).Ticks)
+						if (deltaTime.TotalMilliseconds > m_connectionTimeout)
 						{
 							lewis.LewisTrace("Connection timeout, closing down...");
 							lewis.LewisClose();
@@ -276,6 +276,7 @@ namespace FlexPlugIn
 		{
 			try
 			{
+				m_connectionTimer?.Stop();
 				m_srv.Dispose();
 
 				base.Dispose();
@@ -328,6 +329,7 @@ namespace FlexPlugIn
 		{
 			try
 			{
+				m_connectionTimer?.Stop();
 				m_srv.Close();
 				
 				return true;
@@ -421,7 +423,7 @@ namespace FlexPlugIn
                     m_eventArgConnectionID.Value = "0.0.0.0:0";
 				}
 
-				switch(connection.StateCtrl)
+				switch(connection?.StateCtrl)
 				{
 					case FTP_STATE_CTRL.FTP_STATE_OPEN:
                         m_iFlexPlugIn.FlexPlugInEvent(this, EVENT_CONNECTED, m_eventArgList, "Connected");
@@ -486,8 +488,16 @@ namespace FlexPlugIn
 				if (lewis != null)
                 {
 					lewis.LastAction = DateTime.Now;
-					if (lewis.Process(data, size, m_b_parseAllFileTypes) == true)
-						((FtpServer) ftp).Close(connection);
+					// The request is processed on the GUI thread, so that the events it raises (shtml) are answered before the reply is sent
+					MethodInvoker process = delegate
+					{
+						if (lewis.Process(data, size, m_b_parseAllFileTypes) == true)
+							((FtpServer) ftp).Close(connection);
+					};
+					if (m_parentControl != null && m_parentControl.InvokeRequired)
+						m_parentControl.Invoke(process);
+					else
+						process();
                 }
 			}
 			catch(Exception exception)
@@ -539,6 +549,8 @@ namespace FlexPlugIn
 			set
 			{
 				m_connection = value;
+				m_eventArgIP.Value = value != null? value.IPRemote: "0.0.0.0";
+				m_eventArgConnectionID.Value = value != null? value.ConnectionID: "0.0.0.0:0";
 			}
 		}
 		public bool IsConnected
@@ -606,6 +618,11 @@ namespace FlexPlugIn
 			{
 				m_iFlexPlugIn.FlexPlugInError(m_lewisPlugIn, "Exception error", exception.ToString());
 			}
+		}
+		public unsafe bool Process(byte[] data, int size, bool b_parseAllFileTypes)
+		{
+			fixed (byte* p_data = data)
+				return m_lewisWrap.Process(p_data, size, b_parseAllFileTypes);
 		}
 		public void Dispose()
 		{

@@ -24,6 +24,32 @@ namespace LewisWrap
         DelegateLewisScript m_p_delegateLewisScript;
         DelegateLewisSHTML m_p_delegateLewisSHTML;
 
+        public unsafe LewisWrap(DelegateLewisTrace p_delegateLewisTrace, DelegateLewisSetParam p_delegateLewisSetParam,
+                                DelegateLewisSendFile p_delegateLewisSendFile, DelegateLewisSendText p_delegateLewisSendText,
+                                DelegateLewisGetFileLength p_delegateLewisGetFileLength, DelegateLewisGetFileText p_delegateLewisGetFileText,
+                                DelegateLewisClose p_delegateLewisClose, DelegateLewisScript p_delegateLewisScript,
+                                DelegateLewisSHTML p_delegateLewisSHTML)
+        {
+            this.m_p_delegateLewisTrace = p_delegateLewisTrace;
+            this.m_p_delegateLewisSetParam = p_delegateLewisSetParam;
+            this.m_p_delegateLewisSendFile = p_delegateLewisSendFile;
+            this.m_p_delegateLewisSendText = p_delegateLewisSendText;
+            this.m_p_delegateLewisGetFileLength = p_delegateLewisGetFileLength;
+            this.m_p_delegateLewisGetFileText = p_delegateLewisGetFileText;
+            this.m_p_delegateLewisClose = p_delegateLewisClose;
+            this.m_p_delegateLewisScript = p_delegateLewisScript;
+            this.m_p_delegateLewisSHTML = p_delegateLewisSHTML;
+
+            this.m_p_lewisHook = (LewisHook*)Marshal.AllocHGlobal(sizeof(LewisHook));
+            this.m_p_lewisHook->wrap = GCHandle.ToIntPtr(GCHandle.Alloc(this, GCHandleType.Weak));
+            this.m_p_lewis = NativeMethods.lewis_create(this.m_p_lewisHook);
+        }
+
+        ~LewisWrap()
+        {
+            this.Dispose(false);
+        }
+
         /// <summary>
         /// The result is marshaled as a single byte. The delegate results below are marshaled the
         /// same way.
@@ -183,6 +209,16 @@ namespace LewisWrap
             return 0;
         }
 
+        public unsafe string CbGetFileText(sbyte* p_fileName, Int32 fileNameLen)
+        {
+            return null != this.m_p_delegateLewisGetFileText ? this.m_p_delegateLewisGetFileText(MarshalString(p_fileName, fileNameLen)) : null;
+        }
+
+        public unsafe string CbSHTML(sbyte* p_shtmlTag, Int32 shtmlTagLen)
+        {
+            return null != this.m_p_delegateLewisSHTML ? this.m_p_delegateLewisSHTML(MarshalString(p_shtmlTag, shtmlTagLen)) : null;
+        }
+
         /// <summary>
         /// This always reports success, and p_text is not read.
         /// </summary>
@@ -239,8 +275,16 @@ namespace LewisWrap
             return string.Empty;
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool bFinalize)
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool bFinalize)
         {
+            if (null != this.m_p_lewis)
+            {
+                NativeMethods.lewis_destroy(this.m_p_lewis);
+                GCHandle.FromIntPtr(this.m_p_lewisHook->wrap).Free();
+                Marshal.FreeHGlobal((IntPtr)this.m_p_lewisHook);
+                this.m_p_lewis = null;
+                this.m_p_lewisHook = null;
+            }
         }
 
         public void Dispose()

@@ -398,6 +398,14 @@ namespace FlexGUI
 			}
 			int breaks = 0;
 			task.Handle(flexControl != null ? flexControl : m_root, ref breaks, false, b_log);
+			// The handler answers through the argument variables (the shtml event of the lewis plug-in).
+			if(eventArgs != null)
+			{
+				foreach(FlexArg arg in eventArgs)
+				{
+					arg.ValueOut = m_variableList.Find(arg.Name, m_flexTracing).Value;
+				}
+			}
 			return true;
 		}
 

@@ -90,13 +90,11 @@ namespace FlexPlugIn
 		/*******************/
 		public string Format2String(byte[] data, uint offset, uint count)
 		{
-			// The result stays null when nothing is copied, for example when offset is not below
-			// count.
+			// The result stays null when nothing is copied, for example when count is 0.
 			string str = null;
 
-			// count is compared against the index, so it acts as an exclusive end index, not a
-			// length. With offset 2 and count 5, bytes 2, 3 and 4 are copied.
-			for(uint i = offset; i < count; i++)
+			// count is a length: with offset 2 and count 3, bytes 2, 3 and 4 are copied.
+			for(uint i = offset; i < offset + count; i++)
 			{
 				// Each byte maps straight to the char of the same code (0 to 255), with no
 				// Encoding applied.
@@ -152,15 +150,14 @@ namespace FlexPlugIn
 				}
 				else if ("byte[]" == (string) data[1])
 				{
-					// The byte[] layout needs at least 5 elements: the buffer, the tag, two uint
-					// bounds, and one more entry.
-					if(data.Length < 5 || !(data[0] is byte[]) || !(data[2] is uint) || !(data[3] is uint))
+					// The byte[] layout (DataSinkClient) has 4 elements: the buffer, the tag, the
+					// start and the count.
+					if(data.Length < 4 || !(data[0] is byte[]) || !(data[2] is uint) || !(data[3] is uint))
 					{
 						return false;
 					}
 
-					// data[2] and data[3] are passed to Format2String as start index and end
-					// index.
+					// data[2] and data[3] are passed to Format2String as start and count.
 					Send(Format2String((byte[]) data[0], (uint) data[2], (uint) data[3]));
 				}
 			}

@@ -204,17 +204,17 @@ namespace FlexPlugIn
 				int							port;
 				FtpClientConnection			e;
 				int i;
+				string						ip;
 
-				DeFormatConnection(connectionID, out port);
+				ip = DeFormatConnection(connectionID, out port);
 
 				// The list is walked backwards so that if Close removes an entry, the indexes
 				// still to visit stay valid.
 				for(i = m_ftpServer.ConnectionList.Count - 1; i >= 0; i --)
 				{
 					e = (FtpClientConnection)m_ftpServer.ConnectionList[i];
-					// The full ID is compared, so the port check below only narrows down matches
-					// that already agree on the whole string.
-					if(connectionID == e.getConnectionID())
+					// The ID may be "ip", "ip:port" or the full "ip:port:socket" of a connection.
+					if(ip == e.IPRemote)
 					{
 						if(-1 == port || port == e.PortRemote)
 						{

@@ -73,6 +73,8 @@ namespace ftpclient
 			this.Close(false);
 			this.SetLogging(null);
 			base.Dispose ();
+			// Disposed once: the destructor would close again and report it to a listener that is gone.
+			GC.SuppressFinalize(this);
 		}
 
 		#endregion
@@ -280,6 +282,7 @@ namespace ftpclient
 											SocketType.Stream, ProtocolType.Tcp), this.m_bufferSize);
 				this.m_connection.IPLocal = this.m_ipLocal;
 				this.m_connection.IPRemote = ipServer;
+				this.m_connection.PortRemote = portCtrlRemote;
 				this.m_connection.Encoding = this.m_encoding;
 
 				if (this.m_connection.Socket == null)

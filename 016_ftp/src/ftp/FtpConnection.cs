@@ -438,6 +438,13 @@ namespace ftp
                         // Handle it...
                         HandleReceivedData(bytesRead);
                     }
+                    else if (Socket.Poll(0, SelectMode.SelectRead) && Socket.Available == 0)
+                    {
+                        // Readable with nothing to read: the other side has closed the connection.
+                        m_b_alive = false;
+                        m_ftp.LostConnection(this, false);
+                        break;
+                    }
 
                     Thread.Sleep(m_ftp.m_sleepReceive);
                 }

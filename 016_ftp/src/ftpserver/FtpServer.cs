@@ -97,7 +97,7 @@ namespace ftpserver
 				StateCtrlChange(connection, FTP_STATE_CTRL.CONNECTED);
 				if (!m_b_useAsTcpIPOnly)
 				{
-					Reply(connection, MSG_BANNER + " Service ready");
+					Command(connection, MSG_BANNER + " Service ready");
 				}
 				connection.StartReceiving();
 			}
@@ -174,7 +174,12 @@ namespace ftpserver
 				{
 					Command(connection, message);
 				}
-				m_connectionList.Remove(connection);
+				// Closed once, also when the receive thread and a caller close it at the same time.
+				lock (m_connectionList.SyncRoot)
+				{
+					if (!m_connectionList.Contains(connection)) return FTP_ERR.OK;
+					m_connectionList.Remove(connection);
+				}
 				connection.Alive = false;
 				if (connection.Socket != null)
 				{
@@ -244,11 +249,6 @@ namespace ftpserver
 			return FTP_ERR.OK;
 		}
 
-		private void Reply(FtpConnection connection, string reply)
-		{
-			Command(connection, reply);
-		}
-
 		/// <summary>
 		/// Answers one FTP command line of a client.
 		/// </summary>
@@ -266,19 +266,19 @@ namespace ftpserver
 					case CMD_USER:
 						client.LoggedIn = false;
 						client.LoginUser = arg;
-						Reply(client, MSG_PASSREQUIRED + " Password required for " + arg);
+						Command(client, MSG_PASSREQUIRED + " Password required for " + arg);
 						return true;
 					case CMD_PASS:
 						if (m_user == null || (m_user == client.LoginUser && m_passwrd == arg))
 						{
 							client.LoginPassword = arg;
 							client.LoggedIn = true;
-							Reply(client, MSG_LOGGED + " User " + client.LoginUser + " logged in");
+							Command(client, MSG_LOGGED + " User " + client.LoginUser + " logged in");
 							StateCtrlChange(client, FTP_STATE_CTRL.LOGGED_IN);
 						}
 						else
 						{
-							Reply(client, MSG_LOGINFAILED + " Login incorrect");
+							Command(client, MSG_LOGINFAILED + " Login incorrect");
 						}
 						return true;
 					case CMD_QUIT:
@@ -287,31 +287,31 @@ namespace ftpserver
 				}
 				if (!client.LoggedIn)
 				{
-					Reply(client, MSG_NOTLOGGED + " Please login with USER and PASS");
+					Command(client, MSG_NOTLOGGED + " Please login with USER and PASS");
 					return false;
 				}
 				switch (cmd)
 				{
 					case CMD_TYPE:
-						Reply(client, MSG_TYPEOK + " Type set to " + arg);
+						Command(client, MSG_TYPEOK + " Type set to " + arg);
 						break;
 					case CMD_PORT:
 						string[] n = arg.Split(',');
 						if (n.Length != 6)
 						{
-							Reply(client, MSG_PORTFAILED + " Wrong PORT argument");
+							Command(client, MSG_PORTFAILED + " Wrong PORT argument");
 							break;
 						}
 						client.m_dataEndPoint = new IPEndPoint(IPAddress.Parse(n[0] + "." + n[1] + "." + n[2] + "." + n[3]),
 							int.Parse(n[4]) * 256 + int.Parse(n[5]));
-						Reply(client, MSG_PORTSUCCESS + " PORT command successful");
+						Command(client, MSG_PORTSUCCESS + " PORT command successful");
 						break;
 					case CMD_PWD:
 					case CMD_XPWD:
-						Reply(client, MSG_PWDSUCCESS + " \"/\" is the current directory");
+						Command(client, MSG_PWDSUCCESS + " \"/\" is the current directory");
 						break;
 					case CMD_ABOR:
-						Reply(client, MSG_DIROK + " ABOR command successful");
+						Command(client, MSG_DIROK + " ABOR command successful");
 						break;
 					case CMD_LIST:
 					case CMD_NLST:
@@ -320,7 +320,7 @@ namespace ftpserver
 					case CMD_RETR:
 						if (!File.Exists(arg))
 						{
-							Reply(client, MSG_RETRFAILED + " " + arg + ": No such file");
+							Command(client, MSG_RETRFAILED + " " + arg + ": No such file");
 							break;
 						}
 						DataTransfer(client, cmd, arg, MSG_RETRSUCCESS, MSG_RETROK, MSG_RETRFAILED, MSG_RETRABORTED);
@@ -330,7 +330,7 @@ namespace ftpserver
 						break;
 					default:
 						FtpEvent(client, FTP_EVENT_TYPE.UNKNOWN_COMMAND, command);
-						Reply(client, MSG_CMDUNKNOWN + " '" + command + "': command not understood");
+						Command(client, MSG_CMDUNKNOWN + " '" + command + "': command not understood");
 						return false;
 				}
 				return true;
@@ -338,7 +338,7 @@ namespace ftpserver
 			catch (Exception e)
 			{
 				Error(client, FTP_ERR.UNKNOWN, "Error processing command '" + command + "'", e);
-				Reply(client, MSG_CMDUNKNOWN + " Error processing command");
+				Command(client, MSG_CMDUNKNOWN + " Error processing command");
 			}
 			return false;
 		}
@@ -352,10 +352,10 @@ namespace ftpserver
 		{
 			if (client.m_dataEndPoint == null)
 			{
-				Reply(client, msgFailed + " Use PORT first");
+				Command(client, msgFailed + " Use PORT first");
 				return;
 			}
-			Reply(client, msgOpen + " Opening data connection for " + cmd + (file != null ? " " + file : ""));
+			Command(client, msgOpen + " Opening data connection for " + cmd + (file != null ? " " + file : ""));
 			Socket data = null;
 			FileStream fs = null;
 			try
@@ -396,7 +396,7 @@ namespace ftpserver
 				data.Shutdown(SocketShutdown.Both);
 				data.Close();
 				StateDataChange(client, FTP_STATE_DATA.DISCONNECTED);
-				Reply(client, msgOK + " Transfer complete");
+				Command(client, msgOK + " Transfer complete");
 			}
 			catch (Exception e)
 			{
@@ -404,7 +404,7 @@ namespace ftpserver
 				data?.Close();
 				Error(client, FTP_ERR.SOCKET, "Error in data transfer " + cmd, e);
 				StateDataChange(client, FTP_STATE_DATA.DISCONNECTED);
-				Reply(client, msgAborted + " Transfer aborted");
+				Command(client, msgAborted + " Transfer aborted");
 			}
 		}
 

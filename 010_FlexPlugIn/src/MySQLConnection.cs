@@ -72,7 +72,7 @@ namespace FlexPlugIn
 		[DllImport("libmysql.dll")] 
 		private static extern uint mysql_field_count(IntPtr mysql);
 		[DllImport("libmysql.dll")] 
-		private static extern string mysql_error(IntPtr mysql);
+		private static extern IntPtr mysql_error(IntPtr mysql);
 		[DllImport("libmysql.dll")]
 		private static extern int mysql_errno(IntPtr mysql);
 		[DllImport("libmysql.dll")]
@@ -82,9 +82,9 @@ namespace FlexPlugIn
 		[DllImport("libmysql.dll")] 
 		private static extern ulong mysql_thread_id(IntPtr mysql);
 		[DllImport("libmysql.dll")]
-		private static extern string mysql_get_client_info();
+		private static extern IntPtr mysql_get_client_info();
 		[DllImport("libmysql.dll")] 
-		private static extern string mysql_get_server_info(IntPtr mysql);
+		private static extern IntPtr mysql_get_server_info(IntPtr mysql);
 		[DllImport("libmysql.dll")]
 		private static extern ulong mysql_num_rows(IntPtr result);
 		[DllImport("libmysql.dll")]
@@ -230,7 +230,7 @@ namespace FlexPlugIn
 				errno = mysql_errno(m_mysql);
 	
 				// Get MySQL last error message.
-				error = mysql_error(m_mysql);
+				error = Marshal.PtrToStringAnsi(mysql_error(m_mysql));
 				if (error == null || error == "")
 				{
 					error = "MySQL error without message";
@@ -634,7 +634,7 @@ namespace FlexPlugIn
 		{
 			try
 			{
-				return mysql_get_client_info();
+				return Marshal.PtrToStringAnsi(mysql_get_client_info());
 			}
 			catch(Exception exc)
 			{
@@ -646,7 +646,7 @@ namespace FlexPlugIn
 		{
 			try
 			{
-				return mysql_get_server_info(m_mysql);
+				return Marshal.PtrToStringAnsi(mysql_get_server_info(m_mysql));
 			}
 			catch(Exception exc)
 			{
@@ -670,9 +670,9 @@ namespace FlexPlugIn
 		{
 			try
 			{
-				// The length passed is the UTF-16 character count, which only equals the byte
-				// length for single-byte text.
-				int error = mysql_real_query(m_mysql, query, (uint)query.Length);
+				// The length passed is the byte count of the text as it is marshalled (Default is
+				// the encoding of that: the ANSI code page on Windows, UTF-8 under Mono).
+				int error = mysql_real_query(m_mysql, query, (uint)System.Text.Encoding.Default.GetByteCount(query));
 				if (0 == error)
 				{
 					return QUERY_RESULT.OK;
@@ -830,16 +830,16 @@ namespace FlexPlugIn
 							strArr = new string[cols];
 							dataPtr = (IntPtr[])makeArray(typeof(IntPtr), row, (int)cols);
 							IntPtr lengthPtr;
-							uint[] lengths;
 							lengthPtr = mysql_fetch_lengths(Context);
-							lengths = (uint[])makeArray(typeof(uint), lengthPtr, (int)cols);
+							// The lengths are C unsigned long: 4 bytes on Windows, pointer-sized elsewhere.
+							int lengthSize = (Environment.OSVersion.Platform == PlatformID.Win32NT) ? 4 : IntPtr.Size;
 							for (int j = 0; j < cols; j++)
 							{
 								if (dataPtr[j] != IntPtr.Zero)
 								{
 									// Uses the explicit lengths so that values containing NUL
 									// bytes are not cut short; SQL NULL becomes "".
-									strArr[j] = Marshal.PtrToStringAnsi(dataPtr[j], (int)lengths[j]);
+									strArr[j] = Marshal.PtrToStringAnsi(dataPtr[j], (lengthSize == 4) ? Marshal.ReadInt32(lengthPtr, 4 * j) : (int)Marshal.ReadInt64(lengthPtr, 8 * j));
 								}
 								else
 								{
@@ -881,7 +881,7 @@ namespace FlexPlugIn
 			}
 			catch (Exception exc)
 			{
-				throw new Exception(mysql_error(m_mysql), exc);
+				throw new Exception(Marshal.PtrToStringAnsi(mysql_error(m_mysql)), exc);
 			}
         }
 		

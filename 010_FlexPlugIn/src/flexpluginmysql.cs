@@ -88,6 +88,9 @@ namespace FlexPlugIn
 		{
 			try
 			{
+				// The connection's threads are foreground threads: they end only here.
+				m_mySQLConnection.close();
+				m_mySQLConnection.Dispose();
 				return(true);
 			}
 			catch(Exception exc)

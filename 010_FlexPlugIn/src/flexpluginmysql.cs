@@ -101,8 +101,19 @@ namespace FlexPlugIn
 		}
         public void drawDataGrid()
         {
-            parentControl.Controls.Add((System.Windows.Forms.Control)view);
+            bindView(delegate { parentControl.Controls.Add((System.Windows.Forms.Control)view); });
             view.BringToFront();
+        }
+        /// <summary>
+        /// Mono's grid fails to bind its columns while they size themselves to their cells, so the
+        /// binding (a new data source, or the grid's first parent) is done with that sizing off.
+        /// </summary>
+        private void bindView(MethodInvoker bind)
+        {
+            DataGridViewAutoSizeColumnsMode mode = view.AutoSizeColumnsMode;
+            view.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.None;
+            bind();
+            view.AutoSizeColumnsMode = mode;
         }
         public bool setDataGridProperties(int width,int height,int X, int Y,string backcolor,bool autosizecolumns,string gridcolor,string columnheaderbackcolor,string columnheaderforecolor,string rowheaderbackcolor,string rowheaderforecolor,string rowbackcolor,string rowforecolor,string alternatingrowbackcolor,string alternatingrowforecolor)
         {
@@ -270,7 +281,7 @@ namespace FlexPlugIn
                     FlexInterop.FlexArgList argument= new FlexInterop.FlexArgList();
                     if (m_data != null)
                     {
-                        view.DataSource = m_data;
+                        bindView(delegate { view.DataSource = m_data; });
                         m_data.TableName = retrieveTableNameFromQuery(query);
                         retVal=m_mySQLConnection.executeQuery("describe " + m_data.TableName, out m_datadescription, true);
                         argument.Add("numberOfRecords", m_data.Rows.Count.ToString());
@@ -293,7 +304,7 @@ namespace FlexPlugIn
                 bool retVal = m_mySQLConnection.executeQuery(query, out m_data, true);
                 if (retVal)
                 {
-                    view.DataSource = m_data;
+                    bindView(delegate { view.DataSource = m_data; });
                     m_data.TableName = retrieveTableNameFromQuery(query);
                 }
             }

@@ -46,9 +46,14 @@ namespace FlexGUI.Tests
     FlexGUI Connect(GuiRunner runner, string password)
     {
       FlexGUI gui = runner.Load(Xml(password).Replace("%[port]", m_server.Port.ToString()));
+      Start(gui);
+      return gui;
+    }
+
+    static void Start(FlexGUI gui)
+    {
       gui.FindFlexControl("btn").HandleEvent(null, "click", null, "", true);
       WaitFor(() => gui.GetReferenceValue(null, "states").Contains(" CONNECTED") || gui.GetReferenceValue(null, "states").Contains("DISCONNECTED"));
-      return gui;
     }
 
     static void WaitFor(Func<bool> condition)
@@ -92,6 +97,43 @@ namespace FlexGUI.Tests
         Run(gui, "Stop");
         Assert.Empty(runner.Messages);
         gui.Dispose();
+      }
+    }
+
+    [Fact]
+    public void GridAndGeneratedXmlShowTheResult()
+    {
+      using (GuiRunner runner = new GuiRunner())
+      {
+        string file = Path.Combine(runner.Dir, "record.xml");
+        System.Drawing.Rectangle bounds = default(System.Drawing.Rectangle);
+        System.Drawing.Color back = default(System.Drawing.Color);
+        object city = null;
+        int rows = 0;
+        Assert.True(runner.Run(Xml(MariaDbServer.Password).Replace("%[port]", m_server.Port.ToString()), (gui, main) =>
+        {
+          Start(gui);
+          Run(gui, "executeQuery", "query", "select * from person");
+          Run(gui, "setDataGridProperties", "width", "300", "height", "120", "X", "5", "Y", "6", "backcolor", "102030", "autosizecolumns", "true");
+          Run(gui, "drawDataGrid");
+          GuiRunner.Pump();
+          DataGridView view = (DataGridView)main.Controls["view"];
+          bounds = view.Bounds;
+          back = view.BackgroundColor;
+          rows = view.Rows.Count;
+          Run(gui, "executeQuery", "query", "select * from person where name='Jürgen Müller'");
+          GuiRunner.Pump();
+          city = view.Rows[0].Cells["city"].Value;
+          Run(gui, "generateXml", "filename", file, "rowNumber", "0");
+        }));
+        Assert.Equal(new System.Drawing.Rectangle(5, 6, 300, 120), bounds);
+        Assert.Equal(System.Drawing.Color.FromArgb(0x10, 0x20, 0x30), back);
+        Assert.Equal(4, rows);
+        Assert.Equal("Köln", city);
+        System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
+        xml.Load(file);
+        Assert.Equal("city:", xml.SelectSingleNode("flexgui/gui/cell[3]/label/@text").Value);
+        Assert.Equal("Jürgen Müller", xml.SelectSingleNode("flexgui/gui/cell/cell/textbox[@name='name']/@text").Value);
       }
     }
 

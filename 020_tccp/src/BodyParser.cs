@@ -265,7 +265,7 @@ namespace tccp
 					{
 					for (int index = 0;index < pairs.Length;index++)
 						{
-						pair	= pairs[index].Split(delimiter2, StringSplitOptions.RemoveEmptyEntries);
+						pair	= pairs[index].Split(delimiter2);
 
 						// A pair with no '=' has only one entry, so pair[1] throws and the whole
 						// part is returned as null.

@@ -46,10 +46,10 @@ public class TCCP_RS232 : TCCP, IRS232
 
 			m_rs232.SetLogging("rs232.log", false, false);
 
-			// Only the fixed-length protocol types get the "1,4" argument; every other type gets
-			// null.
-			m_rs232.SetProtocol(typeTX, ((typeTX == RS232_PROTOCOL_TYPE.RS232_PROTOCOL_TYPE_BY_EVEN_FIXED_LENGTH) || (typeTX == RS232_PROTOCOL_TYPE.RS232_PROTOCOL_TYPE_BY_ODD_FIXED_LENGTH)) ? "1,4" : null, true);
-			m_rs232.SetProtocol(typeRX, ((typeRX == RS232_PROTOCOL_TYPE.RS232_PROTOCOL_TYPE_BY_EVEN_FIXED_LENGTH) || (typeRX == RS232_PROTOCOL_TYPE.RS232_PROTOCOL_TYPE_BY_ODD_FIXED_LENGTH)) ? "1,4" : null, false);
+			// Only the framed protocol types get the "1,4" argument (SOH and EOT around each packet,
+			// which leaves TCCP's own STX and ETX inside intact); every other type gets null.
+			m_rs232.SetProtocol(typeTX, ((typeTX == RS232_PROTOCOL_TYPE.DALVATOR) || (typeTX == RS232_PROTOCOL_TYPE.DALVATOR_POS_CRC)) ? "1,4" : null, true);
+			m_rs232.SetProtocol(typeRX, ((typeRX == RS232_PROTOCOL_TYPE.DALVATOR) || (typeRX == RS232_PROTOCOL_TYPE.DALVATOR_POS_CRC)) ? "1,4" : null, false);
 
 			// The port is opened before the base Start, so incoming data already has a live link
 			// to arrive on.
@@ -57,8 +57,7 @@ public class TCCP_RS232 : TCCP, IRS232
 
 			Start();
 
-			// Returns false even when opening succeeds.
-			return false;
+			return m_rs232.IsOpen;
 			}
 		catch (Exception exc)
 			{
@@ -72,8 +71,9 @@ public class TCCP_RS232 : TCCP, IRS232
 		{
 		try
 			{
-			// The base Stop runs first, so the protocol halts before the port closes.
-			Stop();
+			// The base Stop runs first, so the protocol halts and its disconnect packet leaves
+			// before the port closes.
+			Stop(true);
 
 			if (null != m_rs232)
 				{
@@ -83,7 +83,7 @@ public class TCCP_RS232 : TCCP, IRS232
 				m_rs232	= null;
 				}
 
-			return false;
+			return true;
 			}
 		catch (Exception exc)
 			{

@@ -188,7 +188,8 @@ public class TCCP_TCP : TCCP, IFtpEvent
 		{
 		try
 			{
-			Stop();
+			// The disconnect packet leaves before the link is torn down.
+			Stop(true);
 
 			if (null != m_tcp)
 				{

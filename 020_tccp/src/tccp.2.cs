@@ -1951,9 +1951,8 @@ namespace tccp
 
                                 // Replies and fire-and-forget enquiries are sent without waiting.
                                 // Only an enquiry with a Reply object registers in m_replyList and
-                                // blocks. A reply whose ID is 0 still takes the wait branch,
-                                // because the test here is "> 0".
-                                if (hdr.ID > 0 || reply == null)
+                                // blocks.
+                                if (hdr.ID >= 0 || reply == null)
                                 {
                                     return (SendData(s));
                                 }

@@ -84,13 +84,13 @@ namespace FlexPlugIn {
             try {
                 switch (protocol) {
                     case RS232_PROTOCOL_NONE:
-                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.None, format, b_send);
+                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.NONE, format, b_send);
                         break;
                     case RS232_PROTOCOL_TELEVIC:
-                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.Televic, format, b_send);
+                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.DALVATOR, format, b_send);
                         break;
                     case RS232_PROTOCOL_TORDAVEL_XL:
-                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.Tordavel_XL, format, b_send);
+                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.DALVATOR_POS_CRC, format, b_send);
                         break;
                     case RS232_PROTOCOL_TERMINATOR:
                         // The terminator protocol needs a non-empty format. Null or empty input is
@@ -100,15 +100,15 @@ namespace FlexPlugIn {
                             break;
                         }
 
-                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.Terminator, format, b_send);
+                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.TERMINATOR, format, b_send);
                         break;
                     case RS232_PROTOCOL_ECHO:
-                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.Echo, format, b_send);
+                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.ECHO, format, b_send);
                         break;
                     // Unrecognised protocol names fall back to no protocol rather than raising an
                     // error.
                     default:
-                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.None, format, b_send);
+                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.NONE, format, b_send);
                         break;
                 }
             } catch (Exception e) {

@@ -3,7 +3,7 @@
 set -eu
 cd "$(dirname "$0")"
 missing=""
-for p in mono-devel xvfb xauth; do
+for p in mono-devel xvfb xauth socat gcc libc6-dev; do
   dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
 done
 if [ -n "$missing" ]; then
@@ -13,6 +13,8 @@ fi
 dotnet build FlexGUI.sln -nologo -v q
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 export MONO_IOMAP=all
+# the modem-line stand-in, so that Mono opens socat's pseudo-terminals as serial ports
+export LD_PRELOAD="$PWD/bin/libptymodem.so"
 set +e
 timeout 1200 xvfb-run -a mono "$runner" bin/FlexGUI.Tests.dll -parallel none -noshadow | tee /tmp/flexgui-tests.log
 rc=${PIPESTATUS[0]}

@@ -197,9 +197,9 @@ namespace FlexPlugIn {
                         return m_rs232.Send((string)data[0], false);
                     }
                 } else if ("byte[]" == (string)data[1]) {
-                    // This branch needs at least five elements and a byte array in data[0]. Any
-                    // other shape returns false without sending.
-                    if ((data.Length >= 5 && data[0] is byte[]) && (data[3] is UInt32 && data[4] is UInt32)) {
+                    // This branch needs data, format, start and count, with a byte array in
+                    // data[0]. Any other shape returns false without sending.
+                    if ((data.Length >= 4 && data[0] is byte[]) && (data[2] is UInt32 && data[3] is UInt32)) {
                         return m_rs232.Send((byte[])data[0], (UInt32)data[2], (UInt32)data[3]);
                     }
 
@@ -256,7 +256,7 @@ namespace FlexPlugIn {
                     if (client.Format == "string" || client.Format == "communication.string") {
                         o = client.CreateDataSinkList(dataArg.Value, "rx", m_rs232.PortName);
                     } else {
-                        o = client.CreateDataSinkList(buffer, 0, buffer.Index, "rx", m_rs232.PortName);
+                        o = client.CreateDataSinkList(buffer.Buffer, 0, buffer.Index, "rx", m_rs232.PortName);
                     }
 
                     // An exception from any client ends the loop, so later clients and the host

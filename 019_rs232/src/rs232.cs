@@ -50,6 +50,7 @@ namespace rs232
         private bool            m_b_ack = false;         // ACK flag (for protocol handling)
 
         private Thread          m_threadProcess = null;  // Process data in separate thread
+        private Thread          m_threadReceive = null;  // Receive data where DataReceived is not raised (Mono)
         private ManualResetEvent m_processEvent = null;  // Triggers the process thread
         /// <summary>
         /// Once set, the process thread leaves its loop and errors raised during shutdown go
@@ -114,6 +115,8 @@ namespace rs232
             m_protocolTX.IsFree = true;
             m_sendByte        = new byte[1];
 			m_swLog			  = null;
+			ErrorReceived    += new SerialErrorReceivedEventHandler(OnError);
+			DataReceived     += new SerialDataReceivedEventHandler(OnReceived);
 		}
 
 		// -------------------------------------------------------------------------
@@ -201,10 +204,8 @@ namespace rs232
 		{
 			try
 			{
-				// The branch is chosen from the RX protocol type, while the framing bytes come
-				// from the TX protocol. Both must be configured for an encoding to match what the
-				// device expects.
-				switch (m_protocolRX.Type)
+				// The send protocol gives both the framing and its bytes.
+				switch (m_protocolTX.Type)
 				{
 					//no special encoding
 					case RS232_PROTOCOL_TYPE.NONE:
@@ -598,11 +599,6 @@ namespace rs232
 					DtrEnable   = false;
 					RtsEnable   = false;
 
-					// The handlers are added only when the port is not yet open. Calling Start
-					// again after Stop adds them a second time.
-					ErrorReceived += new SerialErrorReceivedEventHandler(OnError);
-					DataReceived  += new SerialDataReceivedEventHandler(OnReceived);
-
 					//start process thread
 					m_threadProcess = new Thread(new ThreadStart(ThreadProcess));
 					// The thread starts before m_bufferList is created. It blocks on the event and
@@ -624,9 +620,23 @@ namespace rs232
 					// Set read buffer size of the serial port
 					ReadBufferSize      = (int)bufferSize;
 
+					// A receive thread left from before a Stop ends, as the port is closed.
+					if (null != m_threadReceive)
+					{
+						m_threadReceive.Join();
+					}
+
 					// If Open throws, the process thread is already running. The error is reported
 					// and false is returned.
 					Open();
+
+					// Mono never raises DataReceived: there a thread of its own hands what
+					// arrives to the same handler.
+					if (null != Type.GetType("Mono.Runtime"))
+					{
+						m_threadReceive = new Thread(new ThreadStart(ThreadReceive));
+						m_threadReceive.Start();
+					}
                     return (IsOpen);
 				}
                 return true;
@@ -887,6 +897,34 @@ namespace rs232
 		    {
 		        m_iRS232.Error(this, "Exception error", ex.ToString());
 		    }
+		}
+
+		//------------------------------------------------
+		// Incoming data where the serial port raises no DataReceived (Mono): wait
+		// for data and hand it to OnReceived until the port is closed.
+		private void ThreadReceive()
+		{
+			try
+			{
+				while (!m_b_isClosing && IsOpen)
+				{
+					if (BytesToRead > 0)
+					{
+						OnReceived(this, null);
+					}
+					else
+					{
+						Thread.Sleep(10);
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				if (!m_b_isClosing)
+				{
+					m_iRS232.Error(this, "Exception error", e.ToString());
+				}
+			}
 		}
 
 		//------------------------------------------------
@@ -1182,13 +1220,24 @@ namespace rs232
 				}
 				if (IsOpen)	
 				{
+					// hex text is turned into the characters it stands for before it is encoded
+					if (b_hex)
+					{
+						byte[] hex = Format2Buffer(command, true);
+						if (hex == null)
+						{
+							m_iRS232.Error(this, "Error during hex formatting. Can't send data.", null);
+							return false;
+						}
+						command = DataBuffer.Format2String(hex, 0, (uint)hex.Length, false) + "";
+					}
 					// encode the command
 					if ((command = Encode(command)) == null)
 					{
 						m_iRS232.Error(this, "Error during protocol encoding. Can't send data.", null);
 			            return false;
 					}
-					byte[] buf = Format2Buffer(command, b_hex);
+					byte[] buf = Format2Buffer(command, false);
 					if (buf == null)
 					{
 						m_iRS232.Error(this, "Error during hex formatting. Can't send data.", null);

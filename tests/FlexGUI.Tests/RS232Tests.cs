@@ -1,0 +1,153 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+using FlexInterop;
+using FlexPlugIn;
+using Xunit;
+
+namespace FlexGUI.Tests
+{
+  /// <summary>
+  /// The rs232 plug-in (011 on 019) as FlexGUI loads it, on socat pseudo-terminal pairs.
+  /// </summary>
+  public class RS232Tests
+  {
+    static readonly string Dll = Path.Combine(Path.GetDirectoryName(typeof(RS232Tests).Assembly.Location), "FlexPlugInRS232.dll");
+
+    // One rs232 plug-in per name; its datain events are appended to the variable in_<name> as
+    // (text/hex), its dataout events to out_<name>.
+    static string Xml(params string[] names)
+    {
+      string plugins = "";
+      foreach (string name in names)
+      {
+        plugins += "<plugin type='rs232' name='" + name + "'>"
+          + "<event name='datain'><variable name='in_" + name + "' value='%[in_" + name + "](%[DataIn]/%[DataInHex])'/></event>"
+          + "<event name='dataout'><variable name='out_" + name + "' value='%[out_" + name + "](%[DataOut])'/></event></plugin>";
+      }
+      return "<flexgui mainform='main'><global><plugin type='rs232'><dll>" + Dll + "</dll><class>FlexPlugInRS232</class></plugin></global>"
+        + "<gui><form name='main'>" + plugins + "</form></gui></flexgui>";
+    }
+
+    static string Call(FlexGUI gui, string action, params string[] nameValues)
+    {
+      FlexArgList args = new FlexArgList();
+      for (int i = 0; i < nameValues.Length; i += 2) args.Add(nameValues[i], nameValues[i + 1]);
+      return gui.Execute(action, args);
+    }
+
+    static string Start(FlexGUI gui, string name, string port)
+    {
+      return Call(gui, name + ".Start", "port", port, "baudRate", "9600", "parity", "none", "dataBits", "8", "stopBits", "1",
+        "handshake", "none", "writeTimeout", "0", "readTimeout", "0", "bufferCount", "0", "bufferSize", "0");
+    }
+
+    static void Protocols(FlexGUI gui, string name, string receive, string receiveFormat, string send, string sendFormat)
+    {
+      Call(gui, name + ".SetProtocol", "receiveProtocol", receive, "receiveFormat", receiveFormat, "transmitProtocol", send, "transmitFormat", sendFormat);
+    }
+
+    /// <summary>
+    /// Lets events raised on the plug-in's threads run on this (the GUI) thread until the
+    /// variable holds text with count '(' or 3 s have passed; returns the variable.
+    /// </summary>
+    static string Wait(FlexGUI gui, string variable, int count)
+    {
+      Stopwatch watch = Stopwatch.StartNew();
+      string value = gui.GetReferenceValue(null, variable);
+      while (value.Split('(').Length - 1 < count && watch.ElapsedMilliseconds < 3000)
+      {
+        Application.DoEvents();
+        System.Threading.Thread.Sleep(10);
+        value = gui.GetReferenceValue(null, variable);
+      }
+      GuiRunner.Pump();
+      return gui.GetReferenceValue(null, variable);
+    }
+
+    [Fact]
+    public void SendFramesBySendProtocolTextAndHexWithLogging()
+    {
+      using (GuiRunner runner = new GuiRunner())
+      using (PtyPair pty = new PtyPair())
+      {
+        FlexGUI gui = runner.Load(Xml("a"));
+        string log = Path.Combine(runner.Dir, "rs232.log");
+        Assert.Equal("true", Start(gui, "a", pty.PortA));
+        Call(gui, "a.EnableLogging", "loggingFile", log, "b_hex", "false", "b_info", "false");
+        Protocols(gui, "a", "none", "", "televic", "37,13");
+        Call(gui, "a.Send", "send", "AB", "b_isHexFormatted", "false");
+        Assert.Equal("%AB0083\r", pty.Read(8));
+        Call(gui, "a.Send", "send", "4142", "b_isHexFormatted", "true");
+        Assert.Equal("%AB0083\r", pty.Read(8));
+        Call(gui, "a.SetSendProtocol", "protocol", "terminator", "format", "10");
+        Call(gui, "a.Send", "send", "6869", "b_isHexFormatted", "true");
+        Assert.Equal("hi\n", pty.Read(3));
+        Assert.Equal("(AB)(4142)(6869)", Wait(gui, "out_a", 3));
+        Call(gui, "a.DisableLogging");
+        Assert.Equal("%AB0083\r%AB0083\rhi\n", File.ReadAllText(log));
+        Call(gui, "a.Stop");
+        Assert.Empty(runner.Messages);
+        gui.Dispose();
+      }
+    }
+
+    [Fact]
+    public void FramesArrivingInPiecesAfterARestartGiveOneDatainEach()
+    {
+      using (GuiRunner runner = new GuiRunner())
+      using (PtyPair pty = new PtyPair())
+      {
+        FlexGUI gui = runner.Load(Xml("a"));
+        Protocols(gui, "a", "televic", "37,13", "none", "");
+        Start(gui, "a", pty.PortA);
+        Call(gui, "a.Stop");
+        Assert.Equal("true", Start(gui, "a", pty.PortA));
+        pty.Write("%AB00");
+        System.Threading.Thread.Sleep(100);
+        pty.Write("83\r%C");
+        System.Threading.Thread.Sleep(100);
+        pty.Write("D0087\r");
+        Assert.Equal("(AB/4142)(CD/4344)", Wait(gui, "in_a", 3));
+        Assert.Empty(runner.Messages);
+        gui.Dispose();
+      }
+    }
+
+    [Fact]
+    public void BadChecksumIsReportedAndTheRawFrameHandedOn()
+    {
+      using (GuiRunner runner = new GuiRunner())
+      using (PtyPair pty = new PtyPair())
+      {
+        FlexGUI gui = runner.Load(Xml("a"));
+        Protocols(gui, "a", "televic", "37,13", "none", "");
+        Start(gui, "a", pty.PortA);
+        pty.Write("%AB0084\r");
+        Assert.Equal("(%AB0084\r/254142303038340D)", Wait(gui, "in_a", 1));
+        Assert.Contains(runner.Messages, m => m.Contains("Error while decoding formatted data"));
+        gui.Dispose();
+      }
+    }
+
+    [Fact]
+    public void TerminatorProtocolSplitsAtItsByte()
+    {
+      using (GuiRunner runner = new GuiRunner())
+      using (PtyPair pty = new PtyPair())
+      {
+        FlexGUI gui = runner.Load(Xml("a"));
+        Call(gui, "a.SetReceiveProtocol", "protocol", "terminator", "format", "10");
+        Start(gui, "a", pty.PortA);
+        pty.Write("hello\nwor");
+        System.Threading.Thread.Sleep(100);
+        pty.Write("ld\n");
+        Assert.Equal("(hello/68656C6C6F)(world/776F726C64)", Wait(gui, "in_a", 2));
+        Call(gui, "a.SetReceiveProtocol", "protocol", "terminator", "format", "");
+        Assert.Contains(runner.Messages, m => m.Contains("Invalid 'format' specified."));
+        gui.Dispose();
+      }
+    }
+  }
+}

@@ -84,13 +84,13 @@ namespace FlexPlugIn {
             try {
                 switch (protocol) {
                     case RS232_PROTOCOL_NONE:
-                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.None, format, b_send);
+                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.NONE, format, b_send);
                         break;
                     case RS232_PROTOCOL_TELEVIC:
-                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.Televic, format, b_send);
+                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.DALVATOR, format, b_send);
                         break;
                     case RS232_PROTOCOL_TORDAVEL_XL:
-                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.Tordavel_XL, format, b_send);
+                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.DALVATOR_POS_CRC, format, b_send);
                         break;
                     case RS232_PROTOCOL_TERMINATOR:
                         // The terminator protocol needs a non-empty format. Null or empty input is
@@ -100,15 +100,15 @@ namespace FlexPlugIn {
                             break;
                         }
 
-                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.Terminator, format, b_send);
+                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.TERMINATOR, format, b_send);
                         break;
                     case RS232_PROTOCOL_ECHO:
-                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.Echo, format, b_send);
+                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.ECHO, format, b_send);
                         break;
                     // Unrecognised protocol names fall back to no protocol rather than raising an
                     // error.
                     default:
-                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.None, format, b_send);
+                        m_rs232.SetProtocol(RS232_PROTOCOL_TYPE.NONE, format, b_send);
                         break;
                 }
             } catch (Exception e) {
@@ -197,9 +197,9 @@ namespace FlexPlugIn {
                         return m_rs232.Send((string)data[0], false);
                     }
                 } else if ("byte[]" == (string)data[1]) {
-                    // This branch needs at least five elements and a byte array in data[0]. Any
-                    // other shape returns false without sending.
-                    if ((data.Length >= 5 && data[0] is byte[]) && (data[3] is UInt32 && data[4] is UInt32)) {
+                    // This branch needs data, format, start and count, with a byte array in
+                    // data[0]. Any other shape returns false without sending.
+                    if ((data.Length >= 4 && data[0] is byte[]) && (data[2] is UInt32 && data[3] is UInt32)) {
                         return m_rs232.Send((byte[])data[0], (UInt32)data[2], (UInt32)data[3]);
                     }
 
@@ -256,7 +256,7 @@ namespace FlexPlugIn {
                     if (client.Format == "string" || client.Format == "communication.string") {
                         o = client.CreateDataSinkList(dataArg.Value, "rx", m_rs232.PortName);
                     } else {
-                        o = client.CreateDataSinkList(buffer, 0, buffer.Index, "rx", m_rs232.PortName);
+                        o = client.CreateDataSinkList(buffer.Buffer, 0, buffer.Index, "rx", m_rs232.PortName);
                     }
 
                     // An exception from any client ends the loop, so later clients and the host

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using ftpclient;
+using rs232;
 using tccp;
 using Xunit;
 
@@ -194,6 +195,44 @@ namespace FlexGUI.Tests
       {
         client.Close();
         server.Close();
+      }
+    }
+
+    [Fact]
+    public void SerialTransportCarriesRequestsInItsOwnFrames()
+    {
+      TccpPeer peerA = new TccpPeer(), peerB = new TccpPeer();
+      TCCP_RS232 a = new TCCP_RS232(peerA, null), b = new TCCP_RS232(peerB, null);
+      string cwd = Environment.CurrentDirectory;
+      using (PtyPair pty = new PtyPair())
+      {
+        try
+        {
+          // Each end writes its rs232.log into a folder of its own, as on two machines.
+          foreach (string end in new[] { "a", "b" })
+          {
+            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(pty.Dir, end + "-log")).FullName;
+            Assert.True((end == "a" ? a : b).Open(end == "a" ? pty.PortA : pty.PortB, 9600, "none", 8, "1", "none", RS232_PROTOCOL_TYPE.DALVATOR, RS232_PROTOCOL_TYPE.DALVATOR));
+          }
+          Environment.CurrentDirectory = cwd;
+
+          TCCPParamList list;
+          string state, info;
+          Assert.True(a.SendGET("volume", 0, new TCCPParamList("channel", "2"), out list, out state, out info));
+          Assert.Equal("7|2|0", list.GetValue("level", null) + "|" + list.GetValue("channel", null) + "|" + state);
+          Assert.True(b.SendEVT("button", 0, new TCCPParamList("id", "4")));
+          Assert.True(peerA.WaitFor("evt button id=4"));
+
+          Assert.True(a.Close());
+          Assert.True(peerB.WaitFor("state DISCONNECTED"));
+          Assert.Contains("\u0001\u000201:get", File.ReadAllText(Path.Combine(pty.Dir, "b-log", "rs232.log")));
+        }
+        finally
+        {
+          Environment.CurrentDirectory = cwd;
+          a.Close();
+          b.Close();
+        }
       }
     }
   }

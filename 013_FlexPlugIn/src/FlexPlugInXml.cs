@@ -8,7 +8,7 @@ namespace FlexPlugIn
 {
 	public class FlexPlugInXml : FlexPlugInBase
 	{
-		public FlexPlugInXml(FlexInterop.IFlexPlugIn iFlexPlugIn, Control parentControl) : base(iFlexPlugIn, parentControl)
+		public FlexPlugInXml(IFlexPlugIn iFlexPlugIn, Control parentControl) : base(iFlexPlugIn, parentControl)
 		{
 		}
 

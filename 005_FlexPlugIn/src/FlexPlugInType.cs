@@ -387,6 +387,7 @@ namespace FlexPlugIn
         // control.
         object[] parameters = {this, m_parentControl};
         m_plugIn     = (FlexPlugInBase)Activator.CreateInstance(m_flexPlugInType.TypeInst, parameters);
+        m_plugIn.Name = name;
         return(true);
       }
       catch(System.Exception e)

@@ -648,8 +648,6 @@ namespace FlexPlugIn
 							}//else							
 						}//foreach
 
-						m_yPos += 100;
-
 						foreach(clsBox box in m_boxes)
 						{
 							if(box.m_checked)
@@ -666,9 +664,10 @@ namespace FlexPlugIn
 							m_picCanvas.Width = m_xPos + 150;
 						}//if
 
-						if(m_yPos + 30 > m_pnlSequence.Height)
+						// 100 pixels below the last row are left free.
+						if(m_yPos + 130 > m_pnlSequence.Height)
 						{
-							m_picCanvas.Height = m_yPos + 50;
+							m_picCanvas.Height = m_yPos + 150;
 						}//if
 					}//lock
 				}//if

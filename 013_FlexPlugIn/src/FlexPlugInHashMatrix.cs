@@ -177,10 +177,8 @@ namespace FlexPlugIn
 									{
 										for(int i=0; i < m_tableNames.Length; i++)
 										{
-											if (m_tableNames[i] == hashControl.TableName && hashTableKey == hashControl.TableKey)
+											if (m_tableNames[i] == hashControl.TableName && hashKey == hashControl.TableKey)
 											{
-												// A bound control shows the last row loaded, since
-												// keys are not compared with the control's row key.
 												hashControl.Control.Text = hashRow[i];
 											}		
 										}

@@ -44,9 +44,10 @@ namespace FlexPlugIn
 		public void ConvertXmlToHtml(string Xml, string Xsl, string Html)
 		{
 
-			// The stylesheet path must contain a forward slash; the part after the last one is a
-			// file-name pattern that may match several stylesheets.
-			string[] files = System.IO.Directory.GetFiles( Xsl.Substring(0, Xsl.LastIndexOf("/")), Xsl.Substring(Xsl.LastIndexOf("/")+1));
+			// The part after the last slash is a file-name pattern that may match several
+			// stylesheets; without a slash they are looked for in the current folder.
+			int slash = Xsl.LastIndexOfAny(new char[] {'/', '\\'});
+			string[] files = System.IO.Directory.GetFiles( slash < 0 ? "." : Xsl.Substring(0, slash), Xsl.Substring(slash+1));
 			
 			XslCompiledTransform xslt = new XslCompiledTransform();  
 

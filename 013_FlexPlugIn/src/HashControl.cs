@@ -69,11 +69,11 @@ namespace FlexPlugIn
 			// And bind it.	
 			if (control is TextBox)
 			{
-				((TextBox) control).TextChanged += new EventHandler(textChanged);
+				((TextBox) control).TextChanged += textChanged;
 			}
 			else if (control is ComboBox)
 			{
-				((ComboBox) control).TextChanged += new EventHandler(textChanged);
+				((ComboBox) control).TextChanged += textChanged;
 			}
 		}
 		

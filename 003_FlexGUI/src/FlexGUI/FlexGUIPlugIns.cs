@@ -172,8 +172,22 @@ namespace FlexGUI
 			return true;
 		}
 
+		/// <summary>
+		/// A plug-in parameter (a data sink client, a hash matrix) is named by the plug-in's name,
+		/// a control parameter by the control's name; other types are converted from the text.
+		/// </summary>
 		public object ResolvePluginType(FlexPlugInHandler flexPlugInHandler, string name, Type type)
 		{
+			if(typeof(FlexPlugInBase).IsAssignableFrom(type))
+			{
+				PlugInControl plugInControl = name == null ? null : m_plugInControlList.Find(name);
+				return plugInControl == null ? null : plugInControl.FlexPlugInHandler.FlexPlugIn;
+			}
+			if(typeof(Control).IsAssignableFrom(type))
+			{
+				FlexControl.FlexControl flexControl = name == null ? null : FindFlexControl(name);
+				return flexControl == null ? null : flexControl.Control;
+			}
 			return FlexArg.ResolveType(name, type, m_flexPlugInManager.CultureInfo);
 		}
 

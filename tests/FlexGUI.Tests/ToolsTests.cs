@@ -250,6 +250,45 @@ namespace FlexGUI.Tests
       }
     }
 
+    [Fact]
+    public void DataViewerDrawsTheNextArrowOneRowBelowTheLastAfterARedraw()
+    {
+      using (GuiRunner runner = new GuiRunner())
+      {
+        Color box = Color.Empty, next = Color.Empty, below = Color.Empty;
+        File.WriteAllText(Path.Combine(runner.Dir, "in.txt"), "hello\nworld\n");
+        Assert.True(runner.Run(Xml(Streaming + "<panel name='pnl' width='400' height='300'><plugin type='FlexPlugInDataViewer' name='sequence'/></panel>",
+          "<variable name='done' value='0'/>"), (gui, main) =>
+        {
+          Call(gui, "reader.DataSinkRegister", "client=writer");
+          Call(gui, "reader.DataSinkRegister", "client=sequence");
+          gui.SetProperty("reader", new FlexArgList(null, "SetPathToReadFrom", Path.Combine(runner.Dir, "in.txt")), true);
+          gui.SetProperty("writer", new FlexArgList(null, "SetPathToWriteTo", Path.Combine(runner.Dir, "out.txt")), true);
+          Call(gui, "sequence.Start");
+          Call(gui, "reader.ReadFileLinesStart", "timeout=1");
+          WaitFor(() => gui.GetReferenceValue(null, "done") == "1");
+          // Checking both boxes redraws the two arrows; the third is added below them.
+          foreach (ListViewItem item in gui.FindFlexControl("pnl").Control.Controls.OfType<ListView>().Single().Items) item.Checked = true;
+          GuiRunner.Pump();
+          File.WriteAllText(Path.Combine(runner.Dir, "in.txt"), "again\n");
+          Call(gui, "reader.ReadFileLinesStart", "timeout=1");
+          WaitFor(() => gui.GetReferenceValue(null, "done") == "2");
+          Control canvas = gui.FindFlexControl("pnl").Control.Controls.OfType<Panel>().Single().Controls[0];
+          using (Bitmap shot = new Bitmap(200, 300))
+          {
+            using (Graphics g = Graphics.FromImage(shot)) g.CopyFromScreen(canvas.PointToScreen(Point.Empty), Point.Empty, shot.Size);
+            // Rows are 20 pixels apart, the first at y 90, so the third arrow is at y 130, in the
+            // colour of its sender's box.
+            box = shot.GetPixel(5, 15);
+            next = shot.GetPixel(100, 130);
+            below = shot.GetPixel(100, 230);
+          }
+        }));
+        Assert.Equal(box.ToArgb(), next.ToArgb());
+        Assert.NotEqual(box.ToArgb(), below.ToArgb());
+      }
+    }
+
     static System.Collections.Generic.IEnumerable<Control> Descendants(Control parent)
     {
       foreach (Control child in parent.Controls)

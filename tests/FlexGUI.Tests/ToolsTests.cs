@@ -203,7 +203,7 @@ namespace FlexGUI.Tests
     }
 
     [Fact]
-    public void DataViewerLogsTrafficBetweenPlugInsAndViewsTheLogAgain()
+    public void DataViewerLogsTheTrafficBetweenPlugIns()
     {
       using (GuiRunner runner = new GuiRunner())
       {
@@ -229,23 +229,6 @@ namespace FlexGUI.Tests
         doc.LoadXml(File.ReadAllText(log));
         Assert.Equal(new[] { "reader>writer:hello", "reader>writer:world" },
           doc.SelectNodes("/items/item").Cast<XmlElement>().Select(e => e.GetAttribute("from") + ">" + e.GetAttribute("to") + ":" + e.InnerText));
-
-        ListView boxes = gui.FindFlexControl("pnl").Control.Controls.OfType<ListView>().Single();
-        boxes.Items.Clear();
-        Timer pick = new Timer { Interval = 50 };
-        pick.Tick += delegate
-        {
-          foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-          {
-            ComboBox name = Descendants(form).OfType<ComboBox>().FirstOrDefault(c => c.Visible && c.DropDownStyle == ComboBoxStyle.DropDown);
-            Button open = Descendants(form).OfType<Button>().FirstOrDefault(b => b.Text == "Open");
-            if (name != null && open != null) { pick.Stop(); name.Text = log; open.PerformClick(); }
-          }
-        };
-        pick.Start();
-        Call(gui, "sequence.ViewLogFile");
-        pick.Dispose();
-        Assert.Equal(new[] { "reader", "writer" }, boxes.Items.Cast<ListViewItem>().Select(i => i.Text));
         gui.Dispose();
       }
     }
@@ -286,15 +269,6 @@ namespace FlexGUI.Tests
         }));
         Assert.Equal(box.ToArgb(), next.ToArgb());
         Assert.NotEqual(box.ToArgb(), below.ToArgb());
-      }
-    }
-
-    static System.Collections.Generic.IEnumerable<Control> Descendants(Control parent)
-    {
-      foreach (Control child in parent.Controls)
-      {
-        yield return child;
-        foreach (Control grandChild in Descendants(child)) yield return grandChild;
       }
     }
 

@@ -692,8 +692,6 @@ namespace FlexPlugIn
                 m_commandInList.Add(TMS_CMD_BADGE_IN_ID);
                 m_commandInList.Add(TMS_CMD_BADGE_OUT);
 
-                m_commandInList.Add(TMS_CMD_REQUEST_STATUS);
-
                 m_commandInList.Add(TMS_CMD_VOLUME_FLOOR);
                 m_commandInList.Add(TMS_CMD_VOLUME_SPEAKERS);
 
@@ -708,6 +706,10 @@ namespace FlexPlugIn
                 m_commandInList.Add(TMS_CMD_VOTING_MODE_1OF3);
                 m_commandInList.Add(TMS_CMD_VOTING_MODE_1OF4);
                 m_commandInList.Add(TMS_CMD_VOTING_MODE_1OF5);
+                // After the voting modes, which it is a prefix of.
+                m_commandInList.Add(TMS_CMD_REQUEST_STATUS);
+                m_commandInList.Add(TMS_CMD_REALTIME_VOTING);
+                m_commandInList.Add(TMS_CMD_MICRO_MODE);
                 m_commandInList.Add(TMS_CMD_VOTING_VOTING_TEXT);
                 m_commandInList.Add(TMS_CMD_VOTING_INITIALIZE);
                 m_commandInList.Add(TMS_CMD_VOTING_START);
@@ -2347,7 +2349,8 @@ namespace FlexPlugIn
                 }
                 else if (cmd == TMS_CMD_VOTING_SINGLE)
                 {
-                    string key = command[10].ToString();
+                    // The key follows the 4-digit panel number.
+                    string key = command[len + 4].ToString();
 
                     panelId = int.Parse(command.Substring(len, 4), System.Globalization.NumberStyles.Integer);
                     args.Add("Panel", panelId.ToString());
@@ -2371,13 +2374,14 @@ namespace FlexPlugIn
                         id = ((VOTING_MICS_PER_FRAME * frame) + i);
                         // Frame 40 stops after microphone 4048 (MAX_MICS).
                         if (id >= MAX_MICS) break;
-                        if (i >= command.Length - 5)
+                        // The votes follow the 2-digit frame number and end before the checksum.
+                        if (i >= commandLen - (len + 2))
                         {
                             m_iFlexPlugIn.FlexPlugInError(this, "Error in FlexPlugInTms command '" + command + "'. Missing data for command '" + command + "'.", null);
                             return (false);
                         }
                         argVoteControl.Value = (id + 1).ToString();
-                        argOptionID.Value = int.Parse(command[5 + i].ToString()).ToString();
+                        argOptionID.Value = int.Parse(command[len + 2 + i].ToString()).ToString();
                         m_iFlexPlugIn.FlexPlugInEvent(this, EVENT_VOTINGSINGLE, args, "Micro number " + argVoteControl.Value + " has voted " + argOptionID.Value + ".");
                     }
                 }

@@ -690,7 +690,7 @@ namespace FlexPlugIn
                 m_tccp.SendFNC(
                     WAP_MICROPHONE_STATUS,
                     0,
-                    new TCCPParamList("id", micro.ToString(), "mst", 3.ToString()));
+                    new TCCPParamList("id", micro.ToString(), "mst", 3.ToString()), out _, out _, out _);
             }
             else
             {
@@ -698,7 +698,7 @@ namespace FlexPlugIn
                 m_tccp.SendFNC(
                     WAP_MICROPHONE_STATUS,
                     0,
-                    new TCCPParamList("id", micro.ToString(), "mst", 4.ToString()));
+                    new TCCPParamList("id", micro.ToString(), "mst", 4.ToString()), out _, out _, out _);
             }
         }
 
@@ -728,7 +728,7 @@ namespace FlexPlugIn
             m_tccp.SendFNC(
                 WAP_MICROPHONE_STATUS,
                 0,
-                new TCCPParamList("id", micro.ToString(), "mst", (b_on ? 1 : 0).ToString()));
+                new TCCPParamList("id", micro.ToString(), "mst", (b_on ? 1 : 0).ToString()), out _, out _, out _);
         }
 
 
@@ -810,15 +810,15 @@ namespace FlexPlugIn
             // The step starts from the last mode the device reported, not from a pending request.
             int mode = (int)m_tmsParams.MicroMode + change;
 
-            // The result is kept within 0 to NBR_OF_MICROMODES - 1. Stepping past either end stays
+            // The result is kept within 0 to LAST_ENUM_VALUE_CHECK - 1. Stepping past either end stays
             // at that end.
             if (mode < 0)
             {
                 mode = 0;
             }
-            if (mode >= (int)TMSMICRO_MODE.NBR_OF_MICROMODES)
+            if (mode >= (int)TMSMICRO_MODE.LAST_ENUM_VALUE_CHECK)
             {
-                mode = (int)TMSMICRO_MODE.NBR_OF_MICROMODES - 1;
+                mode = (int)TMSMICRO_MODE.LAST_ENUM_VALUE_CHECK - 1;
             }
 
             // The mode is passed by name, so SetMicrophoneMode finds it through IsDefined and
@@ -842,7 +842,7 @@ namespace FlexPlugIn
             m_tccp.SendFNC(
                 WAP_MICROPHONE_STATUS,
                 0,
-                new TCCPParamList("id", Number.ToString(), "mst", 2.ToString()));
+                new TCCPParamList("id", Number.ToString(), "mst", 2.ToString()), out _, out _, out _);
         }
 
         /// <summary>
@@ -854,7 +854,7 @@ namespace FlexPlugIn
             m_tccp.SendFNC(
                 WAP_MICROPHONE_STATUS,
                 0,
-                new TCCPParamList("id", "0", "mst", 5.ToString()));
+                new TCCPParamList("id", "0", "mst", 5.ToString()), out _, out _, out _);
         }
 
         /// <summary>
@@ -870,7 +870,7 @@ namespace FlexPlugIn
                 m_tccp.SendFNC(
                     WAP_MICROPHONE_STATUS,
                     0,
-                    new TCCPParamList("id", "0", "mst", 6.ToString()));
+                    new TCCPParamList("id", "0", "mst", 6.ToString()), out _, out _, out _);
             }
             else
             {
@@ -878,7 +878,7 @@ namespace FlexPlugIn
                 m_tccp.SendFNC(
                     WAP_MICROPHONE_STATUS,
                     0,
-                    new TCCPParamList("id", "0", "mst", 7.ToString()));
+                    new TCCPParamList("id", "0", "mst", 7.ToString()), out _, out _, out _);
             }
         }
 
@@ -954,7 +954,7 @@ namespace FlexPlugIn
         {
             // The command is sent with an empty parameter list. The device's answer arrives as
             // evt_ino and is handled in OnEvent.
-            m_tccp.SendFNC(WAP_OPEN_INIT, 0, new TCCPParamList());
+            m_tccp.SendFNC(WAP_OPEN_INIT, 0, new TCCPParamList(), out _, out _, out _);
         }
 
 
@@ -965,7 +965,7 @@ namespace FlexPlugIn
         /// </summary>
         public override void ReInitManually()
         {
-            m_tccp.SendFNC(WAP_REINIT_MANUALLY, 0, new TCCPParamList());
+            m_tccp.SendFNC(WAP_REINIT_MANUALLY, 0, new TCCPParamList(), out _, out _, out _);
         }
 
         /// <summary>
@@ -973,7 +973,7 @@ namespace FlexPlugIn
         /// </summary>
         public override void CloseInit()
         {
-            m_tccp.SendFNC(WAP_CLOSE_INIT, 0, new TCCPParamList());
+            m_tccp.SendFNC(WAP_CLOSE_INIT, 0, new TCCPParamList(), out _, out _, out _);
         }
 
 
@@ -982,26 +982,26 @@ namespace FlexPlugIn
         #region ITCCP
 
         /// <summary>
-        /// Reports connection changes to the host. CONNECTING is reported as EVENT_DISCONNECTED
+        /// Reports connection changes to the host. TRYING2CONNECT is reported as EVENT_DISCONNECTED
         /// because the link is not usable yet.
         /// </summary>
         public bool OnState(TCCP tccp, TCCP_STATE state)
         {
             switch (state)
             {
-                case TCCP_STATE.TCCP_STATE_CONNECTING:
+                case TCCP_STATE.TRYING2CONNECT:
                     m_iFlexPlugIn.FlexPlugInEvent(
                         this, EVENT_DISCONNECTED, null,
                         "TCCP connection: trying to connect to the Confidea Access Point.");
                     break;
 
-                case TCCP_STATE.TCCP_STATE_CLOSED:
+                case TCCP_STATE.DISCONNECTED:
                     m_iFlexPlugIn.FlexPlugInEvent(
                         this, EVENT_DISCONNECTED, null,
                         "TCCP connection: disconnected from the Confidea Access Point.");
                     break;
 
-                case TCCP_STATE.TCCP_STATE_OPENED:
+                case TCCP_STATE.CONNECTED:
                     m_iFlexPlugIn.FlexPlugInEvent(
                         this, EVENT_CONNECTED, null,
                         "TCCP connection: connected to the Confidea Access Point.");
@@ -1488,7 +1488,7 @@ namespace FlexPlugIn
             m_tccp.SendPRO(
                     WAP_PROCCESS_BAT_RF_STATUS,
                     0,
-                    new TCCPParamList("sta", "1", TCCP_TAG_ATTRIBUTE_PROCESS_INTERVAL, Timeout.ToString()));
+                    new TCCPParamList("sta", "1", TCCP_TAG_ATTRIBUTE_PROCESS_INTERVAL, Timeout.ToString()), out _, out _, out _);
         }
 
         private void StopProcBatRfStatus()
@@ -1497,7 +1497,7 @@ namespace FlexPlugIn
             m_tccp.SendPRO(
                     WAP_PROCCESS_BAT_RF_STATUS,
                     0,
-                    new TCCPParamList("sta", "0", TCCP_TAG_ATTRIBUTE_PROCESS_INTERVAL, "0"));
+                    new TCCPParamList("sta", "0", TCCP_TAG_ATTRIBUTE_PROCESS_INTERVAL, "0"), out _, out _, out _);
         }
 
         private void GetDeviceInfo()

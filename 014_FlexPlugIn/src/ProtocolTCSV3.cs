@@ -36,9 +36,21 @@ namespace FlexPlugIn
         GROUP4 = 0x08,
         OVERRIDE = 0x09,
         /// <summary>
-        /// Takes the next value, 0x0A, so a mode is in range only when below this member.
+        /// The third mode the Confidea unit names beside DIRECT and REQUEST.
+        /// </summary>
+        DECISION = 0x0A,
+        /// <summary>
+        /// Takes the next value, 0x0B, so a mode is in range only when below this member.
         /// </summary>
         LAST_ENUM_VALUE_CHECK
+    };
+
+    /// <summary>
+    /// Value of an agenda item's type column; 2 is an item that is voted on.
+    /// </summary>
+    public enum AGENDAITEMTYPE
+    {
+        VOTINGITEM = 2,
     };
 
     public enum TCCP_MICROPHONE_STATUS

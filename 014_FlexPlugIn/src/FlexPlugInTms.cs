@@ -2363,12 +2363,6 @@ namespace FlexPlugIn
                     // The frame number is 2 digits. Frame f holds microphones 100f + 1 to 100f +
                     // 100, one vote digit each. For example, frame 3 position 0 is microphone 301.
                     int frame = int.Parse(command.Substring(len, 2), System.Globalization.NumberStyles.Integer);
-                    // The same argument objects are reused and overwritten for each microphone, so
-                    // a handler that keeps args sees only the last values.
-                    args = new FlexArgList(EVENT_VOTINGSINGLE);
-                    FlexArg argVoteControl = args.Add("VoteControl", null);
-                    FlexArg argOptionID = args.Add("OptionID", null);
-
                     for (int i = 0; i < VOTING_MICS_PER_FRAME; i++)
                     {
                         id = ((VOTING_MICS_PER_FRAME * frame) + i);
@@ -2380,6 +2374,11 @@ namespace FlexPlugIn
                             m_iFlexPlugIn.FlexPlugInError(this, "Error in FlexPlugInTms command '" + command + "'. Missing data for command '" + command + "'.", null);
                             return (false);
                         }
+                        // Each microphone gets arguments of its own: the host handles an event
+                        // after the next ones are raised.
+                        args = new FlexArgList(EVENT_VOTINGSINGLE);
+                        FlexArg argVoteControl = args.Add("VoteControl", null);
+                        FlexArg argOptionID = args.Add("OptionID", null);
                         argVoteControl.Value = (id + 1).ToString();
                         argOptionID.Value = int.Parse(command[len + 2 + i].ToString()).ToString();
                         m_iFlexPlugIn.FlexPlugInEvent(this, EVENT_VOTINGSINGLE, args, "Micro number " + argVoteControl.Value + " has voted " + argOptionID.Value + ".");

@@ -34,6 +34,8 @@ namespace FlexGUI.Tests
 
     public bool Received(string payload) { lock (m_lines) return m_lines.Contains("in " + payload); }
 
+    public bool ReceivedEnding(string end) { lock (m_lines) return m_lines.Exists(l => l.StartsWith("in ") && l.EndsWith(end)); }
+
     public bool Logged(string line) { lock (m_lines) return m_lines.Contains(line); }
 
     /// <summary>STOP freezes the unit (it answers nothing), CONT lets it go on.</summary>
@@ -157,6 +159,29 @@ namespace FlexGUI.Tests
         // Real-time votes of frame 1: microphones 101 to 103.
         unit.Send("1>01120" + new string('0', 97));
         Assert.True(Until(() => Var(gui, "log.text").Contains(" 101=1 102=2 103=0 104=0 ")));
+        gui.Dispose();
+      }
+    }
+
+    [Fact]
+    public void Tms5500UploadsTheStringsOfAHashMatrixNamedInTheAction()
+    {
+      using (ConferenceUnit unit = new ConferenceUnit())
+      using (GuiRunner runner = new GuiRunner())
+      {
+        string strings = runner.Write("strings.txt", "");
+        File.WriteAllText(strings, "7=Hello\n");
+        FlexGUI gui = runner.Load(Tms("<event name='stringuploadstop'><variable name='uploaded' value='%[id]'/></event>", unit.Port)
+          .Replace("</global>", "<plugin type='hashmatrix'><dll>" + s_dll.Replace("FlexPlugInTms", "FlexPlugInTools") + "</dll><class>FlexPlugInHashMatrix</class></plugin></global>")
+          .Replace("<textbox name='log'/>", "<plugin type='hashmatrix' name='strings'/>" + Button("upload",
+            "<action name='strings.DeSerializeFromTextFile' fileName='" + strings + "' regexp='^(?&lt;key&gt;[0-9]+)=(?&lt;text&gt;.*)' hashTableKey='key'/>" +
+            "<action name='unit.UploadStringHashTable' id='2' hashMatrix='strings' hashTableName='text' interval='0'/>")));
+        Click(gui, "start");
+        Assert.True(Until(() => Var(gui, "link") == "up"));
+        Click(gui, "upload");
+        Assert.True(Until(() => Var(gui, "uploaded") == "2"));
+        // Key 7 in language 2.
+        Assert.True(unit.ReceivedEnding("000702Hello"));
         gui.Dispose();
       }
     }

@@ -174,6 +174,12 @@ namespace FlexGUI
 
 		public object ResolvePluginType(FlexPlugInHandler flexPlugInHandler, string name, Type type)
 		{
+			// A plug-in parameter (the hash matrix of an upload) is given by the plug-in's name.
+			if(typeof(FlexPlugInBase).IsAssignableFrom(type))
+			{
+				PlugInControl plugInControl = m_plugInControlList.Find(name);
+				return (plugInControl != null) ? plugInControl.FlexPlugInHandler.FlexPlugIn : null;
+			}
 			return FlexArg.ResolveType(name, type, m_flexPlugInManager.CultureInfo);
 		}
 

@@ -223,6 +223,13 @@ namespace FlexPlugIn
             return false;
         }
 
+        public override bool Dispose()
+        {
+            // The receiving thread ends only when the connection is closed, so the program could
+            // not end while connected.
+            return Stop();
+        }
+
         void _connection_OnDataArrival(string data)
         {
             if (!String.IsNullOrEmpty(data))

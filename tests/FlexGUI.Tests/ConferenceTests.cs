@@ -230,7 +230,9 @@ namespace FlexGUI.Tests
         Assert.True(Until(() => Var(gui, "on") == "7 Smith"));
         unit.Send("m0007");
         Assert.True(Until(() => Var(gui, "off") == "7 Smith"));
+        // Closing the program closes the connection, whose thread would keep the program alive.
         gui.Dispose();
+        Assert.True(Until(() => unit.Logged("disconnected")));
       }
     }
   }

@@ -149,5 +149,55 @@ namespace FlexGUI.Tests
         gui.Dispose();
       }
     }
+
+    [Fact]
+    public void AckAndEchoHandshakesBetweenTwoPlugIns()
+    {
+      using (GuiRunner runner = new GuiRunner())
+      using (PtyPair pty = new PtyPair())
+      {
+        FlexGUI gui = runner.Load(Xml("a", "b"));
+        Start(gui, "a", pty.PortA);
+        Start(gui, "b", pty.PortB);
+        Call(gui, "a.SetSendProtocol", "protocol", "televic", "format", "");
+        Call(gui, "b.SetReceiveProtocol", "protocol", "televic", "format", "");
+        Call(gui, "a.Send", "send", "AB", "b_isHexFormatted", "false");
+        Assert.Equal("(AB/4142)", Wait(gui, "in_b", 1));
+        Call(gui, "a.SetSendProtocol", "protocol", "echo", "format", "500");
+        Call(gui, "b.SetReceiveProtocol", "protocol", "echo", "format", "");
+        Call(gui, "a.Send", "send", "xy", "b_isHexFormatted", "false");
+        Assert.Equal("(AB)(xy)", Wait(gui, "out_a", 2));
+        // the echo device hands on each byte it echoed; the echo itself is taken by the sender
+        Assert.Equal("(AB/4142)(x/78)(y/79)", Wait(gui, "in_b", 3));
+        Assert.Equal("", gui.GetReferenceValue(null, "in_a"));
+        Assert.Empty(runner.Messages);
+        gui.Dispose();
+      }
+    }
+
+    [Fact]
+    public void ReceivedDataHandedOnToAnotherPlugInAsBytesAndText()
+    {
+      using (GuiRunner runner = new GuiRunner())
+      using (PtyPair line1 = new PtyPair())
+      using (PtyPair line2 = new PtyPair())
+      {
+        FlexGUI gui = runner.Load(Xml("a", "b"));
+        FlexPlugInRS232 a = (FlexPlugInRS232)gui.PlugInControlList.Find("a").FlexPlugInHandler.FlexPlugIn;
+        FlexPlugInRS232 b = (FlexPlugInRS232)gui.PlugInControlList.Find("b").FlexPlugInHandler.FlexPlugIn;
+        Call(gui, "a.SetReceiveProtocol", "protocol", "televic", "format", "37,13");
+        Start(gui, "a", line1.PortA);
+        Start(gui, "b", line2.PortA);
+        a.DataSinkRegister(b);
+        a.DataSinkSetFormat(b, FlexPlugInBase.DATA_FORMAT_BYTE_ARRAY);
+        line1.Write("%AB0083\r");
+        Assert.Equal("%AB0083\r", line2.Read(8));
+        a.DataSinkSetFormat(b, FlexPlugInBase.DATA_FORMAT_COMMUNICATION_STRING);
+        line1.Write("%CD0087\r");
+        Assert.Equal("CD", line2.Read(2));
+        Assert.Empty(runner.Messages);
+        gui.Dispose();
+      }
+    }
   }
 }

@@ -187,6 +187,27 @@ namespace FlexGUI.Tests
     }
 
     [Fact]
+    public void Tms2500PcConnectsWithoutARequestAndReportsMicrophonesAndAgendaItems()
+    {
+      using (ConferenceUnit unit = new ConferenceUnit())
+      using (GuiRunner runner = new GuiRunner())
+      {
+        FlexGUI gui = runner.Load(Xml("tms2500", "FlexPlugInTms2500PC", @"
+          <event name='micon'><variable name='on' value='%[Micro] %[Name]'/></event>
+          <event name='votingagendaitem'><variable name='item' value='%[ItemNumber] %[ItemName]'/></event>",
+          Button("start", "<action name='unit.Start' config='127.0.0.1:" + unit.Port + "'/>")));
+        Click(gui, "start");
+        Assert.True(Until(() => Var(gui, "link") == "up"));
+        unit.Send("M0004Jones");
+        Assert.True(Until(() => Var(gui, "on") == "4 Jones"));
+        unit.Send("XI12#0#Budget#0#0#0");
+        Assert.True(Until(() => Var(gui, "item") == "12 Budget"));
+        Assert.False(unit.Received("10I9999"));
+        gui.Dispose();
+      }
+    }
+
+    [Fact]
     public void TisDeskToggledFromTheGuiIsReportedWithItsChannelLanguage()
     {
       using (ConferenceUnit unit = new ConferenceUnit())

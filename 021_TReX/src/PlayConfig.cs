@@ -1,5 +1,6 @@
 using System;
 using ralririx.src;
+using trex;
 
 namespace TReX
 {

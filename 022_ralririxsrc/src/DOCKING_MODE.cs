@@ -12,5 +12,6 @@ namespace ralririx.src
         LEFT = 1,
         OFFSET = 2,
         RIGHT = 3,
+        BOTHCENTER = 4,
     }
 }

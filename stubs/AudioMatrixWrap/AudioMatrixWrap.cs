@@ -307,8 +307,6 @@ namespace AudioMatrixWrap
 			{
 				using (StreamWriter writer = new StreamWriter(fileName))
 				{
-					foreach (KeyValuePair<int, string> i in m_interfaces)
-						writer.WriteLine("# interface " + i.Key + " " + i.Value);
 					foreach (KeyValuePair<int, Block> b in m_blocks)
 					{
 						writer.WriteLine("[blockadd," + b.Key + "," + b.Value.Interface + "]");
@@ -430,7 +428,10 @@ namespace AudioMatrixWrap
 			}
 			if (!b_input && name == "newfilename")
 			{
-				// The file written so far is closed; the next samples start the new file.
+				// The file written so far is closed and the next samples start the new file; the
+				// name of the file being written goes on with it.
+				if (value == point.Param("filename"))
+					return true;
 				Close(point);
 				name = "filename";
 			}

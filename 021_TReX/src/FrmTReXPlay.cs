@@ -716,9 +716,10 @@ namespace TReX
                                 {
                                     if (m_playOffset > m_trex.LicenseApplication.DemoMaximum.TotalMilliseconds)
                                     {
-                                        // Stop playing
+                                        // Stop playing; the notice is for playing, the state before the stop
+                                        bool b_playing = (m_state == PLAYER_STATE.PLAY);
                                         this.SetState(PLAYER_STATE.READY);
-                                        if (m_state == PLAYER_STATE.PLAY)
+                                        if (b_playing)
                                         {
                                             // Plugin events can arrive off the UI thread, so
                                             // Enabled is changed through Invoke around the modal
@@ -1250,6 +1251,11 @@ namespace TReX
                 {
                     return;
                 }
+                // A jump back past the start (back 5 s, rewind on resume) starts at 0.
+                if (offset < 0)
+                {
+                    offset = 0;
+                }
                 // The display is updated before the IDLE and readiness checks, so the offset bar
                 // and label move even when no audio is loaded.
                 this.SetOffset(offset * 1000);
@@ -1661,10 +1667,10 @@ namespace TReX
                     {
                         channel.Visible = true;
                         y += offsetY;
-                        // Visible channels receive consecutive mixer inputs 1, 2, 3 and so on, in
-                        // list order. The numbering skips hidden channels, so MixerInput can
-                        // differ from the channel's position.
-                        channel.MixerInput = cnt;
+                        // A visible channel feeds the mixer input of its position (1, 2, 3 and so
+                        // on), the input AudioMatrixInitialize links it to, also when channels
+                        // before it are hidden.
+                        channel.MixerInput = ch;
                         cnt += 1;
                     }
                     ch += 1;

@@ -19,6 +19,8 @@ namespace FlexGUI.Tests
   {
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "trex-test-" + Guid.NewGuid().ToString("N"));
     public readonly List<string> Dialogs = new List<string>();
+    /// <summary>The files the next file dialogs choose.</summary>
+    public readonly Queue<string> Files = new Queue<string>();
     /// <summary>The answer to a dialog by its caption; null takes its first button.</summary>
     public Func<string, DialogResult?> Answer = caption => null;
     readonly Timer m_timer = new Timer();
@@ -52,6 +54,19 @@ namespace FlexGUI.Tests
       {
         if (!form.Modal || form is FrmTReXPlay || !form.Visible) continue;
         Dialogs.Add(form.Text + ": " + Texts(form));
+        if (form.GetType().Name == "DialogForm" && Files.Count > 0)
+        {
+          // a file dialog: the next file name, then its Open or Save button
+          foreach (Control c in form.Controls)
+          {
+            if (c is ComboBox && ((ComboBox)c).DropDownStyle != ComboBoxStyle.DropDownList) c.Text = Files.Dequeue();
+          }
+          foreach (Control c in form.Controls)
+          {
+            if (c is Button && (c.Text == "Open" || c.Text == "Save")) ((Button)c).PerformClick();
+          }
+          continue;
+        }
         DialogResult? answer = Answer(form.Text);
         if (answer.HasValue) form.DialogResult = answer.Value;
         else if (form.AcceptButton != null) form.AcceptButton.PerformClick();
@@ -87,6 +102,32 @@ namespace FlexGUI.Tests
       form.ShowDialog();
       start.Dispose();
       form.Dispose();
+      Assert.DoesNotContain(Dialogs, d => d.StartsWith("Exception error"));
+    }
+
+    /// <summary>A mono 16-bit PCM WAV file of a 440 Hz tone.</summary>
+    public string WriteWav(string name, double seconds, int rate)
+    {
+      string path = Path.Combine(Dir, name);
+      int frames = (int)(seconds * rate);
+      using (BinaryWriter bw = new BinaryWriter(File.Create(path)))
+      {
+        bw.Write(Encoding.ASCII.GetBytes("RIFF")); bw.Write(36 + frames * 2); bw.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+        bw.Write(16); bw.Write((short)1); bw.Write((short)1); bw.Write(rate); bw.Write(rate * 2); bw.Write((short)2); bw.Write((short)16);
+        bw.Write(Encoding.ASCII.GetBytes("data")); bw.Write(frames * 2);
+        for (int i = 0; i < frames; i++) bw.Write((short)(8000 * Math.Sin(2 * Math.PI * 440 * i / rate)));
+      }
+      return path;
+    }
+
+    /// <summary>A session file of one recording with one track per name, each playing wav.</summary>
+    public string WriteSession(string name, string wav, params string[] tracks)
+    {
+      StringBuilder sb = new StringBuilder("<session><recording duration=\"0:00:00\">");
+      foreach (string track in tracks) sb.Append("<track name=\"" + track + "\"><media file=\"" + wav + "\"/></track>");
+      string path = Path.Combine(Dir, name);
+      File.WriteAllText(path, sb.Append("</recording></session>").ToString());
+      return path;
     }
 
     public static void Pump(int ms)
@@ -161,6 +202,114 @@ namespace FlexGUI.Tests
           runner.Answer = caption => null;
         });
         Assert.True(File.Exists(Path.Combine(runner.Dir, "trex-userconfig.xml")));
+      }
+    }
+
+    static PLAYER_STATE State(FrmTReXPlay form) { return TReXRunner.Get<PLAYER_STATE>(form, "m_state"); }
+    static int Offset(FrmTReXPlay form) { return TReXRunner.Get<int>(form, "m_playOffset"); }
+    static PlayConfig Config(FrmTReXPlay form) { return TReXRunner.Get<PlayConfig>(form, "m_playConfig"); }
+
+    [Fact]
+    public void SessionFromAWavFileIsSavedAndOpenedAgain()
+    {
+      using (TReXRunner runner = new TReXRunner())
+      {
+        string wav = runner.WriteWav("talk.wav", 3, 8000);
+        string txs = Path.Combine(runner.Dir, "talk.txs");
+        runner.Run(form =>
+        {
+          runner.Files.Enqueue(wav);
+          TReXRunner.Get<ToolStripMenuItem>(form, "fromAudioFileToolStripMenuItem").PerformClick();
+          Assert.Equal(PLAYER_STATE.READY, State(form));
+          Assert.True(Config(form).Session.Changed);
+          Assert.Equal(TimeSpan.FromSeconds(3), Config(form).Recording.Duration);
+          runner.Files.Enqueue(txs);
+          TReXRunner.Get<ToolStripMenuItem>(form, "saveSessionAsToolStripMenuItem").PerformClick();
+          Assert.False(Config(form).Session.Changed);
+        });
+        runner.Run(form =>
+        {
+          Assert.Equal(PLAYER_STATE.READY, State(form));
+          Assert.Equal(txs, Config(form).Session.SessionFile);
+          Assert.Equal(1, Config(form).Session.RecordingList.Count);
+          Assert.Equal(TimeSpan.FromSeconds(3), Config(form).Recording.Duration);
+          Assert.Equal(wav, ((trex.Media)Config(form).MediaList[0]).FileName);
+        }, txs);
+      }
+    }
+
+    [Fact]
+    public void PlayPausesBacksUpToTheStartAndPlaysToTheEnd()
+    {
+      using (TReXRunner runner = new TReXRunner())
+      {
+        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 2.5, 8000), "a");
+        runner.Run(form =>
+        {
+          TReXRunner.Call(form, "btnPlayStart_Click", null, null);
+          Assert.Equal(PLAYER_STATE.PLAY, State(form));
+          List<int> offsets = new List<int>();
+          for (int i = 0; i < 8; i++) { TReXRunner.Pump(100); offsets.Add(Offset(form)); }
+          Assert.True(offsets[7] > offsets[0] && offsets[0] >= 0, string.Join(",", offsets));
+          TReXRunner.Call(form, "btnPlayPause_Click", null, null);
+          Assert.Equal(PLAYER_STATE.PAUSE, State(form));
+          int paused = Offset(form);
+          TReXRunner.Pump(400);
+          Assert.Equal(paused, Offset(form));
+          TReXRunner.Call(form, "btnPlayFBCK_Click", null, null);
+          Assert.Equal(0, Offset(form));
+          TReXRunner.Call(form, "btnPlayStart_Click", null, null);
+          Assert.Equal(PLAYER_STATE.PLAY, State(form));
+          for (int i = 0; i < 60 && State(form) == PLAYER_STATE.PLAY; i++) TReXRunner.Pump(100);
+          Assert.Equal(PLAYER_STATE.READY, State(form));
+        }, txs);
+      }
+    }
+
+    [Fact]
+    public void AStripsVolumeReachesItsOwnMixerInput()
+    {
+      using (TReXRunner runner = new TReXRunner())
+      {
+        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 3, 8000), "a", "b", "c");
+        runner.Run(form =>
+        {
+          trex.src.Channel[] strips = TReXRunner.Get<trex.src.Channel[]>(form, "m_channelList");
+          strips[1].Number = 0;
+          TReXRunner.Call(form, "btnPlayStart_Click", null, null);
+          Assert.Equal(PLAYER_STATE.PLAY, State(form));
+          TrackBar left = TReXRunner.Get<TrackBar>(strips[2], "sldLeft");
+          strips[2].Muted = false;
+          left.Value = 50;
+          FlexPlugIn.FlexPlugInAudioMatrix matrix = TReXRunner.Get<TReX.TReX>(form, "m_trex").m_audioMatrix;
+          // strip 3 feeds input 3 of the left mixer, at its volume times the volume wheel (80)
+          Assert.Equal("40", matrix.ApfBlockGetParam(101, "ampTarget 3 1"));
+          Assert.Equal("", matrix.ApfBlockGetParam(101, "ampTarget 2 1"));
+          TReXRunner.Call(form, "btnPlayStop_Click", null, null);
+        }, txs);
+      }
+    }
+
+    [Fact]
+    public void ClosingAChangedSessionAsksToSaveIt()
+    {
+      using (TReXRunner runner = new TReXRunner())
+      {
+        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 1, 8000), "a");
+        runner.Run(form =>
+        {
+          ToolStripMenuItem close = TReXRunner.Get<ToolStripMenuItem>(form, "closeToolStripMenuItem");
+          Config(form).Recording.Duration = TimeSpan.FromSeconds(1);
+          Config(form).Recording.MarkerList.Add("User", null, "m", "", DateTime.Now, TimeSpan.FromSeconds(0.5), false);
+          runner.Answer = caption => caption == "Save session ?" ? DialogResult.Cancel : (DialogResult?)null;
+          close.PerformClick();
+          Assert.Equal(PLAYER_STATE.READY, State(form));
+          runner.Answer = caption => caption == "Save session ?" ? DialogResult.Yes : (DialogResult?)null;
+          close.PerformClick();
+          Assert.Equal(PLAYER_STATE.IDLE, State(form));
+        }, txs);
+        Assert.Equal(2, runner.Dialogs.FindAll(d => d.StartsWith("Save session ?")).Count);
+        Assert.Contains("name=\"m\"", File.ReadAllText(txs));
       }
     }
   }

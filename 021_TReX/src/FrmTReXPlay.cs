@@ -1330,7 +1330,9 @@ namespace TReX
                 // re-sorts, because its time may have changed.
                 if (DialogResult.Abort == frmMarker.ShowDialog())
                 {
+                    // ArrayList.Remove sets no change flag: the session is marked changed here
                     m_playConfig.Recording.MarkerList.Remove(marker);
+                    m_playConfig.Recording.MarkerList.Changed = true;
                 }
                 else
                 {

@@ -1131,11 +1131,11 @@ namespace ralririx.src
                             break;
                     }
                 }
-                // The window is clamped to 0..total. With the play position at 2000 ms and zoom
-                // 10000, the centre is 2000 and left becomes -3000. Left is then raised to 0, so
-                // right is 10000.
+                // The window is kept in 0..total at its width. With the play position at 2000 ms
+                // and zoom 10000, the centre is 2000 and left becomes -3000. Left is then raised
+                // to 0, so right is 10000; a window past the end is shifted back to end at total.
                 left        = center - zoom / 2;
-                left        = left>total ? total-zoom : left;
+                left        = left+zoom>total ? total-zoom : left;
                 left        = left<0     ? 0          : left;
                 right       = left + zoom;
                 right       = right>total ? total : right;
@@ -1989,6 +1989,8 @@ namespace ralririx.src
                 {
                     components.Dispose();
                 }
+                // the refresh timer is no component: it would go on drawing a disposed panel
+                if (timer != null) timer.Dispose();
             }
             base.Dispose( disposing );
          }

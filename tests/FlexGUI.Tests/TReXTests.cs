@@ -19,6 +19,8 @@ namespace FlexGUI.Tests
   {
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "trex-test-" + Guid.NewGuid().ToString("N"));
     public readonly List<string> Dialogs = new List<string>();
+    /// <summary>Handles a dialog itself (true) before it is answered.</summary>
+    public Func<Form, bool> Handle = form => false;
     /// <summary>The files the next file dialogs choose.</summary>
     public readonly Queue<string> Files = new Queue<string>();
     /// <summary>The answer to a dialog by its caption; null takes its first button.</summary>
@@ -54,6 +56,7 @@ namespace FlexGUI.Tests
       {
         if (!form.Modal || form is FrmTReXPlay || !form.Visible) continue;
         Dialogs.Add(form.Text + ": " + Texts(form));
+        if (Handle(form)) continue;
         if (form.GetType().Name == "DialogForm" && Files.Count > 0)
         {
           // a file dialog: the next file name, then its Open or Save button
@@ -120,10 +123,10 @@ namespace FlexGUI.Tests
       return path;
     }
 
-    /// <summary>A session file of one recording with one track per name, each playing wav.</summary>
-    public string WriteSession(string name, string wav, params string[] tracks)
+    /// <summary>A session file of one recording of the given length with one track per name, each playing wav.</summary>
+    public string WriteSession(string name, string wav, int seconds, params string[] tracks)
     {
-      StringBuilder sb = new StringBuilder("<session><recording duration=\"0:00:00\">");
+      StringBuilder sb = new StringBuilder("<session><recording duration=\"0:00:" + seconds.ToString("00") + "\">");
       foreach (string track in tracks) sb.Append("<track name=\"" + track + "\"><media file=\"" + wav + "\"/></track>");
       string path = Path.Combine(Dir, name);
       File.WriteAllText(path, sb.Append("</recording></session>").ToString());
@@ -243,7 +246,7 @@ namespace FlexGUI.Tests
     {
       using (TReXRunner runner = new TReXRunner())
       {
-        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 2.5, 8000), "a");
+        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 2.5, 8000), 2, "a");
         runner.Run(form =>
         {
           TReXRunner.Call(form, "btnPlayStart_Click", null, null);
@@ -271,7 +274,7 @@ namespace FlexGUI.Tests
     {
       using (TReXRunner runner = new TReXRunner())
       {
-        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 3, 8000), "a", "b", "c");
+        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 3, 8000), 3, "a", "b", "c");
         runner.Run(form =>
         {
           trex.src.Channel[] strips = TReXRunner.Get<trex.src.Channel[]>(form, "m_channelList");
@@ -295,7 +298,7 @@ namespace FlexGUI.Tests
     {
       using (TReXRunner runner = new TReXRunner())
       {
-        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 1, 8000), "a");
+        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 1, 8000), 1, "a");
         runner.Run(form =>
         {
           ToolStripMenuItem close = TReXRunner.Get<ToolStripMenuItem>(form, "closeToolStripMenuItem");
@@ -310,6 +313,158 @@ namespace FlexGUI.Tests
         }, txs);
         Assert.Equal(2, runner.Dialogs.FindAll(d => d.StartsWith("Save session ?")).Count);
         Assert.Contains("name=\"m\"", File.ReadAllText(txs));
+      }
+    }
+
+    static CheckBox FirstCheckBox(Control control)
+    {
+      foreach (Control c in control.Controls)
+      {
+        CheckBox chk = c as CheckBox ?? FirstCheckBox(c);
+        if (chk != null) return chk;
+      }
+      return null;
+    }
+
+    static void WaitWhile(Func<bool> condition, int ms)
+    {
+      for (int i = 0; i < ms / 50 && condition(); i++) TReXRunner.Pump(50);
+    }
+
+    [Fact]
+    public void MarkerAtThePlayingTimeLessTheSubstractSecondsIsSavedAndReadBack()
+    {
+      using (TReXRunner runner = new TReXRunner())
+      {
+        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 6, 8000), 6, "a");
+        TimeSpan at = TimeSpan.Zero;
+        runner.Run(form =>
+        {
+          Assert.False(TReXRunner.Get<ToolStripMenuItem>(form, "markerToolStripMenuItem").Enabled);
+          TReXRunner.Call(form, "btnPlayStart_Click", null, null);
+          WaitWhile(() => Offset(form) < 3500, 5000);
+          TReXRunner.Call(form, "btnPlayPause_Click", null, null);
+          at = TimeSpan.FromSeconds(Offset(form) / 1000 - 2);
+          TReXRunner.Call(form, "FrmTReXPlay_KeyDown", form, new KeyEventArgs(Keys.Space));
+          Assert.True(Config(form).Session.Changed);
+          TReXRunner.Call(form, "btnPlayStop_Click", null, null);
+          TReXRunner.Get<ToolStripMenuItem>(form, "saveSessionToolStripMenuItem").PerformClick();
+        }, txs);
+        runner.Run(form =>
+        {
+          ralririx.src.MarkerList markers = Config(form).Recording.MarkerList;
+          Assert.Equal(1, markers.Count);
+          Assert.Equal("User", ((ralririx.src.Marker)markers[0]).Type);
+          Assert.Equal(at, ((ralririx.src.Marker)markers[0]).TimeOffset);
+        }, txs);
+      }
+    }
+
+    [Fact]
+    public void MarkerFilterHidesATypeAndIsReadBack()
+    {
+      using (TReXRunner runner = new TReXRunner())
+      {
+        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 4, 8000), 4, "a");
+        File.WriteAllText(txs, File.ReadAllText(txs).Replace("</recording>",
+          "<marker type=\"User\" id=\"\" name=\"u\" info=\"\" time=\"\" timeoffset=\"0:00:01\"/>" +
+          "<marker type=\"Split\" id=\"\" name=\"s\" info=\"\" time=\"\" timeoffset=\"0:00:02\"/></recording>"));
+        runner.Run(form =>
+        {
+          TReX.TReX trex = TReXRunner.Get<TReX.TReX>(form, "m_trex");
+          trex.m_markerFilterList.Active = true;
+          trex.m_markerFilterList.Add(ralririx.src.MarkerFilter.FILTER_FIELD.MARKER_TYPE, ralririx.src.MarkerFilter.FILTER_TYPE.EQUALS, "Split");
+          // behind the licence: the menu is off in the demo, its handler is called
+          TReXRunner.Call(form, "markersFilteringToolStripMenuItem_Click", null, null);
+          Assert.Equal(new[] { true, false }, new[] { ((ralririx.src.Marker)trex.m_timeLine.MarkerList[0]).Show, ((ralririx.src.Marker)trex.m_timeLine.MarkerList[1]).Show });
+        }, txs);
+        runner.Run(form =>
+        {
+          TReX.TReX trex = TReXRunner.Get<TReX.TReX>(form, "m_trex");
+          Assert.True(trex.m_markerFilterList.Active);
+          Assert.Equal("Split", ((ralririx.src.MarkerFilter)trex.m_markerFilterList[0]).Search);
+          Assert.False(((ralririx.src.Marker)trex.m_timeLine.MarkerList[1]).Show);
+        }, txs);
+      }
+    }
+
+    [Fact]
+    public void SplitByCountIntoRecordingsWritesWavFilesThatAddUp()
+    {
+      using (TReXRunner runner = new TReXRunner())
+      {
+        string wav = runner.WriteWav("a.wav", 4, 8000);
+        string txs = runner.WriteSession("s.txs", wav, 4, "a");
+        string split = Path.Combine(runner.Dir, "split.txs");
+        runner.Run(form =>
+        {
+          TReX.TReX trex = TReXRunner.Get<TReX.TReX>(form, "m_trex");
+          TReXRunner.Call(form, "btnTimeSplitCount_Click", null, null);
+          Assert.Equal(2, trex.m_timeLine.SplitList.Count);
+          ralririx.src.Selection first = (ralririx.src.Selection)trex.m_timeLine.SplitList[0], second = (ralririx.src.Selection)trex.m_timeLine.SplitList[1];
+          Assert.Equal(new[] { 0, 2000, 2000, 4000 }, new[] { first.Left, first.Right, second.Left, second.Right });
+          // The marker panel is hidden in the demo (no licence), so the timeline gets no drawing
+          // surface from layout; it gets one as on a visible panel, to raise the split events.
+          TReXRunner.Call(trex.m_timeLine, "pnlWindow_Resize", null, EventArgs.Empty);
+          runner.Files.Enqueue(split);
+          TReXRunner.Call(form, "btnRecordingSplit_Click", null, null);
+          Assert.Equal(PLAYER_STATE.SPLIT, State(form));
+          WaitWhile(() => State(form) == PLAYER_STATE.SPLIT, 10000);
+          WaitWhile(() => !File.Exists(split), 2000);
+          Assert.Equal(2, Config(form).Session.RecordingList.Count);
+        }, txs);
+        long part1 = new FileInfo(global::trex.Recording.SplitFileName(wav, 0)).Length - 44, part2 = new FileInfo(global::trex.Recording.SplitFileName(wav, 2)).Length - 44;
+        Assert.True(part1 > 0 && part2 > 0);
+        Assert.InRange(part1 + part2, 4 * 8000 * 2 - 400, 4 * 8000 * 2);
+        Assert.Contains(runner.Dialogs, d => d.StartsWith("Split the current recording"));
+      }
+    }
+
+    [Fact]
+    public void AnAcceptedSettingsPageTakesEffectAndIsSaved()
+    {
+      using (TReXRunner runner = new TReXRunner())
+      {
+        runner.Handle = dialog =>
+        {
+          if (!(dialog is global::FlexGUI.FormFlexConfig)) return false;
+          // the first row of the options page is "Split buttons"
+          FirstCheckBox(dialog).Checked = false;
+          ((Button)dialog.Controls.Find("btnOK", true)[0]).PerformClick();
+          return true;
+        };
+        runner.Run(form =>
+        {
+          Assert.True(TReXRunner.Get<Control>(form, "btnTimeSplitCount").Visible || !TReXRunner.Get<Control>(form, "pnlMarkers").Visible);
+          TReXRunner.Get<ToolStripMenuItem>(form, "optionsToolStripMenuItem").PerformClick();
+          Assert.False(TReXRunner.Get<Control>(form, "btnTimeSplitCount").Visible);
+        });
+        Assert.Contains(runner.Dialogs, d => d.StartsWith("T-ReX configuration - Options"));
+        Assert.Contains("name=\"showSplitButtons\" value=\"false\"", File.ReadAllText(Path.Combine(runner.Dir, "trex-userconfig.xml")));
+      }
+    }
+
+    [Fact]
+    public void AHotkeyStartsPlaybackOnlyWithTheModifiersTheSettingsAsk()
+    {
+      using (TReXRunner runner = new TReXRunner())
+      {
+        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 3, 8000), 3, "a");
+        runner.Run(form =>
+        {
+          IMessageFilter hook = TReXRunner.Get<IMessageFilter>(form, "m_keyBoardHook");
+          TReX.TReX trex = TReXRunner.Get<TReX.TReX>(form, "m_trex");
+          Message down = Message.Create(form.Handle, 0x100, (IntPtr)Keys.F4, IntPtr.Zero);
+          trex.m_flexGUI.SetVariable("playbackKeyCtrlNeeded", "true", false, false);
+          TReXRunner.Call(form, "InitializeShortcutKeys");
+          Assert.False(hook.PreFilterMessage(ref down));
+          Assert.Equal(PLAYER_STATE.READY, State(form));
+          trex.m_flexGUI.SetVariable("playbackKeyCtrlNeeded", "false", false, false);
+          TReXRunner.Call(form, "InitializeShortcutKeys");
+          Assert.True(hook.PreFilterMessage(ref down));
+          Assert.Equal(PLAYER_STATE.PLAY, State(form));
+          TReXRunner.Call(form, "btnPlayStop_Click", null, null);
+        }, txs);
       }
     }
   }

@@ -41,6 +41,7 @@ namespace TReX
         public bool m_b_closing;
 
         private string m_application;
+        private Form m_form;
         private ITReX m_iTReX;
         private IFlexPlugIn m_iFlexPlugIn;
         private Button m_button;
@@ -61,6 +62,7 @@ namespace TReX
             Button button, MenuStrip menu, Label header, Panel timeLinePanel)
         {
             m_application = application;
+            m_form = form;
             m_iTReX = iTReX;
             m_iFlexPlugIn = iFlexPlugIn;
             m_button = button;
@@ -236,6 +238,11 @@ namespace TReX
         /// </summary>
         private DialogResult Ask(string caption, string text, int width, int height, string label, Control input, params DialogResult[] answers)
         {
+            // errors and notices of the audio thread are shown on the window's thread
+            if (m_form.InvokeRequired)
+            {
+                return (DialogResult)m_form.Invoke(new Func<DialogResult>(delegate { return Ask(caption, text, width, height, label, input, answers); }));
+            }
             using (Form dlg = new Form())
             {
                 dlg.Text = caption;

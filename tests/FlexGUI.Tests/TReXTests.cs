@@ -238,6 +238,22 @@ namespace FlexGUI.Tests
           Assert.Equal(TimeSpan.FromSeconds(3), Config(form).Recording.Duration);
           Assert.Equal(wav, ((trex.Media)Config(form).MediaList[0]).FileName);
         }, txs);
+        // and from the session overview of the sessions folder
+        Directory.CreateDirectory(Path.Combine(runner.Dir, "sessions"));
+        File.Copy(txs, Path.Combine(runner.Dir, "sessions", "talk.txs"));
+        runner.Handle = dialog =>
+        {
+          if (!(dialog is trex.FrmSessionOverview)) return false;
+          ((ListBox)dialog.Controls[0]).SelectedIndex = 0;
+          ((Button)dialog.AcceptButton).PerformClick();
+          return true;
+        };
+        runner.Run(form =>
+        {
+          TReXRunner.Get<ToolStripMenuItem>(form, "fromSessionOverviewToolStripMenuItem").PerformClick();
+          Assert.Equal(PLAYER_STATE.READY, State(form));
+          Assert.Equal(Path.Combine("sessions", "talk.txs"), Config(form).Session.SessionFile);
+        });
       }
     }
 
@@ -274,10 +290,13 @@ namespace FlexGUI.Tests
     {
       using (TReXRunner runner = new TReXRunner())
       {
-        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 3, 8000), 3, "a", "b", "c");
+        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 3, 8000), 3, "a", "b", "c", "d");
+        // the user's maximum of channel strips replaces the shipped one (10)
+        File.WriteAllText(Path.Combine(runner.Dir, "trex-userconfig.xml"), "<userconfig><variable name=\"playbackMaximumChannels\" value=\"3\"/></userconfig>");
         runner.Run(form =>
         {
           trex.src.Channel[] strips = TReXRunner.Get<trex.src.Channel[]>(form, "m_channelList");
+          Assert.Equal(new[] { true, true, true, false }, new[] { strips[0].Visible, strips[1].Visible, strips[2].Visible, strips[3].Visible });
           strips[1].Number = 0;
           TReXRunner.Call(form, "btnPlayStart_Click", null, null);
           Assert.Equal(PLAYER_STATE.PLAY, State(form));
@@ -465,6 +484,23 @@ namespace FlexGUI.Tests
           Assert.Equal(PLAYER_STATE.PLAY, State(form));
           TReXRunner.Call(form, "btnPlayStop_Click", null, null);
         }, txs);
+      }
+    }
+
+    [Fact]
+    public void TheDemoStopsPlaybackAtItsMaximumWithANotice()
+    {
+      using (TReXRunner runner = new TReXRunner())
+      {
+        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 302, 1000), 0, "a");
+        runner.Run(form =>
+        {
+          TReXRunner.Call(form, "btnPlayStart_Click", null, null);
+          ((trex.src.IOffsetControl)form).OffsetChanged(299000);
+          WaitWhile(() => State(form) == PLAYER_STATE.PLAY, 5000);
+          Assert.Equal(PLAYER_STATE.READY, State(form));
+        }, txs);
+        Assert.Equal(2, runner.Dialogs.FindAll(d => d.StartsWith("License information: ")).Count);
       }
     }
   }

@@ -9,7 +9,7 @@ using Xunit;
 namespace FlexGUI.Tests
 {
   /// <summary>The 022 controls that the example shows: Matrix, FileControl.</summary>
-  public class RalririxTests : IMatrix
+  public class RalririxTests : IMatrix, ITimeLine
   {
     readonly List<string> m_errors = new List<string>();
     public void Error(Exception exc) { m_errors.Add(exc.Message); }
@@ -72,6 +72,23 @@ namespace FlexGUI.Tests
       Assert.Equal("a.txs", fc.FileName);
       Raise(close, "OnClick", EventArgs.Empty);
       Assert.Equal(FileControlState.Closed, fc.State);
+    }
+
+    [Fact]
+    public void TimeLineWindowPastTheEndIsShiftedBackAtItsWidth()
+    {
+      TimeLine timeLine = new TimeLine();
+      timeLine.Initialize(this);
+      DateTime start = new DateTime(2020, 1, 1);
+      timeLine.Minimum = start;
+      timeLine.Maximum = start.AddSeconds(60);
+      timeLine.Zoom = 10000;
+      timeLine.DockingMode = DOCKING_MODE.OFFSET;
+      timeLine.SetOffset(58000);
+      object[] window = new object[3];
+      typeof(TimeLine).GetMethod("GetParams", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(timeLine, window);
+      Assert.Equal(new object[] { 60000, 50000, 60000 }, window);
+      Assert.Empty(m_errors);
     }
   }
 }

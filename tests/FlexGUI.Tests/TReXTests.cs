@@ -375,6 +375,18 @@ namespace FlexGUI.Tests
           Assert.Equal(1, markers.Count);
           Assert.Equal("User", ((ralririx.src.Marker)markers[0]).Type);
           Assert.Equal(at, ((ralririx.src.Marker)markers[0]).TimeOffset);
+          // deleted in its dialog, the marker is gone and the session is changed
+          Assert.False(Config(form).Session.Changed);
+          runner.Handle = dialog =>
+          {
+            if (!(dialog is trex.FrmMarker)) return false;
+            foreach (Control c in dialog.Controls) if (c.Text == "Delete") ((Button)c).PerformClick();
+            return true;
+          };
+          TReXRunner.Call(form, "m_timeLine_OnMarkerEdit", null, new ralririx.src.OnMarkerEditEventArgs((ralririx.src.Marker)markers[0]));
+          Assert.Equal(0, markers.Count);
+          Assert.True(Config(form).Session.Changed);
+          runner.Answer = caption => caption == "Exit T-ReX ?" ? DialogResult.No : (DialogResult?)null;
         }, txs);
       }
     }

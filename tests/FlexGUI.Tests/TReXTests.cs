@@ -335,14 +335,13 @@ namespace FlexGUI.Tests
       }
     }
 
-    static CheckBox FirstCheckBox(Control control)
+    static void CheckBoxes(Control control, List<CheckBox> list)
     {
       foreach (Control c in control.Controls)
       {
-        CheckBox chk = c as CheckBox ?? FirstCheckBox(c);
-        if (chk != null) return chk;
+        if (c is CheckBox) list.Add((CheckBox)c);
+        CheckBoxes(c, list);
       }
-      return null;
     }
 
     static void WaitWhile(Func<bool> condition, int ms)
@@ -456,22 +455,38 @@ namespace FlexGUI.Tests
     {
       using (TReXRunner runner = new TReXRunner())
       {
+        string password = "x";
         runner.Handle = dialog =>
         {
+          if (dialog.Text == "Password")
+          {
+            foreach (Control c in dialog.Controls) if (c is TextBox && ((TextBox)c).UseSystemPasswordChar) c.Text = password;
+            return false;
+          }
           if (!(dialog is global::FlexGUI.FormFlexConfig)) return false;
-          // the first row of the options page is "Split buttons"
-          FirstCheckBox(dialog).Checked = false;
+          // the second row of the options page is "Export button"
+          List<CheckBox> rows = new List<CheckBox>();
+          CheckBoxes(dialog, rows);
+          rows[1].Checked = false;
           ((Button)dialog.Controls.Find("btnOK", true)[0]).PerformClick();
           return true;
         };
         runner.Run(form =>
         {
-          Assert.True(TReXRunner.Get<Control>(form, "btnTimeSplitCount").Visible || !TReXRunner.Get<Control>(form, "pnlMarkers").Visible);
+          // the pages are behind the password of the settings: a wrong one opens none
+          TReXRunner.Get<TReX.TReX>(form, "m_trex").m_flexGUI.SetVariable("interfacePassword", "pw", false, false);
+          Control button = TReXRunner.Get<Control>(form, "btnSessionExport");
+          Assert.True(button.Visible);
           TReXRunner.Get<ToolStripMenuItem>(form, "optionsToolStripMenuItem").PerformClick();
-          Assert.False(TReXRunner.Get<Control>(form, "btnTimeSplitCount").Visible);
+          Assert.DoesNotContain(runner.Dialogs, d => d.StartsWith("T-ReX configuration - Options"));
+          Assert.Contains(runner.Dialogs, d => d.StartsWith("Wrong password"));
+          Assert.Equal(PLAYER_STATE.IDLE, State(form));
+          password = "pw";
+          TReXRunner.Get<ToolStripMenuItem>(form, "optionsToolStripMenuItem").PerformClick();
+          Assert.False(button.Visible);
         });
         Assert.Contains(runner.Dialogs, d => d.StartsWith("T-ReX configuration - Options"));
-        Assert.Contains("name=\"showSplitButtons\" value=\"false\"", File.ReadAllText(Path.Combine(runner.Dir, "trex-userconfig.xml")));
+        Assert.Contains("name=\"showExportButton\" value=\"false\"", File.ReadAllText(Path.Combine(runner.Dir, "trex-userconfig.xml")));
       }
     }
 

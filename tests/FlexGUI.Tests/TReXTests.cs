@@ -530,5 +530,31 @@ namespace FlexGUI.Tests
         Assert.Equal(2, runner.Dialogs.FindAll(d => d.StartsWith("License information: ")).Count);
       }
     }
+
+    [Fact]
+    public void PlaybackLoopsThroughTheSelection()
+    {
+      using (TReXRunner runner = new TReXRunner())
+      {
+        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 4, 8000), 4, "a");
+        runner.Run(form =>
+        {
+          TReX.TReX trex = TReXRunner.Get<TReX.TReX>(form, "m_trex");
+          // as in the split test: the hidden timeline of the demo gets its drawing surface
+          TReXRunner.Call(trex.m_timeLine, "pnlWindow_Resize", null, EventArgs.Empty);
+          TReXRunner.Call(form, "btnTimeLineSelection_Click", null, null);
+          Assert.Equal(ralririx.src.USER_MODE.SELECTION, trex.m_timeLine.UserMode);
+          trex.m_timeLine.SelectionList.ActiveSelection.Left = 1000;
+          trex.m_timeLine.SelectionList.ActiveSelection.Right = 2000;
+          TReXRunner.Call(form, "btnPlayStart_Click", null, null);
+          int highest = 0;
+          // longer than the recording: without the loop it would end
+          for (int i = 0; i < 55; i++) { TReXRunner.Pump(100); highest = Math.Max(highest, Offset(form)); }
+          Assert.Equal(PLAYER_STATE.PLAY, State(form));
+          Assert.InRange(highest, 1900, 3900);
+          TReXRunner.Call(form, "btnPlayStop_Click", null, null);
+        }, txs);
+      }
+    }
   }
 }

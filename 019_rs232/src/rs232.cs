@@ -582,6 +582,20 @@ namespace rs232
         // - true if opening of serial port was successful, else false.
 		public bool Start(String port, int baudRate, String parity, int dataBits, String stopBits, String handshake, int writeTimeout, int readTimeout, uint bufferCount, uint bufferSize)
 		{
+            // The threads of a run ended by Stop have been told to end; they do so first, so
+            // that a component reused after Stop runs one of each.
+            if (m_b_isClosing)
+            {
+                if (null != m_threadProcess)
+                {
+                    m_threadProcess.Join();
+                }
+                if (null != m_threadReceive)
+                {
+                    m_threadReceive.Join();
+                }
+            }
+
             // Cleared first so a component reused after Stop can run its process thread again.
             m_b_isClosing = false;
 
@@ -619,12 +633,6 @@ namespace rs232
 
 					// Set read buffer size of the serial port
 					ReadBufferSize      = (int)bufferSize;
-
-					// A receive thread left from before a Stop ends, as the port is closed.
-					if (null != m_threadReceive)
-					{
-						m_threadReceive.Join();
-					}
 
 					// If Open throws, the process thread is already running. The error is reported
 					// and false is returned.

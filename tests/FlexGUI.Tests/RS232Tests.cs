@@ -30,6 +30,14 @@ namespace FlexGUI.Tests
         + "<gui><form name='main'>" + plugins + "</form></gui></flexgui>";
     }
 
+    // The plug-ins' threads end with gui.Dispose, also when an assertion fails.
+    static void Run(GuiRunner runner, string xml, Action<FlexGUI> test)
+    {
+      FlexGUI gui = runner.Load(xml);
+      try { test(gui); }
+      finally { gui.Dispose(); }
+    }
+
     static string Call(FlexGUI gui, string action, params string[] nameValues)
     {
       FlexArgList args = new FlexArgList();
@@ -72,24 +80,25 @@ namespace FlexGUI.Tests
       using (GuiRunner runner = new GuiRunner())
       using (PtyPair pty = new PtyPair())
       {
-        FlexGUI gui = runner.Load(Xml("a"));
-        string log = Path.Combine(runner.Dir, "rs232.log");
-        Assert.Equal("true", Start(gui, "a", pty.PortA));
-        Call(gui, "a.EnableLogging", "loggingFile", log, "b_hex", "false", "b_info", "false");
-        Protocols(gui, "a", "none", "", "televic", "37,13");
-        Call(gui, "a.Send", "send", "AB", "b_isHexFormatted", "false");
-        Assert.Equal("%AB0083\r", pty.Read(8));
-        Call(gui, "a.Send", "send", "4142", "b_isHexFormatted", "true");
-        Assert.Equal("%AB0083\r", pty.Read(8));
-        Call(gui, "a.SetSendProtocol", "protocol", "terminator", "format", "10");
-        Call(gui, "a.Send", "send", "6869", "b_isHexFormatted", "true");
-        Assert.Equal("hi\n", pty.Read(3));
-        Assert.Equal("(AB)(4142)(6869)", Wait(gui, "out_a", 3));
-        Call(gui, "a.DisableLogging");
-        Assert.Equal("%AB0083\r%AB0083\rhi\n", File.ReadAllText(log));
-        Call(gui, "a.Stop");
-        Assert.Empty(runner.Messages);
-        gui.Dispose();
+        Run(runner, Xml("a"), gui =>
+        {
+          string log = Path.Combine(runner.Dir, "rs232.log");
+          Assert.Equal("true", Start(gui, "a", pty.PortA));
+          Call(gui, "a.EnableLogging", "loggingFile", log, "b_hex", "false", "b_info", "false");
+          Protocols(gui, "a", "none", "", "televic", "37,13");
+          Call(gui, "a.Send", "send", "AB", "b_isHexFormatted", "false");
+          Assert.Equal("%AB0083\r", pty.Read(8));
+          Call(gui, "a.Send", "send", "4142", "b_isHexFormatted", "true");
+          Assert.Equal("%AB0083\r", pty.Read(8));
+          Call(gui, "a.SetSendProtocol", "protocol", "terminator", "format", "10");
+          Call(gui, "a.Send", "send", "6869", "b_isHexFormatted", "true");
+          Assert.Equal("hi\n", pty.Read(3));
+          Assert.Equal("(AB)(4142)(6869)", Wait(gui, "out_a", 3));
+          Call(gui, "a.DisableLogging");
+          Assert.Equal("%AB0083\r%AB0083\rhi\n", File.ReadAllText(log));
+          Call(gui, "a.Stop");
+          Assert.Empty(runner.Messages);
+        });
       }
     }
 
@@ -99,19 +108,20 @@ namespace FlexGUI.Tests
       using (GuiRunner runner = new GuiRunner())
       using (PtyPair pty = new PtyPair())
       {
-        FlexGUI gui = runner.Load(Xml("a"));
-        Protocols(gui, "a", "televic", "37,13", "none", "");
-        Start(gui, "a", pty.PortA);
-        Call(gui, "a.Stop");
-        Assert.Equal("true", Start(gui, "a", pty.PortA));
-        pty.Write("%AB00");
-        System.Threading.Thread.Sleep(100);
-        pty.Write("83\r%C");
-        System.Threading.Thread.Sleep(100);
-        pty.Write("D0087\r");
-        Assert.Equal("(AB/4142)(CD/4344)", Wait(gui, "in_a", 3));
-        Assert.Empty(runner.Messages);
-        gui.Dispose();
+        Run(runner, Xml("a"), gui =>
+        {
+          Protocols(gui, "a", "televic", "37,13", "none", "");
+          Start(gui, "a", pty.PortA);
+          Call(gui, "a.Stop");
+          Assert.Equal("true", Start(gui, "a", pty.PortA));
+          pty.Write("%AB00");
+          System.Threading.Thread.Sleep(100);
+          pty.Write("83\r%C");
+          System.Threading.Thread.Sleep(100);
+          pty.Write("D0087\r");
+          Assert.Equal("(AB/4142)(CD/4344)", Wait(gui, "in_a", 3));
+          Assert.Empty(runner.Messages);
+        });
       }
     }
 
@@ -121,13 +131,14 @@ namespace FlexGUI.Tests
       using (GuiRunner runner = new GuiRunner())
       using (PtyPair pty = new PtyPair())
       {
-        FlexGUI gui = runner.Load(Xml("a"));
-        Protocols(gui, "a", "televic", "37,13", "none", "");
-        Start(gui, "a", pty.PortA);
-        pty.Write("%AB0084\r");
-        Assert.Equal("(%AB0084\r/254142303038340D)", Wait(gui, "in_a", 1));
-        Assert.Contains(runner.Messages, m => m.Contains("Error while decoding formatted data"));
-        gui.Dispose();
+        Run(runner, Xml("a"), gui =>
+        {
+          Protocols(gui, "a", "televic", "37,13", "none", "");
+          Start(gui, "a", pty.PortA);
+          pty.Write("%AB0084\r");
+          Assert.Equal("(%AB0084\r/254142303038340D)", Wait(gui, "in_a", 1));
+          Assert.Contains(runner.Messages, m => m.Contains("Error while decoding formatted data"));
+        });
       }
     }
 
@@ -137,16 +148,17 @@ namespace FlexGUI.Tests
       using (GuiRunner runner = new GuiRunner())
       using (PtyPair pty = new PtyPair())
       {
-        FlexGUI gui = runner.Load(Xml("a"));
-        Call(gui, "a.SetReceiveProtocol", "protocol", "terminator", "format", "10");
-        Start(gui, "a", pty.PortA);
-        pty.Write("hello\nwor");
-        System.Threading.Thread.Sleep(100);
-        pty.Write("ld\n");
-        Assert.Equal("(hello/68656C6C6F)(world/776F726C64)", Wait(gui, "in_a", 2));
-        Call(gui, "a.SetReceiveProtocol", "protocol", "terminator", "format", "");
-        Assert.Contains(runner.Messages, m => m.Contains("Invalid 'format' specified."));
-        gui.Dispose();
+        Run(runner, Xml("a"), gui =>
+        {
+          Call(gui, "a.SetReceiveProtocol", "protocol", "terminator", "format", "10");
+          Start(gui, "a", pty.PortA);
+          pty.Write("hello\nwor");
+          System.Threading.Thread.Sleep(100);
+          pty.Write("ld\n");
+          Assert.Equal("(hello/68656C6C6F)(world/776F726C64)", Wait(gui, "in_a", 2));
+          Call(gui, "a.SetReceiveProtocol", "protocol", "terminator", "format", "");
+          Assert.Contains(runner.Messages, m => m.Contains("Invalid 'format' specified."));
+        });
       }
     }
 
@@ -156,22 +168,23 @@ namespace FlexGUI.Tests
       using (GuiRunner runner = new GuiRunner())
       using (PtyPair pty = new PtyPair())
       {
-        FlexGUI gui = runner.Load(Xml("a", "b"));
-        Start(gui, "a", pty.PortA);
-        Start(gui, "b", pty.PortB);
-        Call(gui, "a.SetSendProtocol", "protocol", "televic", "format", "");
-        Call(gui, "b.SetReceiveProtocol", "protocol", "televic", "format", "");
-        Call(gui, "a.Send", "send", "AB", "b_isHexFormatted", "false");
-        Assert.Equal("(AB/4142)", Wait(gui, "in_b", 1));
-        Call(gui, "a.SetSendProtocol", "protocol", "echo", "format", "500");
-        Call(gui, "b.SetReceiveProtocol", "protocol", "echo", "format", "");
-        Call(gui, "a.Send", "send", "xy", "b_isHexFormatted", "false");
-        Assert.Equal("(AB)(xy)", Wait(gui, "out_a", 2));
-        // the echo device hands on each byte it echoed; the echo itself is taken by the sender
-        Assert.Equal("(AB/4142)(x/78)(y/79)", Wait(gui, "in_b", 3));
-        Assert.Equal("", gui.GetReferenceValue(null, "in_a"));
-        Assert.Empty(runner.Messages);
-        gui.Dispose();
+        Run(runner, Xml("a", "b"), gui =>
+        {
+          Start(gui, "a", pty.PortA);
+          Start(gui, "b", pty.PortB);
+          Call(gui, "a.SetSendProtocol", "protocol", "televic", "format", "");
+          Call(gui, "b.SetReceiveProtocol", "protocol", "televic", "format", "");
+          Call(gui, "a.Send", "send", "AB", "b_isHexFormatted", "false");
+          Assert.Equal("(AB/4142)", Wait(gui, "in_b", 1));
+          Call(gui, "a.SetSendProtocol", "protocol", "echo", "format", "500");
+          Call(gui, "b.SetReceiveProtocol", "protocol", "echo", "format", "");
+          Call(gui, "a.Send", "send", "xy", "b_isHexFormatted", "false");
+          Assert.Equal("(AB)(xy)", Wait(gui, "out_a", 2));
+          // the echo device hands on each byte it echoed; the echo itself is taken by the sender
+          Assert.Equal("(AB/4142)(x/78)(y/79)", Wait(gui, "in_b", 3));
+          Assert.Equal("", gui.GetReferenceValue(null, "in_a"));
+          Assert.Empty(runner.Messages);
+        });
       }
     }
 
@@ -182,21 +195,22 @@ namespace FlexGUI.Tests
       using (PtyPair line1 = new PtyPair())
       using (PtyPair line2 = new PtyPair())
       {
-        FlexGUI gui = runner.Load(Xml("a", "b"));
-        FlexPlugInRS232 a = (FlexPlugInRS232)gui.PlugInControlList.Find("a").FlexPlugInHandler.FlexPlugIn;
-        FlexPlugInRS232 b = (FlexPlugInRS232)gui.PlugInControlList.Find("b").FlexPlugInHandler.FlexPlugIn;
-        Call(gui, "a.SetReceiveProtocol", "protocol", "televic", "format", "37,13");
-        Start(gui, "a", line1.PortA);
-        Start(gui, "b", line2.PortA);
-        a.DataSinkRegister(b);
-        a.DataSinkSetFormat(b, FlexPlugInBase.DATA_FORMAT_BYTE_ARRAY);
-        line1.Write("%AB0083\r");
-        Assert.Equal("%AB0083\r", line2.Read(8));
-        a.DataSinkSetFormat(b, FlexPlugInBase.DATA_FORMAT_COMMUNICATION_STRING);
-        line1.Write("%CD0087\r");
-        Assert.Equal("CD", line2.Read(2));
-        Assert.Empty(runner.Messages);
-        gui.Dispose();
+        Run(runner, Xml("a", "b"), gui =>
+        {
+          FlexPlugInRS232 a = (FlexPlugInRS232)gui.PlugInControlList.Find("a").FlexPlugInHandler.FlexPlugIn;
+          FlexPlugInRS232 b = (FlexPlugInRS232)gui.PlugInControlList.Find("b").FlexPlugInHandler.FlexPlugIn;
+          Call(gui, "a.SetReceiveProtocol", "protocol", "televic", "format", "37,13");
+          Start(gui, "a", line1.PortA);
+          Start(gui, "b", line2.PortA);
+          a.DataSinkRegister(b);
+          a.DataSinkSetFormat(b, FlexPlugInBase.DATA_FORMAT_BYTE_ARRAY);
+          line1.Write("%AB0083\r");
+          Assert.Equal("%AB0083\r", line2.Read(8));
+          a.DataSinkSetFormat(b, FlexPlugInBase.DATA_FORMAT_COMMUNICATION_STRING);
+          line1.Write("%CD0087\r");
+          Assert.Equal("CD", line2.Read(2));
+          Assert.Empty(runner.Messages);
+        });
       }
     }
   }

@@ -13,11 +13,15 @@ fi
 dotnet build FlexGUI.sln -nologo -v q
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 export MONO_IOMAP=all
+# a home of its own, so that Mono's file dialogs start from no folder remembered by an earlier run
+home="$(mktemp -d)"
+export HOME="$home"
 # the modem-line stand-in, so that Mono opens socat's pseudo-terminals as serial ports
 export LD_PRELOAD="$PWD/bin/libptymodem.so"
 set +e
 timeout 1200 xvfb-run -a mono "$runner" bin/FlexGUI.Tests.dll -parallel none -noshadow | tee /tmp/flexgui-tests.log
 rc=${PIPESTATUS[0]}
+rm -rf "$home"
 awk '/Total: [0-9]+/ { gsub(",", ""); for (i = 1; i <= NF; i++) { if ($i == "Total:") t = $(i+1); if ($i == "Failed:") f = $(i+1); if ($i == "Errors:") e = $(i+1) } }
      END { printf "%d passed, %d failed\n", t - f - e, f + e }' /tmp/flexgui-tests.log
 exit $rc

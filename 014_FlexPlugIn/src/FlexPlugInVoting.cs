@@ -611,15 +611,14 @@ namespace FlexPlugIn
 
 				if (!m_params.IsVoting)
 				{
-					// The index is clamped to 0..Count-1, so an index past the end inserts before
-					// the last item instead of appending. On an empty agenda it becomes -1.
+					// The index is clamped to 0..Count, so an index past the end appends.
 					if (index < 0)
 					{
 						index = 0;
 					}
-					else if (index > m_agenda.Count-1)
+					else if (index > m_agenda.Count)
 					{
-						index = m_agenda.Count-1;
+						index = m_agenda.Count;
 					}
 					m_agenda.Insert(index, new VotingItem(ISO, title, comment));
 					VotingItem votingItem = (VotingItem)m_agenda[index];

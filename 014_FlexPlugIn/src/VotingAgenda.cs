@@ -36,11 +36,13 @@ namespace FlexPlugIn
                 m_title = new ArrayList();
                 m_comment = new ArrayList();
                 m_languages = new ArrayList();
-                // With no file to read, the agenda starts with one unnamed language and empty
-                // title and comment lists, and is valid.
+                // With no file to read, the agenda starts with one unnamed language with an empty
+                // title and comment, and is valid.
                 if((FileName == null)||(FileName == "")||(!File.Exists(FileName)))
                 {
                     m_languages.Add(new Language("lang" + m_languages.Count.ToString(), ""));
+                    m_title.Add(new LanguageText(((Language)m_languages[0]).ISO, ""));
+                    m_comment.Add(new LanguageText(((Language)m_languages[0]).ISO, ""));
                     IsValid = true;
                     return;
                 }
@@ -1128,6 +1130,8 @@ namespace FlexPlugIn
                         writer.WriteEndElement();
                         writer.WriteEndElement();// Voting
                         writer.WriteEndElement();// Item
+                        // Written like the merge above, the item is now in the file as it is.
+                        item.State = VotingItem.VotingItemState.IDLE;
                     }
                     writer.WriteEndElement();// ItemList
                     writer.WriteEndElement();// Agenda

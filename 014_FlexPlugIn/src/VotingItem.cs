@@ -259,12 +259,12 @@ namespace FlexPlugIn
 		/// <returns>0 when equal or a negative number when different</returns>
 		public int IsEqual(VotingItem itemCompair)
 		{
-			// The first difference found decides the code. Title, Comment and Name are ArrayLists,
-			// so != compares references there, not contents.
+			// The first difference found decides the code. Title, Comment and Name are compared by
+			// their texts.
 			try
 			{
 				/// The title is a language list, it should match this one
-				if (Title != itemCompair.Title)
+				if (TextsDiffer(Title, itemCompair.Title))
 				{
 					return -1;
 				}
@@ -275,7 +275,7 @@ namespace FlexPlugIn
 					return -2;
 				}
 				/// The comment also a language list
-				if (Comment != itemCompair.Comment)
+				if (TextsDiffer(Comment, itemCompair.Comment))
 				{
 					return -3;
 				}
@@ -307,7 +307,7 @@ namespace FlexPlugIn
 					{
 						return -8;
 					}
-					if (o1.Name != o2.Name)
+					if (TextsDiffer(o1.Name, o2.Name))
 					{
 						return -9;
 					}
@@ -338,6 +338,25 @@ namespace FlexPlugIn
 			{
 				throw exc;
 			}
+		}
+
+		/// <summary>
+		/// True when two language lists differ in length or in any text.
+		/// </summary>
+		private static bool TextsDiffer(ArrayList texts, ArrayList textsCompair)
+		{
+			if (texts.Count != textsCompair.Count)
+			{
+				return true;
+			}
+			for (int i = 0; i < texts.Count; i++)
+			{
+				if (texts[i].ToString() != textsCompair[i].ToString())
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 	} // voting item
 }

@@ -183,9 +183,9 @@ namespace FlexPlugIn
 					esl.Add(EVENT_MICSTREAMCONFIG, "Address", StreamingAddress, "PortBase", StreamingPortBase.ToString(), "Channels", AudioChannelList.CHANNELS.ToString());
 					// add micstreamon for all speakers with a stream
 					AudioChannel ac;
-					// ChannelGet searches by microphone number, so this loop looks up microphones
-					// 0 to 7, not the channel slots.
-					for (int i = 0; i < AudioChannelList.CHANNELS; i++)
+					// ChannelGet searches by microphone number, so the microphones that are on are
+					// looked up.
+					foreach (int i in m_micListON)
 					{
 						ac = m_audioChannelList.ChannelGet(i);
 						if (ac != null)
@@ -497,15 +497,12 @@ namespace FlexPlugIn
 		/// <param name="Number">The mic that has its request cleared</param>
 		public override void ClearRequest(int Number)
 		{
-			// An OFF is reported, but the number stays in m_micListRequest, so a later
-			// ToggleMicrophone still treats it as requested.
-			foreach (int i in m_micListRequest)
+			// The number leaves m_micListRequest, so a later ToggleMicrophone requests again.
+			if (m_micListRequest.Contains(Number))
 			{
-				if (i == Number)
-				{
-					// Inform the event manager the microphone is off
-					RememberMicrophoneState(i, TmsMicro.TMSMICRO_STATE.OFF, EVENT_MICOFF, true);
-				}
+				m_micListRequest.Remove(Number);
+				// Inform the event manager the microphone is off
+				RememberMicrophoneState(Number, TmsMicro.TMSMICRO_STATE.OFF, EVENT_MICOFF, true);
 			}
 			return;
 		}

@@ -1045,6 +1045,7 @@ namespace FlexPlugIn
                         writer.WriteEndElement();
                         writer.WriteEndElement();// Comment
                         writer.WriteStartElement(XPATH_VOTING);// Voting
+                        writer.WriteAttributeString("secret", (item.IsSecret)?"true":"false");
                         if(item.OptionList != null)
                         {
                             writer.WriteStartElement(XPATH_OPTIONLIST);// OptionList

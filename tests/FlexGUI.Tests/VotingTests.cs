@@ -19,7 +19,7 @@ namespace FlexGUI.Tests
   <Title ISO='ENG'>Meeting</Title><Comment ISO='ENG'>Test</Comment>
   <ItemList>
     <Item><Title ISO='ENG'>Budget</Title><Comment ISO='ENG'>Adopt it</Comment>
-      <Voting><OptionList><Option ID='1' Name='Yes' ISO='ENG'/><Option ID='2' Name='No' ISO='ENG'/></OptionList></Voting></Item>
+      <Voting secret='true'><OptionList><Option ID='1' Name='Yes' ISO='ENG'/><Option ID='2' Name='No' ISO='ENG'/></OptionList></Voting></Item>
     <Item><Title ISO='ENG'>Minutes</Title><Comment ISO='ENG'>Approve them</Comment>
       <Voting><OptionList><Option ID='1' Name='Yes' ISO='ENG'/><Option ID='2' Name='No' ISO='ENG'/><Option ID='3' Name='Abstain' ISO='ENG'/></OptionList></Voting></Item>
   </ItemList>
@@ -75,12 +75,13 @@ namespace FlexGUI.Tests
       {
         string agenda = runner.Write("agenda.xml", Agenda);
         string saved = Path.Combine(runner.Dir, "result.xml");
+        string trace = Path.Combine(runner.Dir, "trace.xml");
         FlexGUI gui = runner.Load(Xml("FlexPlugInVoting", VotingEvents,
           "<action name='p.OpenVotingAgenda' fileName='" + agenda + "'/><action name='p.NextVotingItem'/>" +
           "<action name='p.ChangeVotingAgendaFileName' fileName='" + saved + "'/><action name='p.SaveAgenda' b_individualVotes='true' b_overwriteFile='true'/>",
-          "<action name='p.StartVoting'/><action name='p.Vote' controlID='1' optionID='2'/><action name='p.Vote' controlID='2' optionID='1'/>" +
+          "<action name='p.TraceVoteStart' fileName='" + trace + "'/><action name='p.StartVoting'/><action name='p.Vote' controlID='1' optionID='2'/><action name='p.Vote' controlID='2' optionID='1'/>" +
           "<action name='p.Vote' controlID='3' optionID='1'/><action name='p.Vote' controlID='2' optionID='2'/><action name='p.CancelVote' controlID='3'/>" +
-          "<action name='p.StopVoting' b_individualVotes='true' b_overwriteFile='false'/>",
+          "<action name='p.StopVoting' b_individualVotes='true' b_overwriteFile='false'/><action name='p.TraceVoteStop'/>",
           "<action name='p.OpenVotingAgenda' fileName='" + saved + "'/><action name='p.NextVotingItem'/>",
           "<action name='p.CompairAgendaVotingResults' fileName1='" + saved + "' fileName2='" + saved + "' return='ret'/>" + Log("same %[ret]") +
           "<action name='p.CompairAgendaVotingResults' fileName1='" + saved + "' fileName2='" + agenda + "' return='ret'/>" + Log("other %[ret]")));
@@ -102,6 +103,14 @@ namespace FlexGUI.Tests
         Assert.Equal("2", result.SelectSingleNode("Option[@ID='2']").Attributes["NumberOfVotes"].Value);
         Assert.Equal(2, result.SelectNodes("Option[@ID='2']/VotingControl").Count);
         Assert.Equal(2, Read(saved).SelectNodes("Agenda/ItemList/Item").Count);
+        Assert.Equal("true", Read(saved).SelectSingleNode("Agenda/ItemList/Item[1]/Voting/@secret").Value);
+
+        // The trace holds each vote, and the events between start and stop.
+        XmlDocument traced = Read(trace);
+        Assert.Equal("3", traced.SelectNodes("Votes/Vote")[4].Attributes["ControlID"].Value);
+        Assert.Equal("-1", traced.SelectNodes("Votes/Vote")[4].Attributes["OptionID"].Value);
+        Assert.Equal(5, traced.SelectNodes("Votes/clientVoted").Count);
+        Assert.NotNull(traced.SelectSingleNode("Votes/stop"));
 
         // Opened again, the item shows the saved results.
         gui.FindFlexControl("log").SetProperty("text", "", false);

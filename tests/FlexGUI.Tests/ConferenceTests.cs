@@ -34,6 +34,8 @@ namespace FlexGUI.Tests
 
     public bool Received(string payload) { lock (m_lines) return m_lines.Contains("in " + payload); }
 
+    public bool ReceivedEnding(string end) { lock (m_lines) return m_lines.Exists(l => l.StartsWith("in ") && l.EndsWith(end)); }
+
     public bool Logged(string line) { lock (m_lines) return m_lines.Contains(line); }
 
     /// <summary>STOP freezes the unit (it answers nothing), CONT lets it go on.</summary>
@@ -162,6 +164,29 @@ namespace FlexGUI.Tests
     }
 
     [Fact]
+    public void Tms5500UploadsTheStringsOfAHashMatrixNamedInTheAction()
+    {
+      using (ConferenceUnit unit = new ConferenceUnit())
+      using (GuiRunner runner = new GuiRunner())
+      {
+        string strings = runner.Write("strings.txt", "");
+        File.WriteAllText(strings, "7=Hello\n");
+        FlexGUI gui = runner.Load(Tms("<event name='stringuploadstop'><variable name='uploaded' value='%[id]'/></event>", unit.Port)
+          .Replace("</global>", "<plugin type='hashmatrix'><dll>" + s_dll.Replace("FlexPlugInTms", "FlexPlugInTools") + "</dll><class>FlexPlugInHashMatrix</class></plugin></global>")
+          .Replace("<textbox name='log'/>", "<plugin type='hashmatrix' name='strings'/>" + Button("upload",
+            "<action name='strings.DeSerializeFromTextFile' fileName='" + strings + "' regexp='^(?&lt;key&gt;[0-9]+)=(?&lt;text&gt;.*)' hashTableKey='key'/>" +
+            "<action name='unit.UploadStringHashTable' id='2' hashMatrix='strings' hashTableName='text' interval='0'/>")));
+        Click(gui, "start");
+        Assert.True(Until(() => Var(gui, "link") == "up"));
+        Click(gui, "upload");
+        Assert.True(Until(() => Var(gui, "uploaded") == "2"));
+        // Key 7 in language 2.
+        Assert.True(unit.ReceivedEnding("000702Hello"));
+        gui.Dispose();
+      }
+    }
+
+    [Fact]
     public void TisDeskToggledFromTheGuiIsReportedWithItsChannelLanguage()
     {
       using (ConferenceUnit unit = new ConferenceUnit())
@@ -205,7 +230,9 @@ namespace FlexGUI.Tests
         Assert.True(Until(() => Var(gui, "on") == "7 Smith"));
         unit.Send("m0007");
         Assert.True(Until(() => Var(gui, "off") == "7 Smith"));
+        // Closing the program closes the connection, whose thread would keep the program alive.
         gui.Dispose();
+        Assert.True(Until(() => unit.Logged("disconnected")));
       }
     }
   }

@@ -144,6 +144,26 @@ namespace FlexGUI.Tests
     }
 
     [Fact]
+    public void SecretVoteNamesNoVoter()
+    {
+      using (GuiRunner runner = new GuiRunner())
+      {
+        string agenda = runner.Write("agenda.xml", Agenda);
+        FlexGUI gui = runner.Load(Xml("FlexPlugInVoting", VotingEvents,
+          "<action name='p.OpenVotingAgenda' fileName='" + agenda + "'/><action name='p.NextVotingItem'/><property name='p' Secret='true'/>" +
+          "<action name='p.StartVoting'/><action name='p.Vote' controlID='7' optionID='1'/><action name='p.StopVoting' b_individualVotes='true' b_overwriteFile='false'/>"));
+        Click(gui, 0);
+        Assert.Contains("result 1 Yes 1/1 ;", LogText(gui));
+        EndOfResultThread();
+        XmlNode voting = Read(agenda).SelectSingleNode("Agenda/ItemList/Item[2]/Voting");
+        Assert.Equal("true", voting.Attributes["secret"].Value);
+        Assert.Equal("1", voting.SelectSingleNode("ResultList/Option[@ID='1']/@NumberOfVotes").Value);
+        Assert.Null(voting.SelectSingleNode(".//VotingControl"));
+        gui.Dispose();
+      }
+    }
+
+    [Fact]
     public void ItemsInsertedIntoANewAgendaAtTheStartAndPastTheEnd()
     {
       using (GuiRunner runner = new GuiRunner())

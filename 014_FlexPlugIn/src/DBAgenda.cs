@@ -4,6 +4,7 @@ using System.Collections;
 using System.Data.SqlTypes;
 
 using System.Data;
+using System.Globalization;
 using System.ComponentModel;
 
 namespace FlexPlugIn
@@ -116,16 +117,16 @@ namespace FlexPlugIn
                         {
                             double d = 0;
                             dtVotingItems.Rows[0]["quorum"].ToString();
-                            // The dot is swapped for a comma so the text parses under a comma
-                            // decimal culture; a failed parse leaves the quorum at 0.
-                            double.TryParse(dtVotingItems.Rows[0]["quorum"].ToString().Replace(".", ","), out d);
+                            // The database writes a decimal point whatever the culture; a failed
+                            // parse leaves the quorum at 0.
+                            double.TryParse(dtVotingItems.Rows[0]["quorum"].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out d);
                             votingItem.Quorum = d;
                         }
                         else if (dtVotingItems.Rows[0]["quorum"].ToString() != "")
                         {
                             // The percentage becomes a fraction, so "50.5" becomes 0.505 and, with
                             // 200 delegates, a required count of round(101) = 101.
-                            votingItem.Quorum = Double.Parse(dtVotingItems.Rows[0]["quorum"].ToString().Replace(".", ",")) / 100;
+                            votingItem.Quorum = Double.Parse(dtVotingItems.Rows[0]["quorum"].ToString(), CultureInfo.InvariantCulture) / 100;
                         }
                         else
                         {

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Net.Sockets;
 using System.Data;
 using System.Threading;
+using System.Globalization;
 
 using FlexInterop;
 
@@ -148,13 +149,14 @@ namespace FlexPlugIn
 
         /// <summary>
         /// The disposed flag is set before closing, so a failing progress thread does not start a
-        /// new one.
+        /// new one; the stopped state ends its loop.
         /// </summary>
         public override bool Dispose()
         {
             try
             {
                 m_b_isDisposed = true;
+                m_votingState = VOTINGSTATE.STOPPED;
                 if (m_connection != null)
                 {
                     m_connection.close();
@@ -597,13 +599,14 @@ namespace FlexPlugIn
             }
         }
         /// <summary>
-        /// Reading NextItem is what moves the agenda. The value itself is not used.
+        /// Moves to the next item in agenda order; past the last one nothing changes.
         /// </summary>
         public void NextAgendaItem()
         {
             try
             {
-                object item = m_agenda.NextItem;
+                DBAgendaItem item = m_agenda.NextItem;
+                if (item != null) m_agenda.GoToAgendaItemByArrayIndex(m_agenda.AgendaItems.IndexOf(item));
             }
             catch (Exception e)
             {
@@ -615,7 +618,8 @@ namespace FlexPlugIn
         {
             try
             {
-                object item = m_agenda.PreviousItem;
+                DBAgendaItem item = m_agenda.PreviousItem;
+                if (item != null) m_agenda.GoToAgendaItemByArrayIndex(m_agenda.AgendaItems.IndexOf(item));
             }
             catch (Exception e)
             {
@@ -1315,11 +1319,11 @@ namespace FlexPlugIn
                                     // A winner needs strictly more than the majority percentage of
                                     // result. For example, with result = 100 and
                                     // votingitem_majority "50.0", the threshold is 50, so 50 votes
-                                    // is not a majority and 51 is. The value is rewritten with a
-                                    // comma because double.Parse uses the current culture. If no
-                                    // option can be a result, tempRow stays null and the catch
-                                    // block reports the error.
-                                    if (max <= double.Parse(result.ToString()) / 100 * double.Parse(tempRow["votingitem_majority"].ToString().Replace('.', ',')))
+                                    // is not a majority and 51 is. The database writes the value
+                                    // with a decimal point whatever the culture. If no option can
+                                    // be a result, tempRow stays null and the catch block reports
+                                    // the error.
+                                    if (max <= double.Parse(result.ToString()) / 100 * double.Parse(tempRow["votingitem_majority"].ToString(), CultureInfo.InvariantCulture))
                                     {
                                         // Without a majority, the top count is taken again over
                                         // options that can be a result but are not always_on. This
@@ -1332,7 +1336,6 @@ namespace FlexPlugIn
                                             if (d2["can_be_result"].ToString() == "1")
                                             {
                                                 votingOptionAbstentionFound = true;
-                                                result += int.Parse(d2["number_of_votes"].ToString());
                                             }
                                             else
                                             {
@@ -1368,7 +1371,7 @@ namespace FlexPlugIn
                                     {
                                         tResult = (DataRow)max2[0];
 
-                                        if (int.Parse(((DataRow)max2[0])["number_of_votes"].ToString()) <= double.Parse(result.ToString()) / 100 * double.Parse(tResult["votingitem_majority"].ToString().Replace('.', ',')))
+                                        if (int.Parse(((DataRow)max2[0])["number_of_votes"].ToString()) <= double.Parse(result.ToString()) / 100 * double.Parse(tResult["votingitem_majority"].ToString(), CultureInfo.InvariantCulture))
                                         {
 
                                             position = -1;

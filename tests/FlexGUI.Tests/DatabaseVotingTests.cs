@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -80,19 +81,21 @@ INSERT INTO delegatespergroup (delegategroup_id, delegate_id) VALUES (1, 2), (1,
       for (int i = 0; i < 300 && !condition(); i++) GuiRunner.Pump();
     }
 
-    /// <summary>Connects, the web GUI pages pointed at a free port of 127.0.0.1 (nothing answers there) and the runner's folder.</summary>
+    /// <summary>Connects, the web GUI pages pointed at url (default: a free port of 127.0.0.1, where nothing answers) and the runner's folder.</summary>
     FlexGUI Connect(string password, string url = null)
     {
-      if (url == null)
-      {
-        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-        listener.Stop();
-      }
-      m_gui = m_runner.Load(Xml(password, url));
+      m_gui = m_runner.Load(Xml(password, url ?? FreeUrl()));
       m_gui.FindFlexControl("btn").HandleEvent(null, "click", null, "", true);
       return m_gui;
+    }
+
+    static string FreeUrl()
+    {
+      TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+      listener.Start();
+      string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+      listener.Stop();
+      return url;
     }
 
     public void Dispose()
@@ -108,10 +111,7 @@ INSERT INTO delegatespergroup (delegategroup_id, delegate_id) VALUES (1, 2), (1,
     {
       using (HttpListener web = new HttpListener())
       {
-        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-        free.Stop();
+        string url = FreeUrl();
         web.Prefixes.Add(url);
         web.Start();
         new Thread(() =>
@@ -226,6 +226,29 @@ INSERT INTO delegatespergroup (delegategroup_id, delegate_id) VALUES (1, 2), (1,
       Assert.Equal("stop 2", Var(gui, "state"));
       Assert.Equal("0\tcancelled\tcancelled\n", m_server.Sql("SELECT (SELECT COUNT(*) FROM delegatevotes WHERE votingitem_id=4), v.status, a.status FROM votingitem v JOIN agendaitem a ON a.id=v.agendaitem_id WHERE a.id=4"));
       Assert.Empty(m_runner.Messages);
+    }
+
+    [Fact]
+    public void ProgramEndsWhileVoting()
+    {
+      string xml = m_runner.Write("voting.xml", Xml(MariaDbServer.Password, FreeUrl())
+        .Replace("<form name='main'>", "<form name='main'><event name='load'><action name='event' control='btn' p1='click'/>" +
+          "<action name='voting.OpenAgenda' id='1'/><action name='voting.SetAgendaItem' agendaItemId='M::2' votingItemId='M::2'/>" +
+          "<action name='voting.AddUser' id='1'/><action name='voting.StartVoting' manualEntrance='false'/></event>")
+        .Replace("<event name='votingprogress'>", "<event name='votingprogress'><action name='quit'/>"));
+      ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + typeof(FlexGUIApp).Assembly.Location + "\" \"" + xml + "\"")
+      {
+        UseShellExecute = false, WorkingDirectory = m_runner.Dir, RedirectStandardError = true
+      };
+      using (Process process = Process.Start(info))
+      {
+        bool b_exited = process.WaitForExit(30000);
+        if (!b_exited) process.Kill();
+        Assert.True(b_exited, "FlexGUI still runs after quit: " + process.StandardError.ReadToEnd());
+        Assert.Equal("", process.StandardError.ReadToEnd());
+        Assert.Equal(0, process.ExitCode);
+      }
+      Assert.Equal("1\tNULL\n", m_server.Sql("SELECT user_id, votingoption_id FROM delegatevotes"));
     }
 
     [Fact]

@@ -23,7 +23,8 @@ namespace FlexGUI.Tests
     FlexGUI m_gui;
 
     // Agenda 1 with a static list of four delegates: an opening, a motion (majority 50.5 %, quorum
-    // 50 % of the delegates) and an election with a run-off when no candidate wins.
+    // 50 % of the delegates) and an election with a run-off when no candidate wins; agenda 2 without
+    // a static list, users 1 and 3 online in the database.
     public DatabaseVotingTests(MariaDbServer server)
     {
       m_server = server;
@@ -31,13 +32,13 @@ namespace FlexGUI.Tests
         File.ReadAllText(Path.Combine(s_bin, "dbvoting-schema.sql")) + @"
 INSERT INTO agenda (id, name, static_delegatelist) VALUES (1, 'Meeting', 1), (2, 'Other', 0);
 INSERT INTO agendaitem (id, agenda_id, name, description, lft, rgt, type) VALUES
-  (1, 1, 'Opening', '', 1, 2, 0), (2, 1, 'Motion', 'm', 3, 4, 2), (3, 1, 'Chair', 'c', 5, 6, 2);
+  (1, 1, 'Opening', '', 1, 2, 0), (2, 1, 'Motion', 'm', 3, 4, 2), (3, 1, 'Chair', 'c', 5, 6, 2), (4, 2, 'Question', 'q', 1, 2, 2);
 INSERT INTO votingitem (agendaitem_id, name, majority, quorum, quorum_type, use_priority) VALUES
-  (2, 'Motion', 50.5, 50, 1, 1), (3, 'Chair', 50, 2, 0, 1);
+  (2, 'Motion', 50.5, 50, 1, 1), (3, 'Chair', 50, 2, 0, 1), (4, 'Question', 50, 0, 0, 0);
 INSERT INTO votingoption (id, name) VALUES (1, 'Yes'), (2, 'No'), (3, 'Abstain'), (4, 'Anna'), (5, 'Ben'), (6, 'Carla');
 INSERT INTO votingoptionspervotingitem (votingitem_id, votingoption_id, rank, always_on, can_be_result, priority) VALUES
-  (2, 1, 1, 0, 1, 1), (2, 2, 2, 0, 1, 2), (3, 4, 1, 0, 1, 1), (3, 5, 2, 0, 1, 2), (3, 6, 3, 0, 1, 3), (3, 3, 4, 1, 0, 4);
-INSERT INTO user (id, name) VALUES (1, 'A'), (2, 'B'), (3, 'C'), (4, 'D'), (5, 'E');
+  (2, 1, 1, 0, 1, 1), (2, 2, 2, 0, 1, 2), (3, 4, 1, 0, 1, 1), (3, 5, 2, 0, 1, 2), (3, 6, 3, 0, 1, 3), (3, 3, 4, 1, 0, 4), (4, 1, 1, 0, 1, 1);
+INSERT INTO user (id, name, online) VALUES (1, 'A', 1), (2, 'B', 0), (3, 'C', 1), (4, 'D', 0), (5, 'E', 0);
 INSERT INTO staticdelegatelist (agenda_id, user_id, allowed_to_vote) VALUES (1, 1, 1), (1, 2, 1), (1, 3, 1), (1, 4, 1), (1, 5, 0);
 INSERT INTO delegategroup (id, name) VALUES (1, 'G');
 INSERT INTO delegatespergroup (delegategroup_id, delegate_id) VALUES (1, 2), (1, 3);");
@@ -192,6 +193,24 @@ INSERT INTO delegatespergroup (delegategroup_id, delegate_id) VALUES (1, 2), (1,
     }
 
     [Fact]
+    public void WithoutAStaticListTheOnlineUsersOfTheDatabaseVote()
+    {
+      FlexGUI gui = Connect(MariaDbServer.Password);
+      Run(gui, "OpenAgenda", "id", "2");
+      Run(gui, "SetAgendaItem", "agendaItemId", "M::4", "votingItemId", "M::4");
+      Run(gui, "AddUser", "id", "2");
+      Run(gui, "StartVoting", "manualEntrance", "true");
+      Run(gui, "Vote", "vote", "4:1", "userId", "2");
+      Assert.Equal("", Var(gui, "votes"));
+      Run(gui, "UpdateOnlineUsersVoting");
+      Run(gui, "Vote", "vote", "4:1", "userId", "3");
+      Assert.Equal(" 3:4:1", Var(gui, "votes"));
+      Assert.Equal("1\tNULL\n3\t1\n", m_server.Sql("SELECT user_id, votingoption_id FROM delegatevotes ORDER BY user_id"));
+      Run(gui, "StopVoting");
+      Assert.Empty(m_runner.Messages);
+    }
+
+    [Fact]
     public void MajorityOf50Point5IsDecidedAndATieGetsARunOffWhileCancelDropsTheVotes()
     {
       FlexGUI gui = Connect(MariaDbServer.Password);
@@ -205,7 +224,7 @@ INSERT INTO delegatespergroup (delegategroup_id, delegate_id) VALUES (1, 2), (1,
       Run(gui, "Vote", "vote", "2:1", "userId", "2");
       Run(gui, "Vote", "vote", "2:2", "userId", "3");
       Run(gui, "StopVoting");
-      Assert.Equal("3\n", m_server.Sql("SELECT COUNT(*) FROM agendaitem"));
+      Assert.Equal("3\n", m_server.Sql("SELECT COUNT(*) FROM agendaitem WHERE agenda_id=1"));
 
       // Anna and Ben tie: a run-off of the two and the always-on abstention follows the item.
       Run(gui, "SetAgendaItem", "agendaItemId", "M::3", "votingItemId", "M::3");
@@ -214,17 +233,17 @@ INSERT INTO delegatespergroup (delegategroup_id, delegate_id) VALUES (1, 2), (1,
       Run(gui, "Vote", "vote", "3:5", "userId", "2");
       Run(gui, "Vote", "vote", "3:3", "userId", "3");
       Run(gui, "StopVoting");
-      Assert.Equal("4\tBallotering: Chair\t7\t8\n", m_server.Sql("SELECT id, name, lft, rgt FROM agendaitem WHERE id > 3"));
-      Assert.Equal("Ballotering: Chair\t2\t4,5,3\n", m_server.Sql("SELECT name, use_priority, (SELECT GROUP_CONCAT(votingoption_id ORDER BY id) FROM votingoptionspervotingitem WHERE votingitem_id=4) FROM votingitem WHERE agendaitem_id=4"));
-      Assert.Equal("/4/", Var(gui, "item"));
+      Assert.Equal("5\tBallotering: Chair\t7\t8\n", m_server.Sql("SELECT id, name, lft, rgt FROM agendaitem WHERE id > 4"));
+      Assert.Equal("Ballotering: Chair\t2\t4,5,3\n", m_server.Sql("SELECT name, use_priority, (SELECT GROUP_CONCAT(votingoption_id ORDER BY id) FROM votingoptionspervotingitem WHERE votingitem_id=5) FROM votingitem WHERE agendaitem_id=5"));
+      Assert.Equal("/5/", Var(gui, "item"));
 
       // The run-off is voted on and cancelled: its votes go, its status says so.
       Run(gui, "StartVoting", "manualEntrance", "false");
-      Run(gui, "Vote", "vote", "4:4", "userId", "1");
+      Run(gui, "Vote", "vote", "5:4", "userId", "1");
       gui.SetVariable("state", "", false, true);
       Run(gui, "CancelVoting");
       Assert.Equal("stop 2", Var(gui, "state"));
-      Assert.Equal("0\tcancelled\tcancelled\n", m_server.Sql("SELECT (SELECT COUNT(*) FROM delegatevotes WHERE votingitem_id=4), v.status, a.status FROM votingitem v JOIN agendaitem a ON a.id=v.agendaitem_id WHERE a.id=4"));
+      Assert.Equal("0\tcancelled\tcancelled\n", m_server.Sql("SELECT (SELECT COUNT(*) FROM delegatevotes WHERE votingitem_id=5), v.status, a.status FROM votingitem v JOIN agendaitem a ON a.id=v.agendaitem_id WHERE a.id=5"));
       Assert.Empty(m_runner.Messages);
     }
 

@@ -212,6 +212,15 @@ namespace FlexPlugIn
         #region FlexPlugInTms
 
         /// <summary>
+        /// Type
+        /// </summary>
+        /// <returns></returns>
+        public override string Type()
+        {
+            return "confidea";
+        }
+
+        /// <summary>
         /// Starts the FlexPlugIn for Tms. Connects to the Dalvator Access Point via 
         /// a TCP/IP connection. The connection settings are provided in the 'config'
         /// parameter, that consists of an IP address followed (optionally) by ':'
@@ -245,7 +254,7 @@ namespace FlexPlugIn
                 }
 
                 // Returning true only means OpenClient did not throw. The connection is confirmed
-                // later through OnState with TCCP_STATE_OPENED.
+                // later through OnState with TCCP_STATE.CONNECTED.
                 m_tccp.OpenClient(ipAddress, ipPort);
 
                 return true;
@@ -283,6 +292,17 @@ namespace FlexPlugIn
                     e.ToString());
             }
             return false;
+        }
+
+        /// <summary>
+        /// Dispose
+        /// </summary>
+        /// <returns></returns>
+        public override bool Dispose()
+        {
+            // The link is closed with the plug-in, so no TCCP thread outlives its host.
+            Stop();
+            return true;
         }
 
         /// <summary>
@@ -331,7 +351,7 @@ namespace FlexPlugIn
                 m_tmsParams.VolumeFloor = (value > 12 ? 12 : (value < 0 ? 0 : value));
 
                 // send TCCP command
-                m_tccp.SendSET(WAP_SET_FLOOR_VOLUME, 0, new TCCPParamList(TCCP_TAG_ATTRIBUTE_FLOOR_VOLUME, value.ToString()));
+                m_tccp.SendSET(WAP_SET_FLOOR_VOLUME, 0, new TCCPParamList(TCCP_TAG_ATTRIBUTE_FLOOR_VOLUME, m_tmsParams.VolumeFloor.ToString()));
 
                 // notify volume settings to GUI
                 NotifyVolumes();
@@ -372,7 +392,7 @@ namespace FlexPlugIn
                 m_tmsParams.LimiterGain = (value > 9 ? 9 : (value < 0 ? 0 : value));
 
                 // send TCCP command
-                m_tccp.SendSET(WAP_SET_LIMGAIN, 0, new TCCPParamList(TCCP_TAG_ATTRIBUTE_GAIN, value.ToString()));
+                m_tccp.SendSET(WAP_SET_LIMGAIN, 0, new TCCPParamList(TCCP_TAG_ATTRIBUTE_GAIN, m_tmsParams.LimiterGain.ToString()));
             }
         }
 
@@ -391,7 +411,7 @@ namespace FlexPlugIn
                 m_tmsParams.GainReduction = (value > 9 ? 9 : (value < 0 ? 0 : value));
 
                 // send TCCP command
-                m_tccp.SendSET(WAP_SET_GAIN_REDUCTION, 0, new TCCPParamList(TCCP_TAG_ATTRIBUTE_GAIN_REDUCTION, value.ToString()));
+                m_tccp.SendSET(WAP_SET_GAIN_REDUCTION, 0, new TCCPParamList(TCCP_TAG_ATTRIBUTE_GAIN_REDUCTION, m_tmsParams.GainReduction.ToString()));
 
             }
         }
@@ -1045,15 +1065,14 @@ namespace FlexPlugIn
 
         public void OnError(TCCP tccp, Guid guid, string error)
         {
+            OnError(tccp, error);
         }
 
         public void OnError(TCCP tccp, Guid guid, string error, Exception exc)
         {
+            OnError(tccp, error + ": " + exc.Message);
         }
 
-        /// <summary>
-        /// Only these two overloads are passed on to the host. The Guid-based overloads are empty.
-        /// </summary>
         public void OnError(TCCP tccp, string error)
         {
             m_iFlexPlugIn.FlexPlugInError(this, "Error in TCCP", error);
@@ -1581,8 +1600,7 @@ namespace FlexPlugIn
                 m_tmsParams.SysRfHardware1Version = (pList[TCCP_TAG_ATTRIBUTE_RF_HARDWARE1_VERSION] != null ?
                     pList[TCCP_TAG_ATTRIBUTE_RF_HARDWARE1_VERSION].Value : "");
 
-                // Both RF hardware tags are written to the same property.
-                m_tmsParams.SysRfHardware1Version = (pList[TCCP_TAG_ATTRIBUTE_RF_HARDWARE2_VERSION] != null ?
+                m_tmsParams.SysRfHardware2Version = (pList[TCCP_TAG_ATTRIBUTE_RF_HARDWARE2_VERSION] != null ?
                     pList[TCCP_TAG_ATTRIBUTE_RF_HARDWARE2_VERSION].Value : "");
 
                 // notify settings to GUI

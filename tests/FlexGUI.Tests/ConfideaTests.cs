@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace FlexGUI.Tests
+{
+  /// <summary>
+  /// The Confidea central unit stand-in (stubs/ConfideaUnit) on a free port of 127.0.0.1, with the
+  /// lines it writes (the requests it received) kept.
+  /// </summary>
+  sealed class ConfideaUnit : IDisposable
+  {
+    readonly Process m_process;
+    readonly List<string> m_lines = new List<string>();
+    public readonly int Port;
+
+    public ConfideaUnit()
+    {
+      string exe = Path.Combine(Path.GetDirectoryName(typeof(FlexGUI).Assembly.Location), "ConfideaUnit.exe");
+      m_process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" 0")
+        { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+      string first = m_process.StandardOutput.ReadLine();
+      Port = int.Parse(first.Substring(first.LastIndexOf(':') + 1));
+      new Thread(() => { string line; while ((line = m_process.StandardOutput.ReadLine()) != null) lock (m_lines) m_lines.Add(line); })
+        { IsBackground = true }.Start();
+    }
+
+    /// <summary>An event for the plug-in, or values for the unit to keep.</summary>
+    public void Send(string line) { m_process.StandardInput.WriteLine(line); m_process.StandardInput.Flush(); }
+
+    public bool Logged(string line) { lock (m_lines) return m_lines.Contains(line); }
+
+    public void Dispose()
+    {
+      try
+      {
+        m_process.StandardInput.Close();
+        if (!m_process.WaitForExit(5000)) m_process.Kill();
+      }
+      catch { }
+    }
+  }
+
+  public class ConfideaTests
+  {
+    static readonly string s_dll = Path.Combine(Path.GetDirectoryName(typeof(FlexGUI).Assembly.Location), "FlexPlugInTms.dll");
+
+    static string Button(string name, string actions) => "<button name='" + name + "'><event name='click'>" + actions + "</event></button>";
+
+    static void Click(FlexGUI gui, string button) { gui.FindFlexControl(button).HandleEvent(null, "click", null, "", true); }
+
+    /// <summary>Lets the GUI handle the plug-in's events until condition holds (false after timeout).</summary>
+    static bool Until(Func<bool> condition, int timeout = 10000)
+    {
+      Stopwatch watch = Stopwatch.StartNew();
+      while (!condition())
+      {
+        if (watch.ElapsedMilliseconds > timeout) return false;
+        Application.DoEvents();
+        Thread.Sleep(20);
+      }
+      return true;
+    }
+
+    static string Var(FlexGUI gui, string name) => gui.GetReferenceValue(null, name);
+
+    [Fact]
+    public void ConfideaConnectsSetsValuesReadsThemBackAndRaisesTheUnitsEvents()
+    {
+      using (ConfideaUnit unit = new ConfideaUnit())
+      using (GuiRunner runner = new GuiRunner())
+      {
+        unit.Send("set_ssi ser=77 rh1=H1 rh2=H2");
+        string config = "127.0.0.1:" + unit.Port;
+        FlexGUI gui = runner.Load(@"<flexgui mainform='main'>
+  <global><plugin type='confidea'><dll>" + s_dll + @"</dll><class>FlexPlugInTmsConfidea</class></plugin></global>
+  <gui><form name='main'>
+    <plugin type='confidea' name='conf'>
+      <event name='connected'><variable name='link' value='up'/></event>
+      <event name='systeminfo'><variable name='sys' value='%[SysSerialNmbr] %[SysRfHardware1Version] %[SysRfHardware2Version]'/></event>
+      <event name='micon'><variable name='on' value='%[Micro]'/></event>
+      <event name='votingpanelkey'><variable name='key' value='%[Panel]/%[Key]'/></event>
+    </plugin>
+    <plugin type='confidea' name='conf2'>
+      <event name='connected'><variable name='link2' value='up'/></event>
+      <event name='limitergain'><variable name='gain2' value='%[Number]'/></event>
+    </plugin>" +
+          Button("start", "<action name='conf.Start' config='" + config + "'/><action name='conf.Type' return='type'/>") +
+          Button("set", "<property name='conf' VolumeFloor='20' LimiterGain='15' GainReduction='-3'/><action name='conf.SwitchMicrophone' id='0' micro='4' b_on='true'/>") +
+          Button("start2", "<action name='conf2.Start' config='" + config + "'/>") + @"
+  </form></gui></flexgui>");
+        Click(gui, "start");
+        Assert.True(Until(() => Var(gui, "link") == "up"));
+        Assert.True(Until(() => Var(gui, "sys") == "77 H1 H2"));
+        Assert.True(unit.Logged("in pro_brf sta=1 int=5"));
+        Assert.Equal("confidea", Var(gui, "type"));
+
+        // The unit gets the values as they are kept, within their limits.
+        Click(gui, "set");
+        Assert.True(Until(() => unit.Logged("in set_fvl fvl=12") && unit.Logged("in set_mgn mgn=9") && unit.Logged("in set_mgr mgr=0")));
+        Assert.True(Until(() => unit.Logged("in fnc_mst id=4 mst=1")));
+        // Another plug-in reads them from the unit when it connects.
+        Click(gui, "start2");
+        Assert.True(Until(() => Var(gui, "link2") == "up"));
+        Assert.True(Until(() => Var(gui, "gain2") == "9" && Var(gui, "conf2.VolumeFloor") == "12"));
+
+        unit.Send("evt_mst id=3 mst=1");
+        Assert.True(Until(() => Var(gui, "on") == "3"));
+        unit.Send("evt_vbp id=2 vot=4");
+        Assert.True(Until(() => Var(gui, "key") == "2/4"));
+        gui.Dispose();
+      }
+    }
+  }
+}

@@ -115,5 +115,29 @@ namespace FlexGUI.Tests
         gui.Dispose();
       }
     }
+
+    [Fact]
+    public void ConfideaReportsTheLinkLostWhenTheUnitEndsAndTheTransportErrorsThatFollow()
+    {
+      using (ConfideaUnit unit = new ConfideaUnit())
+      using (GuiRunner runner = new GuiRunner())
+      {
+        FlexGUI gui = runner.Load(@"<flexgui mainform='main'>
+  <global><plugin type='confidea'><dll>" + s_dll + @"</dll><class>FlexPlugInTmsConfidea</class></plugin></global>
+  <gui><form name='main'>
+    <plugin type='confidea' name='conf'>
+      <event name='connected'><variable name='link' value='up'/></event>
+      <event name='disconnected'><variable name='link' value='down'/></event>
+    </plugin>" + Button("start", "<action name='conf.Start' config='127.0.0.1:" + unit.Port + "'/>") + @"
+  </form></gui></flexgui>");
+        Click(gui, "start");
+        Assert.True(Until(() => Var(gui, "link") == "up"));
+        unit.Dispose();
+        Assert.True(Until(() => Var(gui, "link") == "down"));
+        // The plug-in goes on trying to reconnect, and the host hears why it can't.
+        Assert.True(Until(() => runner.Messages.Exists(m => m.StartsWith("Control 'conf': Error in TCCP [") && m.Contains("refused"))));
+        gui.Dispose();
+      }
+    }
   }
 }

@@ -108,6 +108,11 @@ namespace FlexPlugIn
         public override string TMS_CMD_MIC_REQUEST  { get { return "1D"; } }
 
         /// <summary>
+        /// TMS_CMD_VOTING_AGENDA_ITEM, as the 5500's; the item is handled by ProcessCommand below.
+        /// </summary>
+        public override string TMS_CMD_VOTING_AGENDA_ITEM  { get { return "1("; } }
+
+        /// <summary>
         /// TMS_CMD_EXECUTE_ACTION
         /// </summary>
         public override string TMS_CMD_EXECUTE_ACTION  { get { return "1[F"; } }

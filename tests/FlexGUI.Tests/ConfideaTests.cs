@@ -139,5 +139,48 @@ namespace FlexGUI.Tests
         gui.Dispose();
       }
     }
+
+    /// <summary>A message of the 2500 unit as it travels on the line: '%', the message, its sum as 4 hex digits, CR.</summary>
+    static string Frame(string message)
+    {
+      int sum = 0;
+      foreach (char c in message) sum += c;
+      return "%" + message + (sum & 0xFFFF).ToString("X4") + "\r";
+    }
+
+    [Fact]
+    public void Tms2500CpuOverASerialLineConnectsOnDataSendsFramedCommandsAndEndsTheLinkAfterSilence()
+    {
+      using (PtyPair pty = new PtyPair())
+      using (GuiRunner runner = new GuiRunner())
+      {
+        FlexGUI gui = runner.Load(@"<flexgui mainform='main'>
+  <global><plugin type='tms2500cpu'><dll>" + s_dll + @"</dll><class>FlexPlugInTms2500CPU</class></plugin></global>
+  <gui><form name='main'>
+    <plugin type='tms2500cpu' name='cpu'>
+      <event name='connected'><variable name='link' value='up'/></event>
+      <event name='disconnected'><variable name='link' value='down'/></event>
+      <event name='micon'><variable name='on' value='%[Micro] %[Name]'/></event>
+      <event name='votingagendaitem'><variable name='item' value='%[ItemNumber] %[ItemName]'/></event>
+    </plugin>" +
+          Button("start", "<action name='cpu.Start' config='" + pty.PortA + "'/>") +
+          Button("send", "<property name='cpu' VolumeFloor='20'/><action name='cpu.ToggleMicrophone' id='5' micro='5' b_overruleRequest='true'/>") + @"
+  </form></gui></flexgui>");
+        Click(gui, "start");
+        Assert.Equal("", Var(gui, "link"));
+        pty.Write(Frame("1L0012:Smith"));
+        Assert.True(Until(() => Var(gui, "link") == "up" && Var(gui, "on") == "12 Smith"));
+        pty.Write(Frame("1(3#0#Budget#1#2#3"));
+        Assert.True(Until(() => Var(gui, "item") == "3 Budget"));
+
+        Click(gui, "send");
+        string expected = Frame("1X12") + Frame("1T0005");
+        Assert.Equal(expected, pty.Read(expected.Length));
+
+        // A few seconds without a message from the unit end the link.
+        Assert.True(Until(() => Var(gui, "link") == "down", 15000));
+        gui.Dispose();
+      }
+    }
   }
 }

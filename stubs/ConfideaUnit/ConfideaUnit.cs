@@ -1,6 +1,7 @@
 // Stand-in for the central unit of the wireless conference system that 014's Confidea plug-in
 // (FlexPlugInTmsConfidea) drives over TCCP: a device, which can't be had here. It is a TCCP server
-// on 127.0.0.1 made of 020's own TCCP_TCP, and it keeps no model of a conference system: each
+// made of 020's own TCCP_TCP (which listens on every local address; runs and tests point the plug-in
+// at 127.0.0.1), and it keeps no model of a conference system: each
 // set_<key> request stores its parameters under <key>, and each fnc_<key>, pro_<key> and get_<key>
 // request is answered, positively, with the parameters stored under <key> (none until something is
 // set). It accepts every connect. Each request is written to standard output as

@@ -134,8 +134,12 @@ namespace FlexGUI.Tests
         Assert.True(Until(() => Var(gui, "link") == "up"));
         unit.Dispose();
         Assert.True(Until(() => Var(gui, "link") == "down"));
-        // The plug-in goes on trying to reconnect, and the host hears why it can't.
+        // The plug-in goes on trying to reconnect, and the host hears why it can't: each try reports
+        // the refused connection, then that it is not connected, and waits 3 s. The plug-in is
+        // disposed in that pause, so no message box of its thread is left open.
         Assert.True(Until(() => runner.Messages.Exists(m => m.StartsWith("Control 'conf': Error in TCCP [") && m.Contains("refused"))));
+        Assert.True(Until(() => runner.Messages.Exists(m => m.Contains("Not connected"))));
+        Until(() => false, 200);
         gui.Dispose();
       }
     }

@@ -92,11 +92,7 @@ INSERT INTO delegatespergroup (delegategroup_id, delegate_id) VALUES (1, 2), (1,
 
     static string FreeUrl()
     {
-      TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-      listener.Stop();
-      return url;
+      return "http://127.0.0.1:" + GuiRunner.FreePort() + "/";
     }
 
     public void Dispose()

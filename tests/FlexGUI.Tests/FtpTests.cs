@@ -36,15 +36,6 @@ namespace FlexGUI.Tests
   <gui><form name='main'>" + events + @"<textbox name='log' text='' multiline='true'/></form></gui></flexgui>";
     }
 
-    static int FreePort()
-    {
-      TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-      listener.Stop();
-      return port;
-    }
-
     static string Run(FlexGUI gui, string action, params string[] args)
     {
       FlexArgList list = new FlexArgList();
@@ -76,7 +67,7 @@ namespace FlexGUI.Tests
         Environment.CurrentDirectory = runner.Dir;
         try
         {
-          int port = FreePort();
+          int port = GuiRunner.FreePort();
           File.WriteAllText("up.txt", "uploaded text");
           Run(gui, "server.EnableLogging", "loggingFile", "server.log");
           Assert.Equal("true", Run(gui, "server.Start", "portRemote", "0", "portLocal", port.ToString(), "user", "anna", "password", "pw"));
@@ -113,7 +104,7 @@ namespace FlexGUI.Tests
         FlexGUI gui = runner.Load(Xml(Path.GetDirectoryName(typeof(FtpTests).Assembly.Location)));
         try
         {
-          int port = FreePort();
+          int port = GuiRunner.FreePort();
           gui.CallFunction("tcp", true);
           Run(gui, "server.Start", "portRemote", "0", "portLocal", port.ToString(), "user", "", "password", "");
           FlexPlugInBase server = gui.PlugInControlList.Find("server").FlexPlugInHandler.FlexPlugIn;
@@ -153,7 +144,7 @@ namespace FlexGUI.Tests
     public void ClientListsPutsAndGetsAtVsftpd()
     {
       using (GuiRunner runner = new GuiRunner())
-      using (Vsftpd vsftpd = new Vsftpd(FreePort()))
+      using (Vsftpd vsftpd = new Vsftpd(GuiRunner.FreePort()))
       {
         FlexGUI gui = runner.Load(Xml(Path.GetDirectoryName(typeof(FtpTests).Assembly.Location)));
         try

@@ -130,6 +130,18 @@ namespace FlexGUI.Tests
     }
 
     /// <summary>
+    /// A TCP port on 127.0.0.1 that nothing listens on now.
+    /// </summary>
+    public static int FreePort()
+    {
+      System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+      listener.Start();
+      int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+      listener.Stop();
+      return port;
+    }
+
+    /// <summary>
     /// Lets pending messages run, so a message box opened by a call is recorded and closed.
     /// </summary>
     public static void Pump()

@@ -17,15 +17,6 @@ namespace FlexGUI.Tests
   /// </summary>
   public class LewisTests
   {
-    static int FreePort()
-    {
-      TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-      listener.Stop();
-      return port;
-    }
-
     static string Xml(string dir, int port) => @"<flexgui mainform='main'>
   <global>
     <plugin type='lewis'><dll>" + typeof(FlexPlugInLewis).Assembly.Location + @"</dll><class>FlexPlugInLewis</class></plugin>
@@ -73,7 +64,7 @@ namespace FlexGUI.Tests
     {
       using (GuiRunner runner = new GuiRunner())
       {
-        int port = FreePort();
+        int port = GuiRunner.FreePort();
         byte[] data = new byte[3000];
         for (int i = 0; i < data.Length; i++) data[i] = (byte)(i * 7);
         Directory.CreateDirectory(Path.Combine(runner.Dir, "sub"));
@@ -106,7 +97,7 @@ namespace FlexGUI.Tests
     {
       using (GuiRunner runner = new GuiRunner())
       {
-        int port = FreePort();
+        int port = GuiRunner.FreePort();
         runner.Write("tags.xml", "<tags/>");
         string reply = null;
         TimeSpan waited = TimeSpan.Zero;

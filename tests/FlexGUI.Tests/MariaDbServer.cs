@@ -32,10 +32,7 @@ namespace FlexGUI.Tests
         "CREATE USER '" + User + "'@'%' IDENTIFIED BY '" + Password + "';\n" +
         "GRANT ALL ON *.* TO '" + User + "'@'%';\n" +
         "CREATE DATABASE " + Database + " CHARACTER SET utf8mb4;\n");
-      TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-      listener.Stop();
+      Port = GuiRunner.FreePort();
       m_server = Process.Start(new ProcessStartInfo("mariadbd", "--no-defaults --datadir=" + data + " --port=" + Port +
         " --bind-address=" + Host + " --socket=" + Path.Combine(Dir, "mariadb.sock") + " --pid-file=" + Path.Combine(Dir, "mariadb.pid") +
         " --log-error=" + Path.Combine(Dir, "error.log") + " --init-file=" + Path.Combine(Dir, "init.sql") +

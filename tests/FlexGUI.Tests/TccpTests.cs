@@ -86,15 +86,6 @@ namespace FlexGUI.Tests
 
   public class TccpTests
   {
-    static int FreePort()
-    {
-      TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-      listener.Stop();
-      return port;
-    }
-
     /// <summary>
     /// A server and a client endpoint over TCP on 127.0.0.1, once the client's connect request is
     /// answered.
@@ -104,7 +95,7 @@ namespace FlexGUI.Tests
       server = new TCCP_TCP(serverPeer, serverPeer, new TCCPIdentification("device", "server", "test server", "1.0", "2.0", "3.0"));
       client = new TCCP_TCP(clientPeer, clientPeer, new TCCPIdentification("controller", "client", "test client", "1.1", "2.1", "3.1"));
       server.BodyType = client.BodyType = bodyType;
-      Assert.True(server.OpenServer(FreePort()));
+      Assert.True(server.OpenServer(GuiRunner.FreePort()));
       client.OpenClient("127.0.0.1", server.Port);
       TCCP_TCP s = server, c = client;
       Assert.True(clientPeer.WaitFor(() => c.IsConnected && s.IsConnected));

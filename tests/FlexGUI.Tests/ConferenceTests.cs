@@ -9,8 +9,8 @@ using Xunit;
 namespace FlexGUI.Tests
 {
   /// <summary>
-  /// The conference unit stand-in (stubs/ConferenceUnit) on a free port of 127.0.0.1, with the
-  /// lines it writes (what it received) kept.
+  /// A unit stand-in (stubs/ConferenceUnit, or stubs/ConfideaUnit) on a free port of 127.0.0.1, with
+  /// the lines it writes (what it received) kept.
   /// </summary>
   sealed class ConferenceUnit : IDisposable
   {
@@ -18,9 +18,9 @@ namespace FlexGUI.Tests
     readonly List<string> m_lines = new List<string>();
     public readonly int Port;
 
-    public ConferenceUnit()
+    public ConferenceUnit(string program = "ConferenceUnit.exe")
     {
-      string exe = Path.Combine(Path.GetDirectoryName(typeof(FlexGUI).Assembly.Location), "ConferenceUnit.exe");
+      string exe = Path.Combine(Path.GetDirectoryName(typeof(FlexGUI).Assembly.Location), program);
       m_process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" 0")
         { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
       string first = m_process.StandardOutput.ReadLine();
@@ -55,7 +55,7 @@ namespace FlexGUI.Tests
 
   public class ConferenceTests
   {
-    static readonly string s_dll = Path.Combine(Path.GetDirectoryName(typeof(FlexGUI).Assembly.Location), "FlexPlugInTms.dll");
+    internal static readonly string s_dll = Path.Combine(Path.GetDirectoryName(typeof(FlexGUI).Assembly.Location), "FlexPlugInTms.dll");
 
     static string Xml(string type, string cls, string events, string buttons) => @"<flexgui mainform='main'>
   <global>
@@ -70,12 +70,12 @@ namespace FlexGUI.Tests
     <textbox name='log'/>" + buttons + @"
   </form></gui></flexgui>";
 
-    static string Button(string name, string actions) => "<button name='" + name + "'><event name='click'>" + actions + "</event></button>";
+    internal static string Button(string name, string actions) => "<button name='" + name + "'><event name='click'>" + actions + "</event></button>";
 
-    static void Click(FlexGUI gui, string button) { gui.FindFlexControl(button).HandleEvent(null, "click", null, "", true); }
+    internal static void Click(FlexGUI gui, string button) { gui.FindFlexControl(button).HandleEvent(null, "click", null, "", true); }
 
     /// <summary>Lets the GUI handle the plug-in's events until condition holds (false after timeout).</summary>
-    static bool Until(Func<bool> condition, int timeout = 10000)
+    internal static bool Until(Func<bool> condition, int timeout = 10000)
     {
       Stopwatch watch = Stopwatch.StartNew();
       while (!condition())
@@ -87,7 +87,7 @@ namespace FlexGUI.Tests
       return true;
     }
 
-    static string Var(FlexGUI gui, string name) => gui.GetReferenceValue(null, name);
+    internal static string Var(FlexGUI gui, string name) => gui.GetReferenceValue(null, name);
 
     static string Tms(string events, int port) => Xml("tms5500", "FlexPlugInTms5500", events,
       Button("start", "<action name='unit.Start' config='127.0.0.1:" + port + "'/>") +

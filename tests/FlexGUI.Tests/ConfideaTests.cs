@@ -5,73 +5,16 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using static FlexGUI.Tests.ConferenceTests;
 
 namespace FlexGUI.Tests
 {
-  /// <summary>
-  /// The Confidea central unit stand-in (stubs/ConfideaUnit) on a free port of 127.0.0.1, with the
-  /// lines it writes (the requests it received) kept.
-  /// </summary>
-  sealed class ConfideaUnit : IDisposable
-  {
-    readonly Process m_process;
-    readonly List<string> m_lines = new List<string>();
-    public readonly int Port;
-
-    public ConfideaUnit()
-    {
-      string exe = Path.Combine(Path.GetDirectoryName(typeof(FlexGUI).Assembly.Location), "ConfideaUnit.exe");
-      m_process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" 0")
-        { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
-      string first = m_process.StandardOutput.ReadLine();
-      Port = int.Parse(first.Substring(first.LastIndexOf(':') + 1));
-      new Thread(() => { string line; while ((line = m_process.StandardOutput.ReadLine()) != null) lock (m_lines) m_lines.Add(line); })
-        { IsBackground = true }.Start();
-    }
-
-    /// <summary>An event for the plug-in, or values for the unit to keep.</summary>
-    public void Send(string line) { m_process.StandardInput.WriteLine(line); m_process.StandardInput.Flush(); }
-
-    public bool Logged(string line) { lock (m_lines) return m_lines.Contains(line); }
-
-    public void Dispose()
-    {
-      try
-      {
-        m_process.StandardInput.Close();
-        if (!m_process.WaitForExit(5000)) m_process.Kill();
-      }
-      catch { }
-    }
-  }
-
   public class ConfideaTests
   {
-    static readonly string s_dll = Path.Combine(Path.GetDirectoryName(typeof(FlexGUI).Assembly.Location), "FlexPlugInTms.dll");
-
-    static string Button(string name, string actions) => "<button name='" + name + "'><event name='click'>" + actions + "</event></button>";
-
-    static void Click(FlexGUI gui, string button) { gui.FindFlexControl(button).HandleEvent(null, "click", null, "", true); }
-
-    /// <summary>Lets the GUI handle the plug-in's events until condition holds (false after timeout).</summary>
-    static bool Until(Func<bool> condition, int timeout = 10000)
-    {
-      Stopwatch watch = Stopwatch.StartNew();
-      while (!condition())
-      {
-        if (watch.ElapsedMilliseconds > timeout) return false;
-        Application.DoEvents();
-        Thread.Sleep(20);
-      }
-      return true;
-    }
-
-    static string Var(FlexGUI gui, string name) => gui.GetReferenceValue(null, name);
-
     [Fact]
     public void ConfideaConnectsSetsValuesReadsThemBackAndRaisesTheUnitsEvents()
     {
-      using (ConfideaUnit unit = new ConfideaUnit())
+      using (ConferenceUnit unit = new ConferenceUnit("ConfideaUnit.exe"))
       using (GuiRunner runner = new GuiRunner())
       {
         unit.Send("set_ssi ser=77 rh1=H1 rh2=H2");
@@ -119,7 +62,7 @@ namespace FlexGUI.Tests
     [Fact]
     public void ConfideaReportsTheLinkLostWhenTheUnitEndsAndTheTransportErrorsThatFollow()
     {
-      using (ConfideaUnit unit = new ConfideaUnit())
+      using (ConferenceUnit unit = new ConferenceUnit("ConfideaUnit.exe"))
       using (GuiRunner runner = new GuiRunner())
       {
         FlexGUI gui = runner.Load(@"<flexgui mainform='main'>

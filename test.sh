@@ -19,7 +19,8 @@ export HOME="$home"
 # the modem-line stand-in, so that Mono opens socat's pseudo-terminals as serial ports
 export LD_PRELOAD="$PWD/bin/libptymodem.so"
 set +e
-timeout 1200 xvfb-run -a mono "$runner" bin/FlexGUI.Tests.dll -parallel none -noshadow | tee /tmp/flexgui-tests.log
+# -verbose names each test as it starts; a run that hangs gets mono's thread dump (SIGQUIT) before it is killed
+xvfb-run -a timeout -s QUIT -k 30 1200 mono "$runner" bin/FlexGUI.Tests.dll -parallel none -noshadow -verbose | tee /tmp/flexgui-tests.log
 rc=${PIPESTATUS[0]}
 rm -rf "$home"
 awk '/Total: [0-9]+/ { gsub(",", ""); for (i = 1; i <= NF; i++) { if ($i == "Total:") t = $(i+1); if ($i == "Failed:") f = $(i+1); if ($i == "Errors:") e = $(i+1) } }

@@ -314,18 +314,22 @@ namespace FlexPlugIn
 			{
 				m_iFlexPlugIn.FlexPlugInEvent(this, votingEvent, args, comment);
 
-				//  Add event to vote trace file
-				if (m_twTraceVote != null)
+				//  Add event to vote trace file; the result thread's events are traced too, so
+				//  under the lock that Vote holds while it traces
+				lock (m_params)
 				{
-					m_twTraceVote.WriteStartElement(votingEvent);
-					if (args != null)
+					if (m_twTraceVote != null)
 					{
-						foreach (FlexArg arg in args)
+						m_twTraceVote.WriteStartElement(votingEvent);
+						if (args != null)
 						{
-							m_twTraceVote.WriteAttributeString(arg.Name, arg.Value);
+							foreach (FlexArg arg in args)
+							{
+								m_twTraceVote.WriteAttributeString(arg.Name, arg.Value);
+							}
 						}
+						m_twTraceVote.WriteEndElement();
 					}
-					m_twTraceVote.WriteEndElement();
 				}
 			}
 			catch(Exception exc)
@@ -1032,13 +1036,16 @@ namespace FlexPlugIn
 		{
 			try
 			{
-				if (m_twTraceVote != null)
+				lock (m_params)
 				{
-					// Closes the Votes root element started in TraceVoteStart; the writer is set
-					// to null, so later events are not traced.
-					m_twTraceVote.WriteEndElement();
-					m_twTraceVote.Close();
-					m_twTraceVote = null;
+					if (m_twTraceVote != null)
+					{
+						// Closes the Votes root element started in TraceVoteStart; the writer is set
+						// to null, so later events are not traced.
+						m_twTraceVote.WriteEndElement();
+						m_twTraceVote.Close();
+						m_twTraceVote = null;
+					}
 				}
 			}
 			catch (Exception exc)
@@ -1082,12 +1089,16 @@ namespace FlexPlugIn
 				{
 					return;
 				}
-				VotingControl control = m_votingControlList.Find(controlID);
+				VotingControl control;
 				// A handset not registered before is added on its first vote, with its ID as its
-				// name.
-				if (control == null)
+				// name; the result thread reads the list under the same lock.
+				lock (m_votingControlList)
 				{
-					control = m_votingControlList.Add(controlID, controlID.ToString());
+					control = m_votingControlList.Find(controlID);
+					if (control == null)
+					{
+						control = m_votingControlList.Add(controlID, controlID.ToString());
+					}
 				}
 				if (control != null)
 				{
@@ -1252,9 +1263,12 @@ namespace FlexPlugIn
 					// sits between a space and a comma. That lets the Replace below remove exactly
 					// " ID," without also hitting IDs that merely contain those digits.
 					vControls = " ";
-					foreach (VotingControl vControl in m_votingControlList)
+					lock (m_votingControlList)
 					{
-						vControls += vControl.ControlID + ", ";
+						foreach (VotingControl vControl in m_votingControlList)
+						{
+							vControls += vControl.ControlID + ", ";
+						}
 					}
 					if (syncList == null)
 					{

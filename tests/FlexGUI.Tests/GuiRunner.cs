@@ -22,6 +22,28 @@ namespace FlexGUI.Tests
     static readonly FieldInfo s_msgboxText = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm")
       .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
 
+    static GuiRunner()
+    {
+      // Unloading the tests aborts the threads still running, and a plug-in thread that is aborted
+      // reports it in an error box on that thread, which keeps the test process from ending. So
+      // before that the plug-ins' own threads get a moment to end, and a box one opens is closed.
+      AppDomain.CurrentDomain.DomainUnload += delegate
+      {
+        for (int i = 0; i < 30; i++)
+        {
+          try
+          {
+            foreach (Form form in new List<Form>(OpenForms()))
+            {
+              if (s_msgboxText.DeclaringType.IsInstanceOfType(form)) form.BeginInvoke((MethodInvoker)form.Close);
+            }
+          }
+          catch (Exception) { }
+          System.Threading.Thread.Sleep(50);
+        }
+      };
+    }
+
     public GuiRunner()
     {
       Directory.CreateDirectory(Dir);

@@ -98,9 +98,6 @@ INSERT INTO delegatespergroup (delegategroup_id, delegate_id) VALUES (1, 2), (1,
     public void Dispose()
     {
       m_gui?.Dispose();
-      // The progress thread, a foreground thread, ends within its second of sleep once voting has
-      // stopped; one still asleep when the test process ends would be aborted into an error box.
-      Thread.Sleep(1200);
       m_runner.Dispose();
     }
 

@@ -33,10 +33,7 @@ namespace FlexGUI.Tests
         {
           try
           {
-            foreach (Form form in new List<Form>(OpenForms()))
-            {
-              if (s_msgboxText.DeclaringType.IsInstanceOfType(form)) form.BeginInvoke((MethodInvoker)form.Close);
-            }
+            foreach (Form box in MessageBoxes()) box.BeginInvoke((MethodInvoker)box.Close);
           }
           catch (Exception) { }
           System.Threading.Thread.Sleep(50);
@@ -63,14 +60,16 @@ namespace FlexGUI.Tests
 
     void CloseMessageBoxes()
     {
-      foreach (Form form in new List<Form>(OpenForms()))
+      foreach (Form box in MessageBoxes())
       {
-        if (s_msgboxText.DeclaringType.IsInstanceOfType(form))
-        {
-          Messages.Add((string)s_msgboxText.GetValue(form));
-          form.Close();
-        }
+        Messages.Add((string)s_msgboxText.GetValue(box));
+        box.Close();
       }
+    }
+
+    static List<Form> MessageBoxes()
+    {
+      return new List<Form>(OpenForms()).FindAll(form => s_msgboxText.DeclaringType.IsInstanceOfType(form));
     }
 
     static IEnumerable<Form> OpenForms()

@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using FlexInterop;
 using FlexPlugIn;
@@ -74,6 +76,9 @@ namespace FlexGUI.Tests
           Assert.Equal("true", Start(gui, port, "anna", "pw"));
           WaitFor(gui, "server:loggedin:");
           WaitFor(gui, "client:connected:127.0.0.1:" + port + ":");
+          WaitFor(gui, "server:dataout:230 ");
+          // each reply of the login with its own text, as the server's thread raised them
+          Assert.Equal("220 331 230", string.Join(" ", Regex.Matches(Log(gui), "server:dataout:(\\d+)").Cast<Match>().Select(m => m.Groups[1].Value)));
           Run(gui, "client.Put", "fileRemote", "stored.txt", "fileLocal", "up.txt");
           Assert.Equal("uploaded text", File.ReadAllText("stored.txt"));
           Run(gui, "client.List");

@@ -151,7 +151,18 @@ namespace FlexGUI
 			MethodInvoker handle = delegate { plugInControl.HandleEvent(null, pluginEvent, eventArgs, info, true); };
 			if(m_invoker.InvokeRequired)
 			{
-				m_invoker.BeginInvoke(handle);
+				// The plug-in reuses its list for its next event, so the queued handler gets a copy
+				// of the values as they are now.
+				FlexArgList args = null;
+				if(eventArgs != null)
+				{
+					args = new FlexArgList(eventArgs.Owner);
+					foreach(FlexArg arg in eventArgs)
+					{
+						args.Add(arg.Name, arg.Value);
+					}
+				}
+				m_invoker.BeginInvoke((MethodInvoker) delegate { plugInControl.HandleEvent(null, pluginEvent, args, info, true); });
 			}
 			else
 			{

@@ -394,8 +394,8 @@ namespace FlexPlugIn
 						m_step = null;
 					}
 
-					// Clearing the deadline makes the first step's interval count from the first
-					// tick instead of an earlier run.
+					// Clearing the deadline makes the first step's interval count from now
+					// instead of from an earlier run.
 					m_timeOut = 0;
 
 					m_repeatAll = repeatAll;
@@ -432,6 +432,8 @@ namespace FlexPlugIn
 
 						return;
 					}
+
+					ResetTimeout();
 					
 					m_iFlexPlugIn.FlexPlugInEvent(this, EVENT_START, null, "Sequence timer has started.");
 

@@ -156,7 +156,7 @@ namespace FlexGUI.Tests
       using (GuiRunner runner = new GuiRunner())
       {
         string seq = null;
-        long elapsed = 0;
+        long first = 0, elapsed = 0;
         Assert.True(runner.Run(Xml(@"<plugin type='FlexPlugInTimerSequence' name='steps'>
             <event name='start'><variable name='seq' value='start'/></event>
             <event name='item'><variable name='seq' value='%[seq] %[steps.Item]'/></event>
@@ -164,13 +164,17 @@ namespace FlexGUI.Tests
           </plugin>", "<variable name='seq' value=''/>"), (gui, main) =>
         {
           Stopwatch watch = Stopwatch.StartNew();
-          Call(gui, "steps.Start", "repeatAll=1", "item=a,b,", "interval=50,200", "repeat=0,1");
+          Call(gui, "steps.Start", "repeatAll=1", "item=a,b,", "interval=600,100", "repeat=0,1");
+          WaitFor(() => gui.GetReferenceValue(null, "seq") != "start");
+          first = watch.ElapsedMilliseconds;
           WaitFor(() => gui.GetReferenceValue(null, "seq").EndsWith("stop"));
           elapsed = watch.ElapsedMilliseconds;
           seq = gui.GetReferenceValue(null, "seq");
         }));
         Assert.Equal("start a b b a b b stop", seq);
-        Assert.True(elapsed >= 50 + 200 + 200 + 50 + 200 + 200 - 100, "elapsed " + elapsed);
+        // the first item after its own interval, as every later one
+        Assert.True(first >= 0.9 * 600, "first " + first);
+        Assert.True(elapsed >= 0.9 * (600 + 100 + 100 + 600 + 100 + 100), "elapsed " + elapsed);
       }
     }
 

@@ -756,6 +756,10 @@ namespace FlexPlugIn
 			try
 			{
 				VotingItem newItem = CreateNewItem(title, comment, votingOptions);
+				if (newItem == null)
+				{
+					return;
+				}
 				m_agenda.Insert(m_agenda.VotingItemIndex, newItem);
 				m_agenda.VotingItem.State = VotingItem.VotingItemState.NEW;
 				m_agenda.Save(true, false);
@@ -776,6 +780,10 @@ namespace FlexPlugIn
 			try
 			{
 				VotingItem newItem = CreateNewItem(title, comment, votingOptions);
+				if (newItem == null)
+				{
+					return;
+				}
 				if (m_agenda.Count > 0)
 				{
 					// A new item goes right after the current one, then NextVotingItem moves to

@@ -447,10 +447,10 @@ namespace TReX
             return offset < TimeSpan.Zero ? TimeSpan.Zero : offset;
         }
 
-        /// <summary>A marker of type "User" on the timeline's marker list (the recording's).</summary>
+        /// <summary>A marker of type "User" on the timeline's marker list (the recording's); none without the licence's markers.</summary>
         public Marker AddUserMarker(DateTime time, TimeSpan offset)
         {
-            if (m_timeLine.MarkerList == null)
+            if (m_timeLine.MarkerList == null || !m_licenseApplication.MetaData)
             {
                 return null;
             }

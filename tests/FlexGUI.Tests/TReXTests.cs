@@ -105,7 +105,7 @@ namespace FlexGUI.Tests
       form.ShowDialog();
       start.Dispose();
       form.Dispose();
-      Assert.DoesNotContain(Dialogs, d => d.StartsWith("Exception error"));
+      Assert.DoesNotContain(Dialogs, d => d.StartsWith("Exception error") || d.StartsWith("Error: "));
     }
 
     /// <summary>A mono 16-bit PCM WAV file of a 440 Hz tone.</summary>
@@ -286,6 +286,24 @@ namespace FlexGUI.Tests
     }
 
     [Fact]
+    public void PlayStopAndPlayAgainOpensNoErrorBox()
+    {
+      using (TReXRunner runner = new TReXRunner())
+      {
+        string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 2, 8000), 2, "a");
+        runner.Run(form =>
+        {
+          for (int i = 0; i < 2; i++)
+          {
+            TReXRunner.Call(form, "btnPlayStart_Click", null, null);
+            Assert.Equal(PLAYER_STATE.PLAY, State(form));
+            TReXRunner.Call(form, "btnPlayStop_Click", null, null);
+          }
+        }, txs);
+      }
+    }
+
+    [Fact]
     public void AStripsVolumeReachesItsOwnMixerInput()
     {
       using (TReXRunner runner = new TReXRunner())
@@ -350,32 +368,28 @@ namespace FlexGUI.Tests
     }
 
     [Fact]
-    public void MarkerAtThePlayingTimeLessTheSubstractSecondsIsSavedAndReadBack()
+    public void SpaceInTheDemoAddsNoMarkerAndASavedMarkerIsDeletedInItsDialog()
     {
       using (TReXRunner runner = new TReXRunner())
       {
         string txs = runner.WriteSession("s.txs", runner.WriteWav("a.wav", 6, 8000), 6, "a");
-        TimeSpan at = TimeSpan.Zero;
         runner.Run(form =>
         {
           Assert.False(TReXRunner.Get<ToolStripMenuItem>(form, "markerToolStripMenuItem").Enabled);
           TReXRunner.Call(form, "btnPlayStart_Click", null, null);
-          WaitWhile(() => Offset(form) < 3500, 5000);
-          TReXRunner.Call(form, "btnPlayPause_Click", null, null);
-          at = TimeSpan.FromSeconds(Offset(form) / 1000 - 2);
+          WaitWhile(() => Offset(form) < 1000, 5000);
           TReXRunner.Call(form, "FrmTReXPlay_KeyDown", form, new KeyEventArgs(Keys.Space));
-          Assert.True(Config(form).Session.Changed);
           TReXRunner.Call(form, "btnPlayStop_Click", null, null);
-          TReXRunner.Get<ToolStripMenuItem>(form, "saveSessionToolStripMenuItem").PerformClick();
+          Assert.Equal(0, Config(form).Recording.MarkerList.Count);
+          Assert.False(Config(form).Session.Changed);
         }, txs);
+        File.WriteAllText(txs, File.ReadAllText(txs).Replace("</recording>",
+          "<marker type=\"User\" id=\"\" name=\"u\" info=\"\" time=\"\" timeoffset=\"0:00:01\"/></recording>"));
         runner.Run(form =>
         {
           ralririx.src.MarkerList markers = Config(form).Recording.MarkerList;
           Assert.Equal(1, markers.Count);
-          Assert.Equal("User", ((ralririx.src.Marker)markers[0]).Type);
-          Assert.Equal(at, ((ralririx.src.Marker)markers[0]).TimeOffset);
           // deleted in its dialog, the marker is gone and the session is changed
-          Assert.False(Config(form).Session.Changed);
           runner.Handle = dialog =>
           {
             if (!(dialog is trex.FrmMarker)) return false;

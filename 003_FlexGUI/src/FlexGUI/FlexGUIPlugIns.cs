@@ -70,13 +70,21 @@ namespace FlexGUI
 		}
 
 		/// <summary>
-		/// Registers a plug-in object that the program made itself; parent may be null.
+		/// Registers a plug-in object that the program made itself; parent may be null. An earlier
+		/// registration under the same name is replaced.
 		/// </summary>
 		public PlugInControl PlugInRegister(FlexPlugInBase flexPlugIn, string name, FlexControl.FlexControl parent, bool b_hookInterface)
 		{
 			if(parent == null)
 			{
 				parent = m_root;
+			}
+			PlugInControl earlier = m_plugInControlList.Find(name);
+			if(earlier != null)
+			{
+				m_plugInControlList.Remove(earlier);
+				m_flexPlugInManager.PlugInList.Remove(earlier.FlexPlugInHandler);
+				earlier.Parent.Childs.Remove(earlier);
 			}
 			flexPlugIn.Name = name;
 			PlugInControl plugInControl = new PlugInControl(parent, this, flexPlugIn, name, b_hookInterface);

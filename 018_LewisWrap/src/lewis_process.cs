@@ -47,6 +47,10 @@ namespace LewisWrap
     /// </summary>
     public static unsafe class NativeMethods
     {
+        // The wrapper reads every text it is handed with Marshal.PtrToStringAnsi, in the platform's
+        // ANSI encoding (UTF-8 under Mono). A page and a reply are byte strings, one char a byte, as
+        // the plug-in reads its files and sends its text.
+        static readonly Encoding s_ansi = Encoding.Default;
         static readonly Encoding s_latin1 = Encoding.GetEncoding(28591);
         static readonly Regex s_shtmlTag = new Regex("<!--#echo\\s+var=\"([^\"]*)\"\\s*-->");
 
@@ -74,7 +78,7 @@ namespace LewisWrap
             Buffer.MemoryCopy(p_data, p_lewis->p_request + p_lewis->requestLen, dataLen, dataLen);
             p_lewis->requestLen += dataLen;
 
-            string request = s_latin1.GetString(p_lewis->p_request, p_lewis->requestLen);
+            string request = s_ansi.GetString(p_lewis->p_request, p_lewis->requestLen);
             if (request.IndexOf("\r\n\r\n") < 0 && request.IndexOf("\n\n") < 0)
                 return ZALROREN_BOOL.ZALROREN_FALSE;    // the header is not complete yet
             p_lewis->requestLen = 0;
@@ -133,9 +137,9 @@ namespace LewisWrap
                     string text = wrap.CbGetFileText((sbyte*)p_fileName, fileName.Length) ?? "";
                     text = s_shtmlTag.Replace(text, delegate (Match match)
                     {
-                        byte[] tag = Bytes(match.Groups[1].Value);
+                        byte[] tag = s_latin1.GetBytes(match.Groups[1].Value);
                         fixed (byte* p_tag = tag)
-                            return wrap.CbSHTML((sbyte*)p_tag, tag.Length) ?? "";
+                            return s_latin1.GetString(Bytes(wrap.CbSHTML((sbyte*)p_tag, tag.Length) ?? ""));
                     });
                     SendText(wrap, Header(extension, text.Length) + text);
                 }
@@ -155,7 +159,7 @@ namespace LewisWrap
 
         static byte[] Bytes(string text)
         {
-            return s_latin1.GetBytes(text);
+            return s_ansi.GetBytes(text);
         }
 
         static string Header(string extension, long length)

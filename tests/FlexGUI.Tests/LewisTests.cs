@@ -93,6 +93,30 @@ namespace FlexGUI.Tests
     }
 
     [Fact]
+    public void NonAsciiQueryAndTagValuesAndAUtf8PageComeBackWithTheirByteCount()
+    {
+      using (GuiRunner runner = new GuiRunner())
+      {
+        int port = GuiRunner.FreePort();
+        runner.Write("tags.xml", "<tags><tag name='town'>Köln</tag></tags>");
+        File.WriteAllText(Path.Combine(runner.Dir, "café.shtml"), "café <!--#echo var=\"town\" --> <!--#echo var=\"greet\" -->");
+        string page = null, parameters = null;
+        Assert.True(runner.Run(Xml(runner.Dir, port), (gui, form) =>
+        {
+          gui.FindFlexControl("btn").HandleEvent(null, "click", null, "", true);
+          page = Ask(port, "GET /caf%C3%A9.shtml?city=Z%C3%BCrich HTTP/1.0\r\n\r\n");
+          GuiRunner.Pump();
+          parameters = gui.GetVariableStringValue("params");
+        }, "greeting=Grüße aus Zürich"));
+        Assert.Empty(runner.Messages);
+        Assert.Equal(" city=Zürich", parameters);
+        string body = page.Substring(page.IndexOf("\r\n\r\n") + 4);
+        Assert.Equal("café Köln Grüße aus Zürich", Encoding.UTF8.GetString(Encoding.GetEncoding(28591).GetBytes(body)));
+        Assert.Contains("Content-Length: " + body.Length + "\r\n", page);
+      }
+    }
+
+    [Fact]
     public void ClosesAnIdleConnectionAfterTheTimeOut()
     {
       using (GuiRunner runner = new GuiRunner())

@@ -106,18 +106,19 @@ namespace FlexGUI.Tests
         Click(gui, "btn");
         WaitFor(() => int.Parse(Value(gui, "offset")) >= 200);
         Plugin(gui).Pause(true);
-        Pump(100);
-        string held = Value(gui, "offset");
+        int held = Plugin(gui).IOGetParamInt(1, "offset");
         Pump(300);
-        Assert.Equal(held, Value(gui, "offset"));
+        Assert.Equal(held, Plugin(gui).IOGetParamInt(1, "offset"));
+        Assert.True(int.Parse(Value(gui, "offset")) <= held);
         Plugin(gui).Pause(false);
-        WaitFor(() => Value(gui, "eos") == "ZALROREN_TRUE");
+        // bufempty is raised after EOS on the engine's thread
+        WaitFor(() => Value(gui, "empty") == "ZALROREN_TRUE");
         Plugin(gui).Stop();
+        Assert.Equal("ZALROREN_TRUE", Value(gui, "eos"));
         string[] offsets = Value(gui, "offsets").Trim().Split(' ');
         for (int i = 1; i < offsets.Length; i++) Assert.True(int.Parse(offsets[i]) > int.Parse(offsets[i - 1]), Value(gui, "offsets"));
         Assert.Equal("800", offsets[offsets.Length - 1]);
         Assert.Contains("1:48", Value(gui, "levels").Split(' '));
-        Assert.Equal("ZALROREN_TRUE", Value(gui, "empty"));
         Assert.Equal(pcm, Pcm(Path.Combine(runner.Dir, "out.wav")));
         Assert.Empty(runner.Messages);
         gui.Dispose();
@@ -137,14 +138,16 @@ namespace FlexGUI.Tests
         Plugin(gui).Start();
         WaitFor(() => int.Parse(Value(gui, "offset")) > 0);
         Plugin(gui).Pause(true);
+        int paused = Plugin(gui).IOGetParamInt(1, "offset");
         Click(gui, "btn");
         Assert.Equal(2600, Plugin(gui).IOGetParamInt(1, "offset"));
         Plugin(gui).Pause(false);
         WaitFor(() => Value(gui, "eos") == "ZALROREN_TRUE");
         Plugin(gui).Stop();
         string[] offsets = Value(gui, "offsets").Trim().Split(' ');
-        Assert.True(int.Parse(offsets[offsets.Length - 2]) >= 2600, Value(gui, "offsets"));
-        Assert.True(int.Parse(offsets[0]) < 1000, Value(gui, "offsets"));
+        // before the seek up to the pause, after it from 2600 to the end
+        Assert.All(offsets, o => Assert.True(int.Parse(o) <= paused || int.Parse(o) >= 2600, Value(gui, "offsets")));
+        Assert.Equal("3000", offsets[offsets.Length - 1]);
         GuiRunner.Pump();
         Assert.Equal("", Value(gui, "empty"));
         gui.Dispose();
@@ -162,7 +165,10 @@ namespace FlexGUI.Tests
         Click(gui, "load");
         Plugin(gui).Start();
         WaitFor(() => int.Parse(Value(gui, "offset")) >= 300);
+        // paused, so that the next file starts before the end of the input
+        Plugin(gui).Pause(true);
         Click(gui, "btn");
+        Plugin(gui).Pause(false);
         WaitFor(() => Value(gui, "eos") == "ZALROREN_TRUE");
         Plugin(gui).Stop();
         byte[] first = Pcm(Path.Combine(runner.Dir, "out.wav"));

@@ -104,7 +104,7 @@ namespace FlexGUI.Tests
         FlexGUI gui = runner.Load(Tms("", unit.Port));
         Click(gui, "start");
         Assert.True(Until(() => Var(gui, "link") == "up"));
-        Assert.True(unit.Received("10I9999"));
+        Assert.True(Until(() => unit.Received("10I9999")));
         unit.Signal("STOP");
         Assert.True(Until(() => Var(gui, "link") == "down"));
         unit.Signal("CONT");
@@ -181,7 +181,7 @@ namespace FlexGUI.Tests
         Click(gui, "upload");
         Assert.True(Until(() => Var(gui, "uploaded") == "2"));
         // Key 7 in language 2.
-        Assert.True(unit.ReceivedEnding("000702Hello"));
+        Assert.True(Until(() => unit.ReceivedEnding("000702Hello")));
         gui.Dispose();
       }
     }

@@ -18,6 +18,7 @@ namespace FlexGUI.Tests
       using (GuiRunner runner = new GuiRunner())
       {
         unit.Send("set_ssi ser=77 rh1=H1 rh2=H2");
+        Assert.True(Until(() => unit.Logged("out set_ssi ser=77 rh1=H1 rh2=H2")));
         string config = "127.0.0.1:" + unit.Port;
         FlexGUI gui = runner.Load(@"<flexgui mainform='main'>
   <global><plugin type='confidea'><dll>" + s_dll + @"</dll><class>FlexPlugInTmsConfidea</class></plugin></global>
@@ -39,7 +40,7 @@ namespace FlexGUI.Tests
         Click(gui, "start");
         Assert.True(Until(() => Var(gui, "link") == "up"));
         Assert.True(Until(() => Var(gui, "sys") == "77 H1 H2"));
-        Assert.True(unit.Logged("in pro_brf sta=1 int=5"));
+        Assert.True(Until(() => unit.Logged("in pro_brf sta=1 int=5")));
         Assert.Equal("confidea", Var(gui, "type"));
 
         // The unit gets the values as they are kept, within their limits.

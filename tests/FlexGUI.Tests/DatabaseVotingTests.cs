@@ -272,7 +272,10 @@ INSERT INTO delegatespergroup (delegategroup_id, delegate_id) VALUES (1, 2), (1,
       FlexGUI gui = Connect("wrong");
       WaitFor(() => m_runner.Messages.Count > 0 && Var(gui, "mysql").Contains("Disconnected"));
       Assert.Contains(m_runner.Messages, m => m.Contains("Error in database connection") && m.Contains("'mysql_real_connect' returned NULL"));
-      Assert.StartsWith("|Connection has been opened.|Connecting to MySQL database.|Disconnected from MySQL database.", Var(gui, "mysql"));
+      // opened is reported on the caller's thread, connecting and its end on the connect thread
+      string mysql = Var(gui, "mysql");
+      Assert.Contains("|Connection has been opened.|", mysql + "|");
+      Assert.True(mysql.IndexOf("|Connecting to MySQL database.") >= 0 && mysql.IndexOf("|Connecting to MySQL database.") < mysql.IndexOf("|Disconnected from MySQL database."), mysql);
     }
   }
 }

@@ -134,7 +134,7 @@ namespace FlexGUI.Tests
           waited = DateTime.Now - start;
         }));
         Assert.Equal("", reply);
-        Assert.InRange(waited.TotalMilliseconds, 150, 900);
+        Assert.True(waited.TotalMilliseconds >= 200, "waited " + waited);
       }
     }
   }

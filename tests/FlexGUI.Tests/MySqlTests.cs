@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using FlexInterop;
@@ -74,7 +75,10 @@ namespace FlexGUI.Tests
       using (GuiRunner runner = new GuiRunner())
       {
         FlexGUI gui = Connect(runner, MariaDbServer.Password);
-        Assert.Equal(" OPENED CONNECTING CONNECTED", gui.GetReferenceValue(null, "states"));
+        // OPENED comes from the caller's thread, the others from the connect thread, in their order
+        string states = gui.GetReferenceValue(null, "states");
+        Assert.Equal(new[] { "CONNECTED", "CONNECTING", "OPENED" }, states.Trim().Split(' ').OrderBy(s => s));
+        Assert.True(states.IndexOf(" CONNECTING") < states.IndexOf(" CONNECTED"), states);
         Run(gui, "executeQuery", "query", "select * from person");
         Assert.Equal("3", gui.GetReferenceValue(null, "records"));
         Run(gui, "getLastRecord");
@@ -175,7 +179,7 @@ namespace FlexGUI.Tests
         FlexGUI gui = Connect(runner, "wrong");
         WaitFor(() => runner.Messages.Count > 0);
         Assert.Contains(runner.Messages, m => m.Contains("'mysql_real_connect' returned NULL"));
-        Assert.EndsWith("DISCONNECTED", gui.GetReferenceValue(null, "states"));
+        Assert.Contains(" DISCONNECTED", gui.GetReferenceValue(null, "states"));
         Run(gui, "Stop");
         gui.Dispose();
       }

@@ -272,9 +272,12 @@ namespace FlexGUI.Tests
           Assert.True(offsets[7] > offsets[0] && offsets[0] >= 0, string.Join(",", offsets));
           TReXRunner.Call(form, "btnPlayPause_Click", null, null);
           Assert.Equal(PLAYER_STATE.PAUSE, State(form));
-          int paused = Offset(form);
+          // an offset event already on its way may still come; the engine's clock holds
+          FlexPlugIn.FlexPlugInAudioMatrix matrix = TReXRunner.Get<TReX.TReX>(form, "m_trex").m_audioMatrix;
+          int paused = matrix.IOGetParamInt(1, "offset");
           TReXRunner.Pump(400);
-          Assert.Equal(paused, Offset(form));
+          Assert.Equal(paused, matrix.IOGetParamInt(1, "offset"));
+          Assert.True(Offset(form) <= paused);
           TReXRunner.Call(form, "btnPlayFBCK_Click", null, null);
           Assert.Equal(0, Offset(form));
           TReXRunner.Call(form, "btnPlayStart_Click", null, null);

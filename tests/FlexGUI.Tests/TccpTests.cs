@@ -133,9 +133,10 @@ namespace FlexGUI.Tests
         Assert.Equal("count to=3", list.GetValue("started", null));
 
         // An error reply comes back at once as a failure, not after the reply interval.
+        client.ReplyInterval = 30;
         Stopwatch watch = Stopwatch.StartNew();
         Assert.False(client.SendFNC("divide", 0, null, out list, out state, out info));
-        Assert.True(watch.ElapsedMilliseconds < 2000);
+        Assert.True(watch.ElapsedMilliseconds < client.ReplyInterval * 1000 / 2);
 
         Assert.True(server.SendEVT("button", 0, new TCCPParamList("id", "4")));
         Assert.True(clientPeer.WaitFor("evt button id=4"));

@@ -139,7 +139,8 @@ namespace FlexGUI.Tests
           }
           Assert.DoesNotContain("client:datain:only you", Log(gui));
           Run(gui, "server.Stop");
-          WaitFor(gui, "client:disconnected:127.0.0.1:" + port);
+          // the client's second disconnected (the first comes at its Start), raised with no connection
+          WaitFor(gui, "|client:disconnected:0.0.0.0:0|");
         }
         finally { gui.Dispose(); }
       }

@@ -297,6 +297,7 @@ namespace FlexPlugIn
                 if (m_connection != null || m_connected == true)
                 {
                     m_connection.close();
+                    m_connection.Dispose();
                     m_connection = null;
                 }
                 m_connection = new MySQLConnection(this);

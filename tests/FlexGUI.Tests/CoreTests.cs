@@ -59,6 +59,23 @@ namespace FlexGUI.Tests
     }
 
     [Fact]
+    public void AnErrorOfAnotherThreadOpensItsBoxOnTheGuiThreadAndTheThreadWaitsForIt()
+    {
+      using (GuiRunner runner = new GuiRunner())
+      {
+        FlexGUI gui = runner.Load(Clicker);
+        int seen = -1;
+        System.Threading.Thread reporter = new System.Threading.Thread(() => { gui.OnError(null, "from a thread"); seen = runner.Messages.Count; });
+        reporter.Start();
+        Assert.False(reporter.Join(300));
+        while (reporter.IsAlive) GuiRunner.Pump();
+        Assert.Equal(new[] { "from a thread" }, runner.Messages);
+        Assert.Equal(1, seen);
+        gui.Dispose();
+      }
+    }
+
+    [Fact]
     public void CommandLineOverridesGlobalVariable()
     {
       using (GuiRunner runner = new GuiRunner())

@@ -62,7 +62,7 @@ namespace FlexGUI.Tests
     {
       foreach (Form box in MessageBoxes())
       {
-        Messages.Add((string)s_msgboxText.GetValue(box));
+        Messages.Add((box.InvokeRequired ? "(box of another thread) " : "") + (string)s_msgboxText.GetValue(box));
         box.Close();
       }
     }

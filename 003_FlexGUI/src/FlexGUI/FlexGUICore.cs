@@ -248,7 +248,21 @@ namespace FlexGUI
 				m_flexTracing.TraceError(flexControl, error);
 			}
 			Console.Error.WriteLine("FlexGUI error: " + text);
-			MessageBox.Show(null, text, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			MethodInvoker show = delegate { MessageBox.Show(null, text, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error); };
+			if(m_invoker != null && m_invoker.InvokeRequired)
+			{
+				// A box of another thread would drive the display beside the GUI thread (a hang under
+				// Mono), so it opens on the GUI thread and the reporting thread waits until it is
+				// closed; not once the program closes, nor while the GUI thread, itself waiting (a
+				// plug-in's Stop that joins this thread), has not opened it within 2 s.
+				bool b_open = false;
+				IAsyncResult box = m_invoker.BeginInvoke((MethodInvoker) delegate { b_open = true; show(); });
+				for(int i = 0; !box.AsyncWaitHandle.WaitOne(100) && !m_b_closing && (b_open || i < 20); i++)
+				{
+				}
+				return;
+			}
+			show();
 		}
 
 		public void OnError(FlexControl.FlexControl flexControl, Exception exc)

@@ -25,8 +25,8 @@ namespace FlexGUI.Tests
     static GuiRunner()
     {
       // Unloading the tests aborts the threads still running, and a plug-in thread that is aborted
-      // reports it in an error box on that thread, which keeps the test process from ending. So
-      // before that the plug-ins' own threads get a moment to end, and a box one opens is closed.
+      // reports it in an error box, which can keep the test process from ending. So before that
+      // the plug-ins' own threads get a moment to end, and a box still open is closed.
       AppDomain.CurrentDomain.DomainUnload += delegate
       {
         for (int i = 0; i < 30; i++)

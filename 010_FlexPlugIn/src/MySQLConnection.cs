@@ -166,7 +166,8 @@ namespace FlexPlugIn
 			
 			// Create notification queue and a thread that handles that
 			EnableNotification = true;
-			m_notificationQueue = new Queue();
+			// Filled by the caller's and the connect thread, emptied by the notification thread.
+			m_notificationQueue = Queue.Synchronized(new Queue());
 			m_b_alive = true;
 			m_threadNotification = new Thread(new ThreadStart(this.ThreadNotification));
 			m_threadNotification.Start();

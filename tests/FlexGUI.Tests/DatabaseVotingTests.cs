@@ -270,7 +270,7 @@ INSERT INTO delegatespergroup (delegategroup_id, delegate_id) VALUES (1, 2), (1,
     public void WrongPasswordIsReported()
     {
       FlexGUI gui = Connect("wrong");
-      WaitFor(() => m_runner.Messages.Count > 0 && Var(gui, "mysql").Contains("Disconnected"));
+      WaitFor(() => m_runner.Messages.Count > 0 && Var(gui, "mysql").Contains("Disconnected") && Var(gui, "mysql").Contains("opened"));
       Assert.Contains(m_runner.Messages, m => m.Contains("Error in database connection") && m.Contains("'mysql_real_connect' returned NULL"));
       // opened is reported on the caller's thread, connecting and its end on the connect thread
       string mysql = Var(gui, "mysql");

@@ -76,6 +76,7 @@ namespace FlexGUI.Tests
       {
         FlexGUI gui = Connect(runner, MariaDbServer.Password);
         // OPENED comes from the caller's thread, the others from the connect thread, in their order
+        WaitFor(() => gui.GetReferenceValue(null, "states").Contains(" OPENED"));
         string states = gui.GetReferenceValue(null, "states");
         Assert.Equal(new[] { "CONNECTED", "CONNECTING", "OPENED" }, states.Trim().Split(' ').OrderBy(s => s));
         Assert.True(states.IndexOf(" CONNECTING") < states.IndexOf(" CONNECTED"), states);

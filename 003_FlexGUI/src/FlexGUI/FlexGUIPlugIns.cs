@@ -156,21 +156,22 @@ namespace FlexGUI
 			{
 				return false;
 			}
-			MethodInvoker handle = delegate { plugInControl.HandleEvent(null, pluginEvent, eventArgs, info, true); };
-			if(m_invoker.InvokeRequired)
+			bool b_queued = m_invoker.InvokeRequired;
+			FlexArgList args = eventArgs;
+			if(b_queued && eventArgs != null)
 			{
 				// The plug-in reuses its list for its next event, so the queued handler gets a copy
 				// of the values as they are now.
-				FlexArgList args = null;
-				if(eventArgs != null)
+				args = new FlexArgList(eventArgs.Owner);
+				foreach(FlexArg arg in eventArgs)
 				{
-					args = new FlexArgList(eventArgs.Owner);
-					foreach(FlexArg arg in eventArgs)
-					{
-						args.Add(arg.Name, arg.Value);
-					}
+					args.Add(arg.Name, arg.Value);
 				}
-				m_invoker.BeginInvoke((MethodInvoker) delegate { plugInControl.HandleEvent(null, pluginEvent, args, info, true); });
+			}
+			MethodInvoker handle = delegate { plugInControl.HandleEvent(null, pluginEvent, args, info, true); };
+			if(b_queued)
+			{
+				m_invoker.BeginInvoke(handle);
 			}
 			else
 			{

@@ -641,6 +641,10 @@ namespace FlexPlugIn
 			try
 			{
 				VotingItem votingItem = CreateNewItem(title, comment, votingOptions);
+				if (votingItem == null)
+				{
+					return;
+				}
 				// The old item is marked DELETED and the new one inserted at its index before
 				// saving, so the saved file records both the replacement and the removal. The old
 				// item is then removed from memory.

@@ -133,11 +133,13 @@ namespace FlexGUI.Tests
         string agenda = runner.Write("agenda.xml", Agenda);
         FlexGUI gui = runner.Load(Xml("FlexPlugInVoting", VotingEvents,
           "<action name='p.OpenVotingAgenda' fileName='" + agenda + "'/><action name='p.AppendNewItem' title='Bad title' comment='c' votingOptions='Yes@No'/>",
-          "<action name='p.NextVotingItem'/><action name='p.StartVoting'/><action name='p.Vote' controlID='4' optionID='1'/>" +
+          "<action name='p.NextVotingItem'/><action name='p.InsertNewItem' title='Bad title' comment='c' votingOptions='Yes@No'/>" +
+          "<action name='p.ChangeCurrentItem' title='Bad title' comment='c' votingOptions='Yes@No'/><action name='p.StartVoting'/><action name='p.Vote' controlID='4' optionID='1'/>" +
           "<action name='p.StopVoting' b_individualVotes='false' b_overwriteFile='false'/>"));
         Click(gui, 0);
         Assert.Contains(runner.Messages, m => m.Contains("Error while creating new item"));
         Click(gui, 1);
+        Assert.Equal(3, runner.Messages.Count);
         Assert.Contains("item 1 Minutes;", LogText(gui));
         EndOfResultThread();
         Assert.Equal("1", Read(agenda).SelectSingleNode("Agenda/ItemList/Item[2]/Voting/ResultList/Option[@ID='1']/@NumberOfVotes").Value);

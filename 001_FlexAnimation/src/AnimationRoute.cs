@@ -27,6 +27,8 @@ namespace FlexAnimation
 				string[] l_steps = SplitList(steps, ref m_animationSteps);
 				string[] l_interval = SplitList(interval, ref m_animationSteps);
 				string[] l_repeat = SplitList(repeat, ref m_animationSteps);
+				if ((interval!=null && l_interval==null) || (repeat!=null && l_repeat==null))
+					return;
 				string[][] l_boundsEnd = new string[boundsEnd.Length][];
 				int[] boundsEndIndex = new int[boundsEnd.Length];
 				// Bounds lists carry one extra leading value, the start point, so their expected

@@ -124,12 +124,9 @@ namespace FlexAnimation
 		{
 			try
 			{
-				DateTime dtNow = DateTime.Now;
-				// Milliseconds since local midnight. The value drops back to zero at midnight, so
-				// deadlines that cross it are reached at once.
-				return dtNow.Millisecond + dtNow.Second * 1000
-										+ dtNow.Minute * 1000 * 60 
-										+ dtNow.Hour * 1000 * 60 * 60;
+				DateTime dtNow = DateTime.UtcNow;
+				// Milliseconds on a continuous UTC clock, so deadlines keep working across midnight.
+				return dtNow.Ticks / TimeSpan.TicksPerMillisecond;
 			}
 			catch (Exception ex)
 			{
@@ -143,10 +140,10 @@ namespace FlexAnimation
 			{
 				if (m_timeOut == 0)
 					m_timeOut = GetTime();
-				// Each tick of the step is due Interval/Steps ms after the previous one, using
-				// integer division. Example: 1000 ms over 10 steps is 100 ms apart.
+				// Each tick of the step is due Interval/Steps ms (at least 1 ms) after the previous
+				// one, using integer division. Example: 1000 ms over 10 steps is 100 ms apart.
 				m_step.Steps = (m_step.Steps==0)?(1):(m_step.Steps);
-				m_timeOut += Math.Abs(m_step.Interval / m_step.Steps);
+				m_timeOut += Math.Max(1, Math.Abs(m_step.Interval / m_step.Steps));
 			}
 			catch (Exception ex)
 			{

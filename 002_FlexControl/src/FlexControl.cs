@@ -329,6 +329,8 @@ namespace FlexControl
 		// control
 		private Control m_control;
 		private bool m_b_disposeControl = false; // whether to dispose or not
+		private bool m_b_handlersAttached = false;
+		private bool m_b_itemDefaultsApplied = false;
 
 		// timer
 		private Timer m_timer = null;
@@ -746,8 +748,11 @@ namespace FlexControl
 						}
 					}
 
-					// Handlers are attached after the children are created, and the method that
-					// does this runs only once per control.
+					// Handlers are attached after the children are created, and only on the first
+					// call for this control.
+					if(m_b_handlersAttached)
+						return;
+					m_b_handlersAttached = true;
 					m_control.Click += new System.EventHandler(OnClick);
 					m_control.DoubleClick += new System.EventHandler(OnDoubleClick);
 					m_control.SizeChanged += new System.EventHandler(this.OnSizeChanged);
@@ -2075,12 +2080,15 @@ namespace FlexControl
 		{
 			try
 			{
-				// Every name is looked up and applied on each call. Names that do not fit the
+				// Every name is looked up and applied on each call, except the item names, which
+				// are applied again only after a clear. Names that do not fit the
 				// control type fall through SetProperty and return false. Position is set after
 				// width and height.
+				bool b_addItems = !m_b_itemDefaultsApplied || GetPropertyDefault(XPATH_CLEAR) != null;
+				m_b_itemDefaultsApplied = true;
 				ApplyPropertyDefault(XPATH_ACCEPTFOCUS, b_log);
-				ApplyPropertyDefault(XPATH_ADDITEM, b_log);
-				ApplyPropertyDefault(XPATH_ADDITEMLIST, b_log);
+				if(b_addItems) ApplyPropertyDefault(XPATH_ADDITEM, b_log);
+				if(b_addItems) ApplyPropertyDefault(XPATH_ADDITEMLIST, b_log);
 				ApplyPropertyDefault(XPATH_ANCHOR, b_log);
 				ApplyPropertyDefault(XPATH_AUTOSIZE, b_log);
 				ApplyPropertyDefault(XPATH_BACKCOLOR, b_log);
@@ -2106,7 +2114,7 @@ namespace FlexControl
 				ApplyPropertyDefault(XPATH_IMAGEDOWN, b_log);
 				ApplyPropertyDefault(XPATH_IMAGEUP, b_log);
 				ApplyPropertyDefault(XPATH_INTERVAL, b_log);
-				ApplyPropertyDefault(XPATH_ITEMLIST, b_log);
+				if(b_addItems) ApplyPropertyDefault(XPATH_ITEMLIST, b_log);
 				ApplyPropertyDefault(XPATH_MAXIMIZEBOX, b_log);
 				ApplyPropertyDefault(XPATH_MAXIMUM, b_log);
 				ApplyPropertyDefault(XPATH_MINIMIZEBOX, b_log);
@@ -2381,6 +2389,7 @@ namespace FlexControl
 				val = val.Replace("--", "+");
 				val = val.Replace("-+", "-");
 				val = val.Replace("+-", "-");
+				val = val.Replace("++", "+");
 				val = val.Replace("-", minus);
 
 				// Because of the greedy left group, the split happens at the last operator in the
@@ -2409,12 +2418,12 @@ namespace FlexControl
 				left = 0;
 				right = 0;
 
-				// After the marker is turned back into "-" and "+" signs are stripped, each side
-				// is parsed as an int. An empty side counts as 0, so "-4" gives 0 - 4 = -4.
+				// After the marker is turned back into "-", each side is parsed as an int, the
+				// right one with "+" signs stripped. An empty side counts as 0, so "-4" gives
+				// 0 - 4 = -4, and a left side that still holds an operator is reported.
 				if(LEFT.Value != null)
 				{
 					string negate = LEFT.Value.Replace(minus, "-");
-					negate = negate.Replace("+", "");
 					left = "" != negate ? int.Parse(negate) : 0;
 				}
 				if(RIGHT.Value != null)

@@ -571,10 +571,9 @@ namespace FlexControl
 						// Example: jump -3 becomes 2 more steps after the first move to the
 						// parent; stepping stops at the leftmost cell.
 						jump = -jump - 1;
-						// For a cell in column 0 ParentCell is null, so the loop condition below
-						// reads a null cell.
+						// For a cell in column 0 ParentCell is null, so no move is made.
 						cell = this.m_currentCell.ParentCell;
-						while( jump > 0 && cell.ParentCell != null )
+						while( jump > 0 && cell != null && cell.ParentCell != null )
 						{
 							cell = cell.ParentCell;
 							jump--;
@@ -765,12 +764,18 @@ namespace FlexControl
       FlexControl fc = null;
       // Only the first FlexCell child is emptied and kept; every other child is removed.
       bool b = true;
+      FlexControl kept = null;
 			while(enumer.MoveNext()) 
 			{
 				fc = (FlexControl)enumer.Current;
+        if(fc == kept)
+        {
+          continue;
+        }
         if(fc.Control is FlexCell && b!=false)
         {
           clearTable((FlexCell)fc.Control);
+          kept = fc;
           b = false;
         }
         else

@@ -150,9 +150,9 @@ namespace FlexControl
 				}
 				else
 				{
-					// Left and right keys can move us into non selectable areas. Try compensating by
+					// Left and right keys can move us into non selectable areas. For Left, try compensating by
 					// moving the cursor back one index when it happens.
-					if( e.KeyCode == Keys.Left || e.KeyCode == Keys.Right)
+					if( e.KeyCode == Keys.Left )
 					{
 						// Moving back one first lets the forward search land on the slot at or
 						// near the new caret.

@@ -218,13 +218,16 @@ namespace FlexControl
 		public bool Lock()
 		{
 			// Waits up to five seconds for the lock; false means it was not acquired. WaitOne and
-			// Reset are separate steps, so two threads can both pass before either resets.
-			if (false == m_lock.WaitOne(5000, true))
+			// Reset run together under a monitor, so only one thread can pass before the reset.
+			lock (m_lock)
 			{
-				return false;
+				if (false == m_lock.WaitOne(5000, true))
+				{
+					return false;
+				}
+				m_lock.Reset();
+				return true;
 			}
-			m_lock.Reset();
-			return true;
 		}
 
 		/// <summary>

@@ -46,7 +46,7 @@ namespace FlexControl
 			try
 			{
 				if( Count == 0 )
-					return null;
+					return Add(name, null, null, flexTracing);	// auto add variable
 
 				foreach( FlexValue flexValue in this )
 				{

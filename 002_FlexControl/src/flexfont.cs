@@ -83,10 +83,10 @@ namespace FlexControl
 					null,
 					FlexXML.FlexXML.GetAttributeString(iter, "size", "12"));
 					
-				// float.Parse uses the current culture, so "10.5" fails where the decimal
-				// separator is a comma. Any failure is rethrown.
+				// The size is parsed with the invariant culture, so "10.5" reads the same
+				// whatever the system's decimal separator. Any failure is rethrown.
 				this.m_font= new Font(this.m_family, 
-					float.Parse(size), 
+					float.Parse(size, System.Globalization.CultureInfo.InvariantCulture), 
 					this.m_style);
 			}
 			catch(Exception e) 

@@ -37,6 +37,7 @@ namespace FlexControl
 		private FlexControl				m_flexControl = null;
 		private bool					m_b_activated;
 		private int						m_wndPrevious;
+		private int						m_wndLast;		// last foreground window seen, this form included
 		private System.Windows.Forms.Timer	m_timerWnd;
         private ArrayList					m_timerList;
 		private ToolTip					m_tltManager;
@@ -236,14 +237,15 @@ namespace FlexControl
 					// for the foreground window.
 					wndNow= (Form.ActiveForm != null) ? Form.ActiveForm.Handle.ToInt32() : 0;
 				}
-                // Runs the event on every tick while another window is in front, not only when the
-                // foreground changes; m_wndPrevious keeps the last such handle. ToInt32 throws on
+                // Runs the event when another window comes to the front and differs from the last
+                // one seen; m_wndPrevious keeps the last other window. ToInt32 throws on
                 // a 64-bit handle that does not fit.
-                if(this.Handle.ToInt32() != wndNow)
+                if(this.Handle.ToInt32() != wndNow && wndNow != this.m_wndLast)
 				{
 					this.m_wndPrevious= wndNow;
 					this.FlexControl.HandleEvent(e, "foregroundwindow", null, "Foreground window changed.", true);
 				}
+				this.m_wndLast= wndNow;
 			}
 			catch(Exception exception) 
 			{
@@ -302,18 +304,20 @@ namespace FlexControl
 		}
 
 		/// <summary>
-		/// base.Dispose is not called, so only the timer is stopped and the tooltip container
-		/// released.
+		/// The timer is stopped and released, the tooltip container released, then base.Dispose
+		/// is called.
 		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
 			try
 			{
 				if(this.m_timerWnd != null) this.m_timerWnd.Enabled = false; 
+				if(disposing && this.m_timerWnd != null) this.m_timerWnd.Dispose();
 				if(disposing && this.m_tltComponents != null)
 				{
 					this.m_tltComponents.Dispose();
 				}
+				base.Dispose(disposing);
 			}
 			catch(Exception exception) 
 			{

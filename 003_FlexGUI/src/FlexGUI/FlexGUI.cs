@@ -424,6 +424,7 @@ namespace FlexGUI
 					textbox.ForeColor = forecolor;
 					textbox.SetBounds(0, height, width-btnwidth-10, lvheight);
 					toolTip.SetToolTip(textbox, tip);
+					textbox.TextChanged += new System.EventHandler(this.config_TextChanged);
 					this.Controls.Add(textbox);
 					
 					Button btnfileopen = new Button();
@@ -452,6 +453,7 @@ namespace FlexGUI
 					textbox.ForeColor = forecolor;
 					textbox.SetBounds(0, height, width-btnwidth-10, lvheight);
 					toolTip.SetToolTip(textbox, tip);
+					textbox.TextChanged += new System.EventHandler(this.config_TextChanged);
 					this.Controls.Add(textbox);
 					
 					Button btndirectory = new Button();

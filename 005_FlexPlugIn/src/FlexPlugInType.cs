@@ -178,7 +178,7 @@ namespace FlexPlugIn
             // Out values are written back by position, so this assumes the argument list order
             // matches the parameter order.
             arg = (FlexArg)parameterList[i];
-            arg.ValueOut = flexPlugInHandler.IFlexPlugInHandler.EnsolvePluginType(flexPlugInHandler, m_parameterList[i], parameterInfo.GetType());
+            arg.ValueOut = flexPlugInHandler.IFlexPlugInHandler.EnsolvePluginType(flexPlugInHandler, m_parameterList[i], parameterInfo.ParameterType.GetElementType());
           }
         }
         // The return value is converted back to text by the host.

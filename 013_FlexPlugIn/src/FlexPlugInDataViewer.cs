@@ -318,7 +318,9 @@ namespace FlexPlugIn
 
 							// With neither auto-scroll nor the line limit on, the new arrow is
 							// drawn below the last one; otherwise earlier rows may shift, so the
-							// whole diagram is redrawn.
+							// whole diagram is redrawn, on the UI thread once the view has one.
+							MethodInvoker drawNew = delegate
+							{
 							if(!m_chkAutoScroll.Checked && !m_chkLines.Checked)
 							{
 								if(this.m_drawbool)
@@ -330,6 +332,8 @@ namespace FlexPlugIn
 							{
 								draw();
 							}//else
+							};
+							if(m_lsvBoxes.InvokeRequired) m_lsvBoxes.Invoke(drawNew); else drawNew();
 
 							if(this.m_drawbool)
 							{
@@ -340,10 +344,9 @@ namespace FlexPlugIn
 								{
 									if("string" == dataSinkClient_.Format)
 									{
-										// Names and message text are concatenated without
-										// escaping, so a quote, "<" or "&" in them produces an
-										// entry that does not parse when the log is reloaded.
-										dataSinkClient_.FlexPlugInBase.DataSink(this, new object[]{"<item from=\"" + trans.m_from.m_name + "\" to=\"" + trans.m_to.m_name + "\" time=\"" + date + " - " + time + "\">" + trans.m_data + "</item>"});
+										// Names and message text are escaped so the entry
+										// parses when the log is reloaded.
+										dataSinkClient_.FlexPlugInBase.DataSink(this, new object[]{"<item from=\"" + System.Security.SecurityElement.Escape(trans.m_from.m_name) + "\" to=\"" + System.Security.SecurityElement.Escape(trans.m_to.m_name) + "\" time=\"" + date + " - " + time + "\">" + System.Security.SecurityElement.Escape(trans.m_data) + "</item>"});
 									}//if
 								}//foreach
 							}//if
@@ -456,6 +459,8 @@ namespace FlexPlugIn
 								}//if
 							}//lock
 
+							m_lsvBoxes.Invoke(new EventHandler(delegate(object o, EventArgs ea)
+							{
 							if(!m_chkAutoScroll.Checked && !m_chkLines.Checked)
 							{
 								if(this.m_drawbool)
@@ -467,6 +472,7 @@ namespace FlexPlugIn
 							{
 								draw();
 							}//else
+							}));
 
 							if(this.m_drawbool)
 							{
@@ -477,7 +483,7 @@ namespace FlexPlugIn
 								{
 									if("string" == dataSinkClient.Format)
 									{
-										dataSinkClient.FlexPlugInBase.DataSink(this, new object[]{"<item from=\"" + trans.m_from.m_name + "\" to=\"" + trans.m_to.m_name + "\" time=\"" + date + " - " + time + "\">" + trans.m_data + "</item>"});
+										dataSinkClient.FlexPlugInBase.DataSink(this, new object[]{"<item from=\"" + System.Security.SecurityElement.Escape(trans.m_from.m_name) + "\" to=\"" + System.Security.SecurityElement.Escape(trans.m_to.m_name) + "\" time=\"" + date + " - " + time + "\">" + System.Security.SecurityElement.Escape(trans.m_data) + "</item>"});
 									}//if
 								}//foreach
 							}//if
@@ -592,6 +598,10 @@ namespace FlexPlugIn
 			{
 				m_isDrawing = true;
 
+				if(null != m_g)
+				{
+					m_g.Dispose();
+				}//if
 				m_g = m_picCanvas.CreateGraphics();
 
 				int red = 0;

@@ -244,10 +244,10 @@ namespace FlexPlugIn
             {
 
                 if ( m_b_disposing ) return;
-                // Only the completion of the URL passed to Navigate counts as the main page;
+                // Only the completion of the top-level document counts as the main page;
                 // completions of any other URL are treated as frame loads and get their handlers
                 // attached.
-                if (e.Url.ToString() == currentUrl)
+                if ( currentUrl != "" && e.Url.Equals( m_wb.Url ) )
                 {
                     loaded = true;
                     m_firstTime = false;
@@ -455,8 +455,8 @@ namespace FlexPlugIn
                 delayedActions = new ArrayList();
                 delayedScripts = new ArrayList();
                 m_wb.Navigate( url );
-                // currentUrl is set after Navigate; DocumentCompleted compares against it, so a
-                // completion matching it only counts once this value is stored.
+                // currentUrl is set after Navigate; DocumentCompleted ignores main page
+                // completions while it is empty, so they only count once this value is stored.
                 currentUrl = url;
             }
             catch ( Exception ex )
@@ -531,7 +531,14 @@ namespace FlexPlugIn
             if ( objectAndMethod.Length == 2 )
             {
                 //script for specific frame;
-                HtmlWindow window = m_wb.Document.Window.Frames[ objectAndMethod[ 0 ] ];
+                HtmlWindow window = null;
+                try
+                {
+                    window = m_wb.Document.Window.Frames[ objectAndMethod[ 0 ] ];
+                }
+                catch ( ArgumentException )
+                {
+                }
                 if ( window != null )
                 {
                     window.Document.InvokeScript( objectAndMethod[ 1 ], args );
@@ -812,6 +819,7 @@ namespace FlexPlugIn
         private void printingBrowser_DocumentCompleted( object sender, WebBrowserDocumentCompletedEventArgs e )
         {
             WebBrowser browser = ( WebBrowser ) sender;
+            if ( !e.Url.Equals( browser.Url ) ) return;
             browser.Print();
         }
 

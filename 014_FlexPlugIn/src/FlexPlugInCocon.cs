@@ -17,6 +17,7 @@ namespace FlexPlugIn
     {
         private System.Threading.Thread _listenThread;
         public event Action<string> OnDataArrival;
+        public event Action<string> OnError;
         private bool m_b_running;
         
         private TcpClient m_client;
@@ -89,6 +90,8 @@ namespace FlexPlugIn
             catch (System.Exception ex)
             {
                 Console.WriteLine("Exception: {0}", ex);
+                if (m_b_running && OnError != null)
+                    OnError(ex.ToString());
             }
         }
 
@@ -130,6 +133,7 @@ namespace FlexPlugIn
         private TcpConnection _connection;
         private int _statusupdate = 0;
         private Dictionary<int, string> _delegatenames;
+        private string _pendingData = "";
         /// <summary>
         /// Incoming data is split into commands on carriage return.
         /// </summary>
@@ -189,7 +193,9 @@ namespace FlexPlugIn
                 {
                     // Each Start adds another handler, so calling Start twice without Stop
                     // delivers every command twice.
+                    _pendingData = "";
                     _connection.OnDataArrival += _connection_OnDataArrival;
+                    _connection.OnError += _connection_OnError;
                     // IPAddress.Parse throws on a malformed address, which is reported as a plugin
                     // error and returns false.
                     _connection.Start(System.Net.IPAddress.Parse(ip), port);
@@ -212,6 +218,7 @@ namespace FlexPlugIn
                 if (_connection != null)
                 {
                     _connection.OnDataArrival -= _connection_OnDataArrival;
+                    _connection.OnError -= _connection_OnError;
                     _connection.Stop();
                 }
                 return true;
@@ -234,7 +241,9 @@ namespace FlexPlugIn
         {
             if (!String.IsNullOrEmpty(data))
             {
-                var commandList = data.Split(_splitChars);
+                var commandList = (_pendingData + data).Split(_splitChars);
+                _pendingData = commandList[commandList.Length - 1];
+                commandList[commandList.Length - 1] = null;
 
                 if (commandList != null)
                 {
@@ -249,6 +258,11 @@ namespace FlexPlugIn
                     }
                 }
             }
+        }
+
+        void _connection_OnError(string info)
+        {
+            m_iFlexPlugIn.FlexPlugInError(this, "Exception error in FlexPlugInCocon.Connection", info);
         }
 
         public bool FlexPlugInError(FlexPlugInBase flexPlugIn, string pluginError, string info)

@@ -1478,7 +1478,7 @@ namespace FlexPlugIn
 
             // Make sure what was passed in is a type of mode we know about first ... if it's
             // not, fall back to the direct mode
-            if (Enum.IsDefined(typeof(TMSMICRO_MODE), mode))
+            if (IsMicroModeDefined(mode))
             {
                 // Convert the text/int mode to a type we know
                 v = (TMSMICRO_MODE)Enum.Parse(typeof(TMSMICRO_MODE), mode, true);
@@ -1497,6 +1497,23 @@ namespace FlexPlugIn
                 args.Add("MicroMode", m_tmsParams.MicroMode.ToString());
                 m_iFlexPlugIn.FlexPlugInEvent(this, EVENT_MICMODE, args, "Microphone mode has changed.");
                 return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// True if the text is a known mode name (any letter case) or a defined mode number
+        /// </summary>
+        private static bool IsMicroModeDefined(string mode)
+        {
+            int n;
+            if (int.TryParse(mode, out n))
+            {
+                return Enum.IsDefined(typeof(TMSMICRO_MODE), Enum.ToObject(typeof(TMSMICRO_MODE), n));
+            }
+            foreach (string name in Enum.GetNames(typeof(TMSMICRO_MODE)))
+            {
+                if (string.Equals(name, mode, StringComparison.OrdinalIgnoreCase)) return true;
             }
             return false;
         }
@@ -1612,7 +1629,7 @@ namespace FlexPlugIn
             // max-channels reply, or this throws.
             for (int i = 0; i < m_channelList.Length; i++)
             {
-                if (m_channelList[i].ISOLabel.Trim() == channelISOLabel.Trim())
+                if (m_channelList[i] != null && m_channelList[i].ISOLabel.Trim() == channelISOLabel.Trim())
                     channelNumber = m_channelList[i].ID;
             }
 
@@ -2520,7 +2537,7 @@ namespace FlexPlugIn
                     if (m_tmsParams.m_presidents != null && int.TryParse(command.Substring(len, 4), out ndx) && ndx < m_tmsParams.m_presidents.Length && int.TryParse(command.Substring(len + 4, 4), out m_tmsParams.m_presidents[ndx]))
                     {
                         args = new FlexArgList();
-                        args.Add("Ndx", (m_tmsParams.m_presidents[ndx]).ToString());
+                        args.Add("Ndx", ndx.ToString());
                         len = len + 4;
                         args.Add("Number", (m_tmsParams.m_presidents[ndx]).ToString());
                         m_iFlexPlugIn.FlexPlugInEvent(this, EVENT_PRESIDENT, args, "President");

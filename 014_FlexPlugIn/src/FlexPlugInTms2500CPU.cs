@@ -214,9 +214,10 @@ namespace FlexPlugIn
         /// </summary>
         void LiveCheck()
         {
-            // Runs on its own thread until m_connected goes false. Stop and this loop's own
-            // timeout both clear the flag, which ends the thread within one sleep.
-            while (m_connected)
+            // Runs on its own thread until m_connected goes false or a newer LiveCheck thread
+            // replaces it. Stop and this loop's own timeout both clear the flag, which ends the
+            // thread within one sleep.
+            while (m_connected && Thread.CurrentThread == m_threadConnect)
             {
                 // With a 3000 ms sleep and a post-increment compared against 2, the link is
                 // declared lost on the fourth pass without data. That is about 9 to 12 seconds of
@@ -505,8 +506,8 @@ namespace FlexPlugIn
                 // thread starts from zero.
                 m_liveChecks = 0;
                 // The first line received after a disconnect raises the connected event and starts
-                // exactly one LiveCheck thread. This relies on LiveCheck having exited when
-                // m_connected went false.
+                // exactly one LiveCheck thread. An older LiveCheck thread that is still sleeping
+                // exits once it is no longer m_threadConnect.
                 if (false == m_connected)
                 {
                     m_connected = true;

@@ -650,7 +650,7 @@ namespace FlexPlugIn
                 if (option <= 0)
                 {
                     // means all leds at once
-                    m_tccp.SendSET(
+                    return m_tccp.SendSET(
                         WAP_SET_BUTTON_LEDS,
                         0,
                         new TCCPParamList("id", id.ToString(),
@@ -666,7 +666,7 @@ namespace FlexPlugIn
                     // "l_2".
                     option--;
 
-                    m_tccp.SendSET(
+                    return m_tccp.SendSET(
                         WAP_SET_BUTTON_LEDS,
                         0,
                         new TCCPParamList("id", id.ToString(),
@@ -680,7 +680,7 @@ namespace FlexPlugIn
                     "Exception error in FlexPlugInTms.Vote",
                     e.ToString());
             }
-            // False is returned on both paths.
+            // False is returned only after an exception.
             return false;
         }
 

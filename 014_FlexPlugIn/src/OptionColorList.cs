@@ -36,9 +36,9 @@ namespace FlexPlugIn
             {
                 foreach (OptionColor color in this)
                 {
-                    // A null name also matches ID-keyed entries, whose Name is null, so the first
-                    // of those is returned before the ID search runs.
-                    if (color.Name == name)
+                    // ID-keyed entries have a null Name, so a null name skips this search and
+                    // is looked up by ID below.
+                    if (name != null && color.Name == name)
                     {
                         return color;
                     }

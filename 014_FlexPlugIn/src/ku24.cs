@@ -25,6 +25,7 @@ namespace FlexPlugIn {
 			try	{
 				Ready = false;
 				client.DownloadFile(new Uri(url), file);
+				Ready = true;
 			}
 			catch(Exception) {
 				Ready = true;
@@ -73,6 +74,7 @@ namespace FlexPlugIn {
 		private bool				m_b_wait4ACK;
 		private string			    m_isSending;
 		private int                 m_liveChecks;
+		private string              m_rxRest = "";
 		
 		public TcpOBDAVIO(ITcpOBDAVIO iTcpOBDAVIO)
 		{
@@ -83,7 +85,7 @@ namespace FlexPlugIn {
 			m_b_wait4ACK = false;
 			
 			m_evtCommand = new ManualResetEvent(false);
-			m_queueCommand = new Queue();
+			m_queueCommand = Queue.Synchronized(new Queue());
 			
 			UseAsTcpIpOnly = true;
 			ASyncReceive = true;
@@ -121,6 +123,7 @@ namespace FlexPlugIn {
 			try {
 				while(m_b_reConnect) {
 					if(!IsConnected()) {
+						m_rxRest = "";
 						if(FTP_ERR.FTP_OK != Open(m_ipRemote, m_portRemote)) {
 							m_iTcpOBDAVIO.TcpOBDAVIODisconnected(this);
 						} else {
@@ -347,8 +350,16 @@ namespace FlexPlugIn {
 						data = data.Trim(split2);
 					}
 					// One receive can hold several ETX-terminated frames, and a frame can also be
-					// cut across two receives. Each part is handled on its own.
+					// cut across two receives. An unfinished last frame is kept and joined to the
+					// next receive.
+					data = m_rxRest + data;
+					m_rxRest = "";
 					slice = data.Split(split);
+					if("" != slice[slice.Length - 1] && OBDAVIO_STX == slice[slice.Length - 1][0])
+					{
+						m_rxRest = slice[slice.Length - 1];
+						slice[slice.Length - 1] = "";
+					}
 					foreach(string strSlice in slice) 
 					{
 						if("" != strSlice)

@@ -1,5 +1,6 @@
 using System;
 using System.Xml.XPath;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace FlexXML
@@ -65,9 +66,9 @@ namespace FlexXML
                     XPathNodeIterator iter2 = iter.Current.Select(xPath);
                     if (iter2.MoveNext())
                     {
-                        // Parsing uses the current culture, so the decimal separator depends on
-                        // the machine's settings.
-                        if (!float.TryParse(iter2.Current.Value, out val))
+                        // Parsing uses the invariant culture, so the decimal separator is a dot
+                        // whatever the machine's settings.
+                        if (!float.TryParse(iter2.Current.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val))
                         {
                             val = def;
                         }

@@ -35,6 +35,7 @@ namespace ftp
 		protected Thread						m_threadReceive;
 		protected ManualResetEvent				m_receiveFinished;
         private byte[]                          m_buffer;       // Buffer for storing incoming data.
+        private string                          m_rxPartial = ""; // Incomplete command line kept between reads.
 
         // threads for handling RX and TX queueus
         private bool m_b_alive;
@@ -196,7 +197,7 @@ namespace ftp
             // null.
             m_threadRX = new Thread(new ThreadStart(ThreadRX));
             m_threadRX.Start();
-            m_queueTX = new Queue(100);
+            m_queueTX = Queue.Synchronized(new Queue(100));
             m_eventTX = new ManualResetEvent(false);
             m_threadTX = new Thread(new ThreadStart(ThreadTX));
             m_threadTX.Start();
@@ -485,7 +486,10 @@ namespace ftp
                 {
                     // One chunk can hold several lines. For example, "USER a\r\nPASS b\r\n" splits
                     // into "USER a\r", "PASS b\r" and a trailing empty piece, which is skipped.
-                    string[] messages = data.Split(newLine);
+                    data = m_rxPartial + data;
+                    int lastNewLine = data.LastIndexOf('\n');
+                    m_rxPartial = data.Substring(lastNewLine + 1);
+                    string[] messages = data.Substring(0, lastNewLine + 1).Split(newLine);
                     foreach (string msg in messages)
                     {
                         if (msg != null && msg != "")

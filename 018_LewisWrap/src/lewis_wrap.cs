@@ -97,7 +97,12 @@ namespace LewisWrap
 
             marshaledData = Marshal.PtrToStringAnsi((IntPtr)pMarshalBase, (Int32)marshaledDataLen);
 
-            this.m_p_delegateLewisTrace(marshaledData);
+            DelegateLewisTrace del = this.m_p_delegateLewisTrace;
+
+            if (null != del)
+            {
+                del(marshaledData);
+            }
         }
 
         public unsafe ZALROREN_BOOL CbSetParam(sbyte* p_paramName, Int32 paramNameLen, sbyte* p_paramValue, Int32 paramValueLen)

@@ -167,9 +167,13 @@ namespace tccp
         {
             try
             {
-                // The uniqueness check goes through the indexer, so it is affected by
-                // CreateNewParameterIfNonExistant.
-                if ( !b_has2BeUnique || this[name] == null )
+                // The uniqueness check goes through the indexer with auto-creation switched off
+                // for the lookup.
+                bool b_create = m_b_createNewParameterIfNonExistant;
+                m_b_createNewParameterIfNonExistant = false;
+                TCCPParam existing = b_has2BeUnique ? this[name] : null;
+                m_b_createNewParameterIfNonExistant = b_create;
+                if ( existing == null )
                 {
                     TCCPParam pa = new TCCPParam( name, value );
                     Add( pa );
@@ -179,11 +183,11 @@ namespace tccp
                 {
                     if ( b_overwriteIfNotUnique )
                     {
-                        this[name].Value = value;
+                        existing.Value = value;
                     }
                     // With a duplicate name and no overwrite, the existing parameter is returned
                     // unchanged and nothing is added.
-                    return this[name];
+                    return existing;
                 }
             }
             catch
@@ -342,7 +346,7 @@ namespace tccp
                     {
                         // no double point found -->
                         // we can assume that the packet has no body at all
-                        bodyStart = packetString.Length;
+                        bodyStart = packetString.Length + 1;
                     }
                     // from here we can extract the header info
                     // ------------------------------------------
@@ -350,22 +354,22 @@ namespace tccp
                     // [HeaderSize][Type][Id][BodyType][QOS][Body]
 
                     // we don't have an ID, bodyType or QOS packet:
-                    if ( bodyStart <= 6 )
+                    if ( bodyStart <= 7 )
                     {
                         // do nothing anymore
                     }
                     // we don't have an bodyType or QOS packet:
-                    else if ( bodyStart <= 10 )
+                    else if ( bodyStart <= 11 )
                     {
                         // from byte 6 we can get the ID
                         int.TryParse( packetString.Substring( 6, 4 ), out val );
-                        // A colon at index 6 to 9 still reads four characters from index 6. A
+                        // A colon at index 7 to 9 still reads four characters from index 6. A
                         // failed parse leaves 0, and a string shorter than 10 throws, which leaves
                         // the packet invalid.
                         m_header.ID = val;
                     }
                     // we don't have an QOS packet:
-                    else if ( bodyStart <= 12 )
+                    else if ( bodyStart <= 13 )
                     {
                         // from byte 6 we can get the ID
                         int.TryParse( packetString.Substring( 6, 4 ), out val );

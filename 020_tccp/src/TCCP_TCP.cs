@@ -77,13 +77,14 @@ public class TCCP_TCP : TCCP, IFtpEvent
         /// </summary>
         public void ThreadConnect()
             {
-            FtpClient tcp = (FtpClient)m_tcp;
+            FtpClient tcp;
 
             try
                 {
                 while (m_b_reConnect == true)
                     {
-                    if(tcp.IsConnected() == false)
+                    tcp = m_tcp as FtpClient;
+                    if(tcp != null && tcp.IsConnected() == false)
                         {
                         tcp.Open(m_ip, m_port);
                         }
@@ -114,6 +115,8 @@ public class TCCP_TCP : TCCP, IFtpEvent
 			m_ip	= ip;
 			m_port	= port;
 
+			FtpClient	oldTcp	= m_tcp as FtpClient;
+
 			m_tcp	= null;
 
 			FtpClient	tcp	= new FtpClient();
@@ -122,6 +125,9 @@ public class TCCP_TCP : TCCP, IFtpEvent
 
 			// m_tcp is set before the thread starts, because ThreadConnect casts it to FtpClient.
 			m_tcp	= tcp;
+
+			if ((null != oldTcp) && (oldTcp.IsConnected()))
+				oldTcp.Close();
 
 			tcp.UseAsTcpIpOnly	= true;
 

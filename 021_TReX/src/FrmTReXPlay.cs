@@ -2618,6 +2618,7 @@ namespace TReX
                 m_audioMatrixSplit.Init(2, 44100, 4, 512, 1);
                 m_audioMatrixSplit.ApfBlockInterfaceAdd(1, m_trex.m_workingDir + "\\apfblockswin32.dll", "apf_ac_leveldetect_01_getInterface");
                 m_audioMatrixSplit.ApfBlockInterfaceAdd(2, m_trex.m_workingDir + "\\apfblockswin32.dll", "apf_ac_mixer_05_getInterface");
+                m_audioMatrixSplit.ApfDeSerializeConfiguration("[blockadd,100,2]");
                 // All slots are marked finished and each track then clears its own. This way the
                 // end-of-stream events of the split inputs can move the state back to READY.
                 this.ChannelsAreFinished = true;

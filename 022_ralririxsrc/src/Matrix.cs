@@ -435,7 +435,10 @@ namespace ralririx.src
                 }
 
                 s = GetXMLString(node, def.ToString());
-                int.TryParse(s, out i);
+                if (!int.TryParse(s, out i) || i < min || i > max)
+                {
+                    return def;
+                }
 
                 return i;
             }
@@ -751,6 +754,7 @@ namespace ralririx.src
             // Inside this class, Invalidate() and this.Invalidate() resolve to this method rather
             // than Control.Invalidate. It draws at once instead of queuing a paint message. It
             // does nothing until Start has set m_b_running and Resize has created the bitmap.
+            Graphics gfx = null;
             try
             {
                 // Locking on a null list would throw.
@@ -771,7 +775,7 @@ namespace ralririx.src
                         // This draws straight onto the panel outside a Paint event. After the
                         // panel repaints itself, the picture comes back only on the next timer
                         // tick or mouse move.
-                        Graphics gfx = pnlWindow.CreateGraphics();
+                        gfx = pnlWindow.CreateGraphics();
 
                         if (gfx == null)
                         {
@@ -927,6 +931,13 @@ namespace ralririx.src
             catch (Exception x)
             {
                 m_iMatrix.Error(x);
+            }
+            finally
+            {
+                if (gfx != null)
+                {
+                    gfx.Dispose();
+                }
             }
         }
 

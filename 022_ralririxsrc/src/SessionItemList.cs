@@ -148,6 +148,7 @@ namespace ralririx.src
         {
           // Inserting at an increasing index keeps the replacement items in their original order
           // at the removed item's place.
+          si.Parent = this;
           Insert(index, si);
           index++;
         }

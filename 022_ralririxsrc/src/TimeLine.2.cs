@@ -532,7 +532,11 @@ namespace ralririx.src
             while ((true == m_b_active) && (m_queue.Count > 0))
             {
               // get an entry out of the queue
-              TraceText temp = (TraceText)m_queue.Dequeue();
+              TraceText temp;
+              lock (m_queue)
+              {
+                temp = (TraceText)m_queue.Dequeue();
+              }
               // dump it
               SafeAppendText(temp);
             } // while the queue is not empty and dispatcher is active
@@ -554,21 +558,24 @@ namespace ralririx.src
       TraceText temp = null;
       try
       {
-        // Queue and event are shared with the trace thread without a lock.
-        if (this.m_queue.Count < m_capacity)
+        // Queue is shared with the trace thread under a lock on the queue.
+        lock (m_queue)
         {
-          temp = new TraceText(module, text, foreColor, backColor);
-        }
-        else if (this.m_queue.Count == m_capacity)
-        {
-          temp = new TraceText("TRACE_CONTROL", "### TRACE CONTROL BUFFER OVERFLOW ###", Color.White, Color.Red);
-        }
+          if (this.m_queue.Count < m_capacity)
+          {
+            temp = new TraceText(module, text, foreColor, backColor);
+          }
+          else if (this.m_queue.Count == m_capacity)
+          {
+            temp = new TraceText("TRACE_CONTROL", "### TRACE CONTROL BUFFER OVERFLOW ###", Color.White, Color.Red);
+          }
 
-        // if we have to print a new text
-        if (null != temp)
-        {
-          this.m_queue.Enqueue(temp);
-          m_traceNew.Set();
+          // if we have to print a new text
+          if (null != temp)
+          {
+            this.m_queue.Enqueue(temp);
+            m_traceNew.Set();
+          }
         }
       }
       catch (Exception ex)

@@ -158,10 +158,10 @@ namespace FlexControl
 					e.SuppressKeyPress = true;
 					return;
 				}
-				else if (e.KeyCode == Keys.Left || e.KeyCode == Keys.Right)
+				else if (e.KeyCode == Keys.Left)
 				{
-					// Steps back one place, so the slot search after Right lands on the current or
-					// next slot instead of skipping one.
+					// Steps back one place, so the slot search after Left lands on the slot at or
+					// near the new caret.
 					if (this.SelectionStart > 0)
 						this.SelectionStart--;
 				}

@@ -431,7 +431,7 @@ namespace FlexAnimation
 			for (counter=0;counter<length;++counter)
 			{
 				c1Steps += ",";
-				angle = double.Parse(direction[counter]);
+				angle = double.Parse(direction[counter], System.Globalization.CultureInfo.InvariantCulture);
 				// A c2 move is turned into a c1 move with tan(angle). For X, dividing by the
 				// tangent gives c1 = c1 + dc2/tan. A tangent of exactly 0 resets c1 to its start.
 				tangent = Math.Tan(angle*(Math.PI/180.0));

@@ -310,11 +310,10 @@ namespace FlexPlugIn
 		{
 			try
 			{
-				DateTime now = DateTime.Now;
+				DateTime now = DateTime.UtcNow;
 
-				// Milliseconds since local midnight only, so the value falls back to zero at
-				// midnight and a pending timeout then waits until the clock catches up.
-				return (now.Millisecond + now.Second * 1000 + now.Minute * 1000 * 60 + now.Hour * 1000 * 60 * 60);
+				// Milliseconds on a continuous UTC clock, so timeouts keep working across midnight.
+				return now.Ticks / TimeSpan.TicksPerMillisecond;
 			}
 			catch(Exception exc)
 			{

@@ -1504,7 +1504,7 @@ namespace FlexPlugIn
         /// <summary>
         /// True if the text is a known mode name (any letter case) or a defined mode number
         /// </summary>
-        private static bool IsMicroModeDefined(string mode)
+        protected static bool IsMicroModeDefined(string mode)
         {
             int n;
             if (int.TryParse(mode, out n))

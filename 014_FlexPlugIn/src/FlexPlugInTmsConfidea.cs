@@ -800,7 +800,7 @@ namespace FlexPlugIn
             TMSMICRO_MODE micromode;
 
             // decode mode string and change micromode
-            if (Enum.IsDefined(typeof(TMSMICRO_MODE), mode))
+            if (IsMicroModeDefined(mode))
             {
                 micromode = (TMSMICRO_MODE)Enum.Parse(typeof(TMSMICRO_MODE), mode, true);
             }
@@ -841,7 +841,7 @@ namespace FlexPlugIn
                 mode = (int)TMSMICRO_MODE.LAST_ENUM_VALUE_CHECK - 1;
             }
 
-            // The mode is passed by name, so SetMicrophoneMode finds it through IsDefined and
+            // The mode is passed by name, so SetMicrophoneMode finds it through IsMicroModeDefined and
             // never falls back to DIRECT.
             SetMicrophoneMode(((TMSMICRO_MODE)mode).ToString());
         }
@@ -1236,7 +1236,7 @@ namespace FlexPlugIn
                         // RF status is kept as a float, so fractional readings such as "2.5"
                         // survive. Input that cannot be parsed becomes 0.
                         float.TryParse((paramList[TCCP_TAG_ATTRIBUTE_UNIT_RF_STATUS] != null ?
-                            paramList[TCCP_TAG_ATTRIBUTE_UNIT_RF_STATUS].Value : "0"), out floatRF);
+                            paramList[TCCP_TAG_ATTRIBUTE_UNIT_RF_STATUS].Value : "0"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out floatRF);
                         micro_event_units.RfStatus = floatRF;
 
                         // get battery status

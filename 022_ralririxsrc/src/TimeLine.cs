@@ -1695,6 +1695,7 @@ namespace ralririx.src
                         }
                     }
                     g.DrawImage(offScreenBmp,0,0);
+                    g.Dispose();
                 }
             }
             catch (Exception e2) { iTimeLine.Error(e2); }

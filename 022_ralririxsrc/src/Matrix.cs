@@ -1195,6 +1195,8 @@ namespace ralririx.src
             {
                 components.Dispose();
             }
+            // the refresh timer is no component: it would go on drawing a disposed panel
+            if (disposing && m_timer != null) m_timer.Dispose();
             base.Dispose(disposing);
         }
 

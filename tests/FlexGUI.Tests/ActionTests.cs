@@ -166,6 +166,10 @@ namespace FlexGUI.Tests
           Act(gui, "startanimation", "control", "lbl", "y", "50,100,150", "direction", "90,45", "steps", "5,5", "interval", "0,0");
           for (int i = 0; i < 100 && gui.GetReferenceValue(null, "stopped") != "yes"; i++) GuiRunner.Pump();
           animated = lbl.Location;
+          // An endless animation with no time between its ticks still gives the GUI thread back.
+          Act(gui, "startanimation", "control", "lbl", "x", "0,10", "y", "0,10", "steps", "10", "interval", "0", "repeatall", "-1");
+          GuiRunner.Pump();
+          Act(gui, "stopanimation", "control", "lbl");
         }));
         Assert.Equal(new Point(15, 7), moved);
         Assert.Equal(new Point(0, 0), stopped);

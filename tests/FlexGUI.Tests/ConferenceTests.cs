@@ -89,7 +89,7 @@ namespace FlexGUI.Tests
 
     internal static string Var(FlexGUI gui, string name) => gui.GetReferenceValue(null, name);
 
-    static string Tms(string events, int port) => Xml("tms5500", "FlexPlugInTms5500", events,
+    static string Tms(string events, int port, string buttons = "") => Xml("tms5500", "FlexPlugInTms5500", events, buttons +
       Button("start", "<action name='unit.Start' config='127.0.0.1:" + port + "'/>") +
       Button("send", @"<action name='unit.SwitchMicrophone' id='5' micro='5' b_on='true'/>
         <property name='unit' VolumeFloor='20'/>
@@ -143,7 +143,7 @@ namespace FlexGUI.Tests
           <event name='micmode'><variable name='mode' value='%[MicroMode]'/></event>
           <event name='votingmode'><variable name='vmode' value='%[VotingMode]'/></event>
           <event name='votingsingle'><variable name='vote' value='%[Panel]/%[Key]'/><action name='textappend' control='log' p1='%[VoteControl]=%[OptionID] '/></event>",
-          unit.Port));
+          unit.Port, Button("next", "<action name='unit.ChangeMicrophoneMode' change='1'/>")));
         Click(gui, "start");
         Assert.True(Until(() => Var(gui, "link") == "up"));
         unit.Send("1L0012:Smith");
@@ -152,6 +152,14 @@ namespace FlexGUI.Tests
         Assert.True(Until(() => Var(gui, "off") == "12 Smith"));
         unit.Send("1U01");
         Assert.True(Until(() => Var(gui, "mode") == "REQUEST"));
+        // A step from the GUI goes to the next mode by its number.
+        Click(gui, "next");
+        Assert.True(Until(() => Var(gui, "mode") == "REQUEST_NO_CLEAR"));
+        Assert.True(Until(() => unit.Received("1U02")));
+        // A frame longer than one receive (2048 bytes) comes in two parts and is one event.
+        string name = new string('a', 2100);
+        unit.Send("1L0013:" + name);
+        Assert.True(Until(() => Var(gui, "on") == "13 " + name));
         unit.Send("1VOTE1OF3");
         Assert.True(Until(() => Var(gui, "vmode") == "VOTE1OF3"));
         unit.Send("1F00073");

@@ -42,6 +42,14 @@ namespace FlexGUI.Tests
         Assert.Equal("main", formName);
         Assert.Equal("2", count);
         Assert.Equal("n=2", text);
+
+        // A button whose children come from a static for still runs its click once.
+        Assert.True(runner.Run(Clicker.Replace("<event name='click'>", "<for index='j' start='1' stop='2'><label name='l%[j]'/></for><event name='click'>"), (gui, main) =>
+        {
+          ((Button)gui.FindFlexControl("btn").Control).PerformClick();
+          count = gui.GetReferenceValue(null, "count");
+        }));
+        Assert.Equal("2", count);
         Assert.Empty(runner.Messages);
       }
     }

@@ -94,6 +94,14 @@ namespace FlexGUI.Tests
           Assert.Equal("false", Start(gui, port, "anna", "wrong"));
           WaitFor(gui, "server:dataout:530 Login incorrect");
           Assert.Equal("false", gui.GetReferenceValue(null, "client.LoggedIn"));
+          // a command that comes in two reads is one command
+          using (TcpClient raw = new TcpClient("127.0.0.1", port))
+          {
+            raw.GetStream().Write(Encoding.ASCII.GetBytes("US"), 0, 2);
+            Thread.Sleep(200);
+            raw.GetStream().Write(Encoding.ASCII.GetBytes("ER bob\r\n"), 0, 8);
+            WaitFor(gui, "server:dataout:331 Password required for bob");
+          }
           Run(gui, "client.Stop");
           Run(gui, "server.Stop");
         }

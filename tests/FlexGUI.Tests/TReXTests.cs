@@ -459,10 +459,16 @@ namespace FlexGUI.Tests
           WaitWhile(() => State(form) == PLAYER_STATE.SPLIT, 10000);
           WaitWhile(() => !File.Exists(split), 2000);
           Assert.Equal(2, Config(form).Session.RecordingList.Count);
+          // A change in a split recording is a change of the session, so it gets saved.
+          global::trex.Session session = Config(form).Session;
+          session.Changed = false;
+          ((global::trex.Recording)session.RecordingList[0]).MarkerList.Changed = true;
+          Assert.True(session.Changed);
         }, txs);
         long part1 = new FileInfo(global::trex.Recording.SplitFileName(wav, 0)).Length - 44, part2 = new FileInfo(global::trex.Recording.SplitFileName(wav, 2)).Length - 44;
         Assert.True(part1 > 0 && part2 > 0);
         Assert.InRange(part1 + part2, 4 * 8000 * 2 - 400, 4 * 8000 * 2);
+        Assert.InRange(new FileInfo(Path.Combine(runner.Dir, "split.mixdown.mp3")).Length - 44, 4 * 8000 * 2 - 400, 4 * 8000 * 2);
         Assert.Contains(runner.Dialogs, d => d.StartsWith("Split the current recording"));
       }
     }

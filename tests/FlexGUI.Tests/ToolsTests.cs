@@ -214,7 +214,7 @@ namespace FlexGUI.Tests
         FlexGUI gui = runner.Load(Xml(Streaming + @"<panel name='pnl' width='400' height='300'><plugin type='FlexPlugInDataViewer' name='sequence'/></panel>
           <plugin type='FlexPlugInFileIO' name='log'/>", "<variable name='done' value='0'/>"));
         string log = Path.Combine(runner.Dir, "log.xml");
-        File.WriteAllText(Path.Combine(runner.Dir, "in.txt"), "hello\nworld\n");
+        File.WriteAllText(Path.Combine(runner.Dir, "in.txt"), "hello\nworld\na<b & \"c\"\n");
         Call(gui, "reader.DataSinkRegister", "client=writer");
         Call(gui, "reader.DataSinkRegister", "client=sequence");
         Call(gui, "sequence.DataSinkRegister", "client=log");
@@ -231,7 +231,7 @@ namespace FlexGUI.Tests
 
         XmlDocument doc = new XmlDocument();
         doc.LoadXml(File.ReadAllText(log));
-        Assert.Equal(new[] { "reader>writer:hello", "reader>writer:world" },
+        Assert.Equal(new[] { "reader>writer:hello", "reader>writer:world", "reader>writer:a<b & \"c\"" },
           doc.SelectNodes("/items/item").Cast<XmlElement>().Select(e => e.GetAttribute("from") + ">" + e.GetAttribute("to") + ":" + e.InnerText));
         gui.Dispose();
       }

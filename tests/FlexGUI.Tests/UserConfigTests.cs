@@ -77,6 +77,11 @@ namespace FlexGUI.Tests
         Assert.Equal("false", gui.GetVariableStringValue("sound"));
         Assert.Equal("7", gui.GetVariableStringValue("volume"));
         Assert.Contains("<variable name=\"user\" value=\"bob\" />", File.ReadAllText(Path.Combine(runner.Dir, "settings.xml")));
+
+        // A folder typed into a directory row is what OK keeps.
+        FlexGUI withDir = runner.Load(Xml("true").Replace("</global>", "<variable name='dir' value='/a'><userconfig text='Dir' category='c' type='dlgdirectory'/></variable></global>"));
+        Assert.True(Show(withDir, "c", true, items => items[0].Controls.OfType<TextBox>().Single().Text = "/b"));
+        Assert.Equal("/b", withDir.GetVariableStringValue("dir"));
         Assert.Empty(runner.Messages);
       }
     }

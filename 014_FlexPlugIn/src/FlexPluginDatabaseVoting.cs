@@ -936,15 +936,15 @@ namespace FlexPlugIn
                     
                     foreach (DataRow d in divisionArray.Rows)
                     {
-                        DBAgendaItem currWaaier = m_agenda.GetAgendaItemByDatabaseId(int.Parse(d["id"].ToString()));
-                        if (currWaaier.VotingItem != null)
+                        DBAgendaItem currentAgendaItem = m_agenda.GetAgendaItemByDatabaseId(int.Parse(d["id"].ToString()));
+                        if (currentAgendaItem.VotingItem != null)
                         {
-                            currWaaier.VotingItem.NumberOfDelegates = numberOfDelegates;
+                            currentAgendaItem.VotingItem.NumberOfDelegates = numberOfDelegates;
                             // decimal Math.Round rounds halves to even by default, so a quorum of
                             // 10.5 counts as 10 and 11.5 as 12. For example, three sub-items with
                             // quorum 10.4 and 40 allowed delegates give maxQuorumVotes 30 and
                             // maxTotalVotes 120.
-                            x = Math.Round((decimal)currWaaier.VotingItem.Quorum,0);
+                            x = Math.Round((decimal)currentAgendaItem.VotingItem.Quorum,0);
                             countMaxQuorum += int.Parse(x.ToString());
                             countMaxTotalVotes += numberOfDelegates;
                         }
@@ -958,11 +958,11 @@ namespace FlexPlugIn
                     countMaxVotes = 0;
                     foreach (DataRow dd in divX.Rows)
                     {
-                        DBAgendaItem currWaaier = m_agenda.GetAgendaItemByDatabaseId(int.Parse(dd["id"].ToString()));
+                        DBAgendaItem currentAgendaItem = m_agenda.GetAgendaItemByDatabaseId(int.Parse(dd["id"].ToString()));
                         
-                        if (currWaaier.VotingItem != null)
+                        if (currentAgendaItem.VotingItem != null)
                         {
-                            votes = m_connection.executeQuery("CALL SELECT_NUMBER_OF_VOTES(" + currWaaier.Id + ")");
+                            votes = m_connection.executeQuery("CALL SELECT_NUMBER_OF_VOTES(" + currentAgendaItem.Id + ")");
                             if (votes.Rows.Count > 0)
                             {
                                 countVotes += int.Parse(votes.Rows[0]["votes"].ToString());

@@ -52,13 +52,13 @@ namespace FlexPlugIn
                 root = loXMLDoc.DocumentElement;
                 // Each Translation in the top-level list defines a language; its index here is the
                 // index used in every title, comment and option list.
-                foreach(XmlNode nodeTranslatin in root.SelectNodes(XPATH_TRANSLATION_LIST+"/"+XPATH_TRANSLATION))
+                foreach(XmlNode nodeTranslation in root.SelectNodes(XPATH_TRANSLATION_LIST+"/"+XPATH_TRANSLATION))
                 {
-                    strIso = nodeTranslatin.Attributes[XPATH_TRANSLATION_ISO].Value;
-                    strName = GetNodeText(nodeTranslatin.SelectSingleNode(XPATH_LANGUAGE_STRING));
-                    if(nodeTranslatin.SelectSingleNode(XPATH_LANGUAGE_FLOWDIRECTION) != null)
+                    strIso = nodeTranslation.Attributes[XPATH_TRANSLATION_ISO].Value;
+                    strName = GetNodeText(nodeTranslation.SelectSingleNode(XPATH_LANGUAGE_STRING));
+                    if(nodeTranslation.SelectSingleNode(XPATH_LANGUAGE_FLOWDIRECTION) != null)
                     {
-                        strTitleIso = GetNodeText(nodeTranslatin.SelectSingleNode(XPATH_LANGUAGE_FLOWDIRECTION));
+                        strTitleIso = GetNodeText(nodeTranslation.SelectSingleNode(XPATH_LANGUAGE_FLOWDIRECTION));
                     }
                     else
                     {
@@ -263,13 +263,13 @@ namespace FlexPlugIn
                 if(intTitle > -1)
                 {
                     ((LanguageText)textList[intTitle]).Text = strTitle;
-                    foreach(XmlNode nodeTranslatin in node.SelectNodes(XPATH_TRANSLATION_LIST+"/"+XPATH_TRANSLATION))
+                    foreach(XmlNode nodeTranslation in node.SelectNodes(XPATH_TRANSLATION_LIST+"/"+XPATH_TRANSLATION))
                     {
-                        strIso = nodeTranslatin.Attributes[XPATH_TRANSLATION_ISO].Value;
+                        strIso = nodeTranslation.Attributes[XPATH_TRANSLATION_ISO].Value;
                         intTitle = FindIsoIndex(strIso);
                         if(intTitle > -1)
                         {
-                            ((LanguageText)textList[intTitle]).Text = GetNodeText(nodeTranslatin);
+                            ((LanguageText)textList[intTitle]).Text = GetNodeText(nodeTranslation);
                         }
                     }
                 }

@@ -72,7 +72,7 @@ namespace FlexPlugIn {
 
 		public ManualResetEvent 	m_ack;
 		private bool				m_b_wait4ACK;
-		private string			    m_isSending;
+		private string			    m_sendLock;
 		private int                 m_liveChecks;
 		private string              m_rxRest = "";
 		
@@ -81,7 +81,7 @@ namespace FlexPlugIn {
 			m_iTcpOBDAVIO = iTcpOBDAVIO;
 			
 			m_ack = new ManualResetEvent(false);
-			m_isSending = "";
+			m_sendLock = "";
 			m_b_wait4ACK = false;
 			
 			m_evtCommand = new ManualResetEvent(false);
@@ -301,9 +301,9 @@ namespace FlexPlugIn {
 				if(IsConnected())
 				{
 					// Serialises senders so that only one command waits for an ACK at a time.
-					// m_isSending must keep the same instance for the whole lifetime, because it
+					// m_sendLock must keep the same instance for the whole lifetime, because it
 					// is the lock object.
-					lock(m_isSending) {
+					lock(m_sendLock) {
 						// The event must be reset before the send. Otherwise a leftover signal
 						// from an earlier ACK would end the wait at once.
 						m_ack.Reset();

@@ -53,8 +53,8 @@ namespace FlexPlugIn
 		/// Parallel arrays: key i labels counter i, and both are handed as they are to the Watchdog
 		/// callback on every tick.
 		/// </summary>
-		private string[] m_wathdogKeys;
-		private int[] m_wathdogValues;
+		private string[] m_watchdogKeys;
+		private int[] m_watchdogValues;
 		private int m_watchDogTimeout;
 
 		#region "Functions in MySQL"
@@ -173,18 +173,18 @@ namespace FlexPlugIn
 			m_threadNotification.Start();
 
 			// Create watchdog-thread
-			m_wathdogKeys = new string[5];
-			m_wathdogValues = new int[5];
-			m_wathdogKeys[0] = "Alive";
-			m_wathdogKeys[1] = "Connect";
-			m_wathdogKeys[2] = "Ping";
-			m_wathdogKeys[3] = "LockIn";
-			m_wathdogKeys[4] = "LockOut";
-			m_wathdogValues[0] = 0;
-			m_wathdogValues[1] = 0;
-			m_wathdogValues[2] = 0;
-			m_wathdogValues[3] = 0;
-			m_wathdogValues[4] = 0;
+			m_watchdogKeys = new string[5];
+			m_watchdogValues = new int[5];
+			m_watchdogKeys[0] = "Alive";
+			m_watchdogKeys[1] = "Connect";
+			m_watchdogKeys[2] = "Ping";
+			m_watchdogKeys[3] = "LockIn";
+			m_watchdogKeys[4] = "LockOut";
+			m_watchdogValues[0] = 0;
+			m_watchdogValues[1] = 0;
+			m_watchdogValues[2] = 0;
+			m_watchdogValues[3] = 0;
+			m_watchdogValues[4] = 0;
 			m_watchDogTimeout = 3000;
 			m_threadWatchdog = new Thread(new ThreadStart(this.ThreadWatchdog));
 			m_threadWatchdog.Start();
@@ -389,7 +389,7 @@ namespace FlexPlugIn
 			int connected = -1;
 			try
 			{
-				m_wathdogValues[1]++;
+				m_watchdogValues[1]++;
 
 				// Notify that we are connecting.
 				this.NotifyState(MySQLConnectionState.CONNECTING, "Connecting to MySQL database.");
@@ -433,7 +433,7 @@ namespace FlexPlugIn
 			bool b_OK;
 			try 
 			{
-				m_wathdogValues[2]++;
+				m_watchdogValues[2]++;
 				
 				b_OK = (0 == mysql_ping(m_mysql));
 				if (!b_OK) 
@@ -519,8 +519,8 @@ namespace FlexPlugIn
 		}
 		public void ResetWatchDog()
 		{
-			for (int i = 0; i < m_wathdogValues.Length; i++)
-				m_wathdogValues[i] = 0;
+			for (int i = 0; i < m_watchdogValues.Length; i++)
+				m_watchdogValues[i] = 0;
 		}
 		public void ThreadWatchdog()
 		{
@@ -530,9 +530,9 @@ namespace FlexPlugIn
 				{
 					// Slot 0 ("Alive") increases on every tick, so a host that sees it stop moving
 					// knows this thread has died.
-					m_wathdogValues[0]++;
+					m_watchdogValues[0]++;
 					
-					m_iMySQLConnection.Watchdog(m_wathdogKeys, m_wathdogValues);
+					m_iMySQLConnection.Watchdog(m_watchdogKeys, m_watchdogValues);
 					Thread.Sleep(m_watchDogTimeout);
 				}
 			}
@@ -729,11 +729,11 @@ namespace FlexPlugIn
 					{
 						return false;
 					}
-					m_wathdogValues[3]++;
+					m_watchdogValues[3]++;
 					return true;
 				}
 				m_free2Send.ReleaseMutex();
-				m_wathdogValues[4]++;
+				m_watchdogValues[4]++;
 				return true;
 			}
 			catch (Exception exc)

@@ -17,7 +17,7 @@ namespace FlexPlugIn
 		private ArrayList m_boxes = new ArrayList();
 
 		private Panel m_pnlSequence = new Panel();
-		private myPic m_picCanvas;
+		private BufferedPictureBox m_picCanvas;
 		private ListView m_lsvBoxes; 
 
 		private int m_width = 300;
@@ -54,7 +54,7 @@ namespace FlexPlugIn
 				m_pnlSequence.BackColor = Color.Transparent;
 				m_pnlSequence.BorderStyle = BorderStyle.Fixed3D;
 
-				m_picCanvas = new myPic();
+				m_picCanvas = new BufferedPictureBox();
 				m_picCanvas.BackColor = Color.Transparent;
 				m_picCanvas.Paint += new PaintEventHandler(box_Paint);
 
@@ -880,16 +880,16 @@ namespace FlexPlugIn
 			}//if
 		}//ViewLogFile
 
-		public class myPic: PictureBox
+		public class BufferedPictureBox: PictureBox
 		{
-			public myPic()
+			public BufferedPictureBox()
 			{
 				// With UserPaint off, the native control draws itself, while double buffering cuts
 				// flicker on repaint.
 				SetStyle(ControlStyles.UserPaint, false);
 				SetStyle(ControlStyles.AllPaintingInWmPaint, true);
 				SetStyle(ControlStyles.DoubleBuffer, true);
-			}//myPic
-		}//myPic
+			}//BufferedPictureBox
+		}//BufferedPictureBox
 	}//FlexPlugInDataViewer
 }//FlexPlugIn

@@ -99,26 +99,26 @@ namespace FlexInterop
 		/// <summary>
 		/// Converts a typed value back to text; null input gives null.
 		/// </summary>
-		public static string EnsolveType( object name, Type type, CultureInfo cultureInfo )
+		public static string EnsolveType( object value, Type type, CultureInfo cultureInfo )
 		{
 			try
 			{
-				if ( name == null )
+				if ( value == null )
 					return null;
 
 				if ( type == typeof(System.String) )
 				{
-					return (string)name;
+					return (string)value;
 				}
 				else if ( type == typeof(System.Boolean) ) 
 				{
 					// Writes booleans as the same lowercase constants ResolveType reads, so a
 					// value round-trips.
-					return ( ( (bool) name == true ) ? FlexArg.ARG_VALUE_TRUE : FlexArg.ARG_VALUE_FALSE );
+					return ( (bool) value ? FlexArg.ARG_VALUE_TRUE : FlexArg.ARG_VALUE_FALSE );
 				}
 				else
 				{
-					return name.ToString();
+					return value.ToString();
 				}
 			}
 			catch ( Exception e )

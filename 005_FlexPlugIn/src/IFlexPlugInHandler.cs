@@ -11,6 +11,6 @@ namespace FlexPlugIn
     bool    FlexPlugInHandlerEvent(FlexPlugInHandler flexPlugInHandler, string pluginEvent, FlexInterop.FlexArgList eventArgs, string info);
     bool FlexPlugInHandlerError(FlexPlugInHandler flexPlugInHandler, string pluginError, string info);
     object  ResolvePluginType(FlexPlugInHandler flexPlugInHandler, string name, Type type);
-    string EnsolvePluginType(FlexPlugInHandler flexPlugInHandler, object name, Type type);
+    string EnsolvePluginType(FlexPlugInHandler flexPlugInHandler, object value, Type type);
   }
 }

@@ -211,9 +211,9 @@ namespace FlexGUI
 			return FlexArg.ResolveType(name, type, m_flexPlugInManager.CultureInfo);
 		}
 
-		public string EnsolvePluginType(FlexPlugInHandler flexPlugInHandler, object name, Type type)
+		public string EnsolvePluginType(FlexPlugInHandler flexPlugInHandler, object value, Type type)
 		{
-			return FlexArg.EnsolveType(name, type, m_flexPlugInManager.CultureInfo);
+			return FlexArg.EnsolveType(value, type, m_flexPlugInManager.CultureInfo);
 		}
 
 		// ---- remote requests (FlexPlugInFlexGUI.HandleRequest) ----

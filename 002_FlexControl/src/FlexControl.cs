@@ -2807,7 +2807,7 @@ namespace FlexControl
 											valueList = new object[argumentList.Length - 1];
 											for(int i = 1; i < argumentList.Length; i++)
 											{
-												valueList[i-1] = (object) argumentList[i];
+												valueList[i-1] = argumentList[i];
 											}
 										}
 									}

@@ -187,9 +187,9 @@ namespace FlexPlugIn
 				}
 				else
 				{
-					m_eventArgIP.Value				= (string) "0.0.0.0";
-					m_eventArgPort.Value			= (string) "0";
-					m_eventArgConnectionID.Value	= (string) "0.0.0.0:0";
+					m_eventArgIP.Value				= "0.0.0.0";
+					m_eventArgPort.Value			= "0";
+					m_eventArgConnectionID.Value	= "0.0.0.0:0";
 				}
 
 				object[] dataout;
@@ -274,9 +274,9 @@ namespace FlexPlugIn
 			else
 			{
 				// A state change with no connection is always reported as a disconnect.
-				m_eventArgIP.Value				= (string) "0.0.0.0";
-				m_eventArgPort.Value			= (string) "0";
-				m_eventArgConnectionID.Value	= (string) "0.0.0.0:0";
+				m_eventArgIP.Value				= "0.0.0.0";
+				m_eventArgPort.Value			= "0";
+				m_eventArgConnectionID.Value	= "0.0.0.0:0";
 
 				m_iFlexPlugIn.FlexPlugInEvent(this, EVENT_DISCONNECTED, m_eventArgs, "Disconnected");
 			}

@@ -316,24 +316,7 @@ namespace FlexPlugIn
 								}//if
 							}//lock
 
-							// With neither auto-scroll nor the line limit on, the new arrow is
-							// drawn below the last one; otherwise earlier rows may shift, so the
-							// whole diagram is redrawn, on the UI thread once the view has one.
-							MethodInvoker drawNew = delegate
-							{
-							if(!m_chkAutoScroll.Checked && !m_chkLines.Checked)
-							{
-								if(this.m_drawbool)
-								{
-									addTransmition(trans);
-								}//if
-							}//if
-							else
-							{
-								draw();
-							}//else
-							};
-							if(m_lsvBoxes.InvokeRequired) m_lsvBoxes.Invoke(drawNew); else drawNew();
+							drawNewTransmition(trans);
 
 							if(this.m_drawbool)
 							{
@@ -459,20 +442,7 @@ namespace FlexPlugIn
 								}//if
 							}//lock
 
-							m_lsvBoxes.Invoke(new EventHandler(delegate(object o, EventArgs ea)
-							{
-							if(!m_chkAutoScroll.Checked && !m_chkLines.Checked)
-							{
-								if(this.m_drawbool)
-								{
-									addTransmition(trans);
-								}//if
-							}//if
-							else
-							{
-								draw();
-							}//else
-							}));
+							drawNewTransmition(trans);
 
 							if(this.m_drawbool)
 							{
@@ -514,6 +484,31 @@ namespace FlexPlugIn
 			green=(index*127/range + 127);
 			blue=((range-index)*127/range + 127);
 		}
+
+		/// <summary>
+		/// With neither auto-scroll nor the line limit on, the new arrow is drawn below the last
+		/// one; otherwise earlier rows may shift, so the whole diagram is redrawn. Both run on the
+		/// UI thread once the view has one.
+		/// </summary>
+		private void drawNewTransmition(clstransmition trans)
+		{
+			if(m_lsvBoxes.InvokeRequired)
+			{
+				m_lsvBoxes.Invoke(new MethodInvoker(delegate { drawNewTransmition(trans); }));
+				return;
+			}//if
+			if(!m_chkAutoScroll.Checked && !m_chkLines.Checked)
+			{
+				if(this.m_drawbool)
+				{
+					addTransmition(trans);
+				}//if
+			}//if
+			else
+			{
+				draw();
+			}//else
+		}//drawNewTransmition
 
 		private void addTransmition(clstransmition trans)
 		{

@@ -164,9 +164,10 @@ namespace FlexGUI.Tests
         Assert.True(Until(() => Var(gui, "vmode") == "VOTE1OF3"));
         unit.Send("1F00073");
         Assert.True(Until(() => Var(gui, "vote") == "7/3"));
-        // Real-time votes of frame 1: microphones 101 to 103.
+        // Real-time votes of frame 1: microphones 101 to 103, each an event of its own, queued from
+        // the receive thread; under Mono they do not always reach the GUI thread in that order.
         unit.Send("1>01120" + new string('0', 97));
-        Assert.True(Until(() => Var(gui, "log.text").Contains(" 101=1 102=2 103=0 104=0 ")));
+        Assert.True(Until(() => Var(gui, "log.text").Contains(" 101=1 ") && Var(gui, "log.text").Contains(" 102=2 ") && Var(gui, "log.text").Contains(" 103=0 ") && Var(gui, "log.text").Contains(" 104=0 ")));
         gui.Dispose();
       }
     }

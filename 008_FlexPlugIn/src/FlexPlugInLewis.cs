@@ -277,7 +277,10 @@ namespace FlexPlugIn
 			try
 			{
 				m_connectionTimer?.Stop();
+				m_connectionTimer?.Dispose();
 				m_srv.Dispose();
+				foreach(Lewis lewis in m_lewisList)
+					lewis.Dispose();
 
 				base.Dispose();
 
@@ -909,7 +912,8 @@ namespace FlexPlugIn
 					fileName = "\\" + fileName;
 
 				string filePathName = BaseDirectory + fileName;
-				if (File.Exists(filePathName) == false)
+				// A path that leads out of the base directory is looked up by its file name alone, inside it.
+				if (File.Exists(filePathName) == false || Path.GetFullPath(filePathName).StartsWith(Path.GetFullPath(BaseDirectory).TrimEnd(splitChar) + Path.DirectorySeparatorChar) == false)
 				{
 					int lastIndex = fileName.LastIndexOfAny(splitChar);
 					if (-1 == lastIndex)

@@ -71,13 +71,17 @@ namespace FlexGUI.Tests
         File.WriteAllBytes(Path.Combine(runner.Dir, "sub", "data.bin"), data);
         runner.Write("tags.xml", "<tags><tag name='version'>1.2</tag></tags>");
         File.WriteAllText(Path.Combine(runner.Dir, "page.shtml"), "v<!--#echo var=\"version\" --> <!--#echo var=\"greet\" -->!");
-        string page = null, file = null, missing = null, parameters = null;
+        string page = null, file = null, missing = null, outside = null, parameters = null;
+        // A file beside the base directory, which a path with ".." would reach.
+        string secret = runner.Dir + ".secret";
+        File.WriteAllText(secret, "secret");
         Assert.True(runner.Run(Xml(runner.Dir, port), (gui, form) =>
         {
           gui.FindFlexControl("btn").HandleEvent(null, "click", null, "", true);
           page = Ask(port, "GET /page.shtml?name=anna&text=a+b%21 HTTP/1.0\r\n\r\n");
           file = Ask(port, "GET /sub/data.bin HTTP/1.0\r\nHost: x\r\n\r\n");
           missing = Ask(port, "GET /none.html HTTP/1.0\r\n\r\n");
+          outside = Ask(port, "GET /../" + Path.GetFileName(secret) + " HTTP/1.0\r\n\r\n");
           GuiRunner.Pump();
           parameters = gui.GetVariableStringValue("params");
         }));
@@ -89,6 +93,8 @@ namespace FlexGUI.Tests
         Assert.Contains("Content-Length: 3000\r\n", file);
         Assert.Equal(Encoding.GetEncoding(28591).GetString(data), file.Substring(file.IndexOf("\r\n\r\n") + 4));
         Assert.StartsWith("HTTP/1.0 404", missing);
+        File.Delete(secret);
+        Assert.StartsWith("HTTP/1.0 404", outside);
       }
     }
 

@@ -87,6 +87,15 @@ namespace FlexGUI.Tests
           Assert.Equal("uploaded text", File.ReadAllText("got.txt"));
           Run(gui, "client.Get", "fileLocal", "none.txt", "fileRemote", "missing.txt");
           WaitFor(gui, "client:error:Got negative reply on command 'RETR missing.txt'");
+          // a file outside the working directory is neither read nor written
+          string outside = "../" + Path.GetFileName(runner.Dir) + ".txt";
+          File.WriteAllText(outside, "outside");
+          Run(gui, "client.Get", "fileLocal", "outside.txt", "fileRemote", outside);
+          WaitFor(gui, "client:error:Got negative reply on command 'RETR " + outside + "'");
+          File.Delete(outside);
+          Run(gui, "client.Put", "fileRemote", outside, "fileLocal", "up.txt");
+          WaitFor(gui, "client:error:Got negative reply on command 'STOR " + outside + "'");
+          Assert.False(File.Exists(outside));
           Run(gui, "client.Stop");
           WaitFor(gui, "server:disconnected:");
           Assert.Contains("STOR stored.txt", File.ReadAllText("server.log"));

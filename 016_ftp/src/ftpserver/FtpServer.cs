@@ -318,7 +318,7 @@ namespace ftpserver
 						DataTransfer(client, cmd, null, MSG_DIROPEN, MSG_DIROK, MSG_DIRFAILED, MSG_DIRERROR);
 						break;
 					case CMD_RETR:
-						if (!File.Exists(arg))
+						if (!File.Exists(arg) || !InWorkingDirectory(arg))
 						{
 							Command(client, MSG_RETRFAILED + " " + arg + ": No such file");
 							break;
@@ -326,6 +326,11 @@ namespace ftpserver
 						DataTransfer(client, cmd, arg, MSG_RETRSUCCESS, MSG_RETROK, MSG_RETRFAILED, MSG_RETRABORTED);
 						break;
 					case CMD_STOR:
+						if (!InWorkingDirectory(arg))
+						{
+							Command(client, MSG_STORDISABLED + " " + arg + ": Outside the working directory");
+							break;
+						}
 						DataTransfer(client, cmd, arg, MSG_STORSUCCESS, MSG_STOROK, MSG_STORFAILED, MSG_STORABORTED);
 						break;
 					default:
@@ -341,6 +346,14 @@ namespace ftpserver
 				Command(client, MSG_CMDUNKNOWN + " Error processing command");
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// Whether path lies inside the working directory, the only one whose files a client reaches.
+		/// </summary>
+		private static bool InWorkingDirectory(string path)
+		{
+			return Path.GetFullPath(path).StartsWith(Path.GetFullPath(".").TrimEnd('\\', '/') + Path.DirectorySeparatorChar);
 		}
 
 		/// <summary>

@@ -283,7 +283,7 @@ namespace FlexPlugIn
         args            = findArgs.Groups["args"].Value;
         if (args != null)
         {
-          pattern        = "(?<argName>[^ ]*) *= *(?<argValue>.*)";
+          pattern        = "(?<argName>[^ =]*) *= *(?<argValue>.*)";
           findArgs       = Regex.Match(args, pattern, RegexOptions.Singleline);
           while (findArgs != null && findArgs.Success)
           {

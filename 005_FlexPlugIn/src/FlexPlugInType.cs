@@ -175,9 +175,8 @@ namespace FlexPlugIn
           parameterInfo = m_parameterInfoList[i];
           if (parameterInfo.IsOut)
           {
-            // Out values are written back by position, so this assumes the argument list order
-            // matches the parameter order.
-            arg = (FlexArg)parameterList[i];
+            // Out values are written back by name, as the inputs were read.
+            arg = parameterList.GetArg(parameterInfo.Name);
             arg.ValueOut = flexPlugInHandler.IFlexPlugInHandler.EnsolvePluginType(flexPlugInHandler, m_parameterList[i], parameterInfo.ParameterType.GetElementType());
           }
         }

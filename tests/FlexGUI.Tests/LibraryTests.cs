@@ -57,10 +57,12 @@ namespace FlexGUI.Tests
       FlexArgList args = new FlexArgList();
       args.Add("a", "one two");
       args.Add("b", "it\\'s \\\\ here");
+      args.Add("c", "x=y");
       string request = FlexPlugInBase.RequestFormat("cmd", args);
       FlexArgList back;
       Assert.Equal("cmd", FlexPlugInBase.RequestDeFormat(request, out back));
-      Assert.Equal(2, back.Count);
+      Assert.Equal(3, back.Count);
+      Assert.Equal("x=y", back.GetArg("c").Value);
       Assert.Equal("one two", back.GetArg("a").Value);
       Assert.Equal("it\\'s \\\\ here", back.GetArg("b").Value);
       Assert.Null(FlexPlugInBase.RequestDeFormat("cmd a=unframed", out back));

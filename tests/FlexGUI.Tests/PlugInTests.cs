@@ -20,6 +20,7 @@ namespace FlexGUI.Tests
     public string Last { get; set; }
     public double Multiply(int a, double b) { return a * b * Scale; }
     public void Remember(string value) { Last = value; }
+    public void Split(string text, out string head, out string tail) { head = text.Split(' ')[0]; tail = text.Split(' ')[1]; }
     public void Fire(string text)
     {
       Thread thread = new Thread(() => m_iFlexPlugIn.FlexPlugInEvent(this, "fired", new FlexArgList(null, "text", text), "fired"));
@@ -74,6 +75,10 @@ namespace FlexGUI.Tests
         Assert.Contains(runner.Messages, m => m.Contains("Unknown method 'Nothing'"));
         Assert.Contains(runner.Messages, m => m.Contains("Unknown plugin 'nobody'"));
         Assert.Contains("method Double Multiply(Int32 a, Double b)", gui.Execute("plugindump", new FlexArgList()));
+        // Out values go back to the arguments of their names, in whatever order these were given.
+        FlexArgList args = new FlexArgList(null, "tail", "", "text", "a b", "head", "");
+        gui.PlugInControlList.Find("calc").FlexPlugInHandler.Invoke("Split", args);
+        Assert.Equal("a|b", args.GetArgValueOut("head") + "|" + args.GetArgValueOut("tail"));
         gui.Dispose();
       }
     }

@@ -591,6 +591,8 @@ namespace FlexPlugIn
 		}
 		private bool syncDeInitialize()
 		{
+			// A closed handle has no connection.
+			m_mysql_conn = IntPtr.Zero;
 			try
 			{
 				int error = mysql_close(m_mysql);
@@ -760,7 +762,8 @@ namespace FlexPlugIn
 				b_connected = this.isConnected();
 				if (!b_connected)
 				{
-					if (!b_wait4Online)
+					// A closed connection has no handle to connect with: only start() makes one.
+					if (!b_wait4Online || m_mysql == IntPtr.Zero)
 					{
 						goto b_Error;
 					}

@@ -101,6 +101,12 @@ namespace FlexGUI.Tests
 
         Run(gui, "Stop");
         Assert.Empty(runner.Messages);
+
+        // Stopped, a query finds no connection; started again, a query at once runs on the new one.
+        Assert.Equal("false", Run(gui, "executeQuery", "query", "select * from person"));
+        gui.FindFlexControl("btn").HandleEvent(null, "click", null, "", true);
+        Run(gui, "executeQuery", "query", "select * from person");
+        Assert.Equal("3", gui.GetReferenceValue(null, "records"));
         gui.Dispose();
       }
     }

@@ -669,7 +669,7 @@ namespace FlexPlugIn
 
 		public void DeleteCurrentItem()
 		{
-			if (m_agenda.VotingItem != null)
+			if (m_agenda != null && m_agenda.VotingItem != null)
 			{
 				m_agenda.VotingItem.State = VotingItem.VotingItemState.DELETED;
 				m_agenda.Save(true, false);
@@ -698,7 +698,8 @@ namespace FlexPlugIn
 				String[] newOptionsGroups = votingOptions.Split(new String[] {";;"}, StringSplitOptions.RemoveEmptyEntries);
 
 				String[] initialItem = newTitles[0].Split(new String[] {"##"}, StringSplitOptions.None);
-				String[] initialComment = newComments[0].Split(new String[] {"##"}, StringSplitOptions.None);
+				// An empty comment gives the item an empty comment in the title's language.
+				String[] initialComment = newComments.Length > 0 ? newComments[0].Split(new String[] {"##"}, StringSplitOptions.None) : new String[] {initialItem[0], ""};
 				// The first title block gives the ISO and the title; of the first comment block
 				// only its text after "##" is used.
 				VotingItem newItem = new VotingItem(initialItem[0], initialItem[1], initialComment[1]);
@@ -773,8 +774,9 @@ namespace FlexPlugIn
 				}
 				NotifyCurrentVotingItem();
 			}
-			catch
+			catch(Exception exc)
 			{
+				m_iFlexPlugIn.FlexPlugInError(this, "Exception error in FlexPlugInVoting.InsertNewItem", exc.ToString());
 			}
 		}
 		//------------------------------------------------------------------------------
@@ -807,8 +809,9 @@ namespace FlexPlugIn
 				NextVotingItem();
 				NotifyCurrentVotingItem();
 			}
-			catch
+			catch(Exception exc)
 			{
+				m_iFlexPlugIn.FlexPlugInError(this, "Exception error in FlexPlugInVoting.AppendNewItem", exc.ToString());
 			}
 		}
 		//------------------------------------------------------------------------------

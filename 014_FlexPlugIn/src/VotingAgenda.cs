@@ -430,7 +430,7 @@ namespace FlexPlugIn
             }
             set 
             {
-                m_title[0]=value;
+                ((LanguageText)m_title[0]).Text=value;
             }
         }
         public String Comment
@@ -441,7 +441,7 @@ namespace FlexPlugIn
             }
             set
             {
-                m_comment[0]=value;
+                ((LanguageText)m_comment[0]).Text=value;
             }
         }
         public String StartDate

@@ -196,10 +196,23 @@ namespace FlexGUI.Tests
           "<action name='p.InsertVotingItem' title='First' comment='c1' index='0' optionList='1,Yes|2,No' ISO='lang0'/>" +
           "<action name='p.InsertVotingItem' title='Last' comment='c2' index='5' optionList='1,Yes|2,No' ISO='lang0'/>" +
           "<action name='p.InsertVotingItem' title='Start' comment='c0' index='-1' optionList='1,Yes' ISO='lang0'/>" +
-          "<action name='p.SaveAgenda' b_individualVotes='false' b_overwriteFile='true'/>"));
+          "<action name='p.SaveAgenda' b_individualVotes='false' b_overwriteFile='true'/>",
+          "<action name='p.DeleteCurrentItem'/><action name='p.InsertNewItem' title='ENG##T' comment='ENG##c' votingOptions='ENG##Y@N'/>" +
+          "<action name='p.AppendNewItem' title='ENG##T' comment='ENG##c' votingOptions='ENG##Y@N'/>"));
+        // With no agenda open there is no item to delete, and a new item is refused with an error.
+        Click(gui, 1);
+        Assert.Equal(2, runner.Messages.Count);
+        Assert.Contains(runner.Messages, m => m.Contains("FlexPlugInVoting.InsertNewItem"));
+        Assert.Contains(runner.Messages, m => m.Contains("FlexPlugInVoting.AppendNewItem"));
         Click(gui, 0);
         XmlNodeList items = Read(saved).SelectNodes("Agenda/ItemList/Item/Title");
         Assert.Equal(new[] { "Start", "First", "Last" }, new[] { items[0].FirstChild.Value, items[1].FirstChild.Value, items[2].FirstChild.Value });
+        // The agenda's own title and comment are saved as set.
+        FlexPlugInVoting voting = (FlexPlugInVoting)gui.PlugInControlList.Find("p").FlexPlugInHandler.FlexPlugIn;
+        voting.Agenda.Title = "Board";
+        voting.Agenda.Comment = "Yearly";
+        voting.SaveAgenda(false, true);
+        Assert.Equal("Board|Yearly", Read(saved).SelectSingleNode("Agenda/Title").InnerText + "|" + Read(saved).SelectSingleNode("Agenda/Comment").InnerText);
         gui.Dispose();
       }
     }
@@ -215,7 +228,8 @@ namespace FlexGUI.Tests
           "<action name='p.AppendNewItem' title='ENG##One;;NLD##Een' comment='ENG##c1;;NLD##o1' votingOptions='ENG##Yes@No;;NLD##Ja@Nee'/>" +
           "<action name='p.AppendNewItem' title='ENG##Two' comment='ENG##c2' votingOptions='ENG##A@B@C'/>",
           "<action name='p.ChangeCurrentItem' title='ENG##Three' comment='ENG##c3' votingOptions='ENG##X@Y'/>",
-          "<action name='p.PreviousVotingItem'/><action name='p.DeleteCurrentItem'/>"));
+          "<action name='p.PreviousVotingItem'/><action name='p.DeleteCurrentItem'/>",
+          "<action name='p.AppendNewItem' title='ENG##Four' comment='' votingOptions='ENG##Yes@No'/>"));
         Click(gui, 0);
         XmlDocument doc = Read(saved);
         Assert.Equal(2, doc.SelectNodes("Agenda/ItemList/Item").Count);
@@ -230,6 +244,12 @@ namespace FlexGUI.Tests
         doc = Read(saved);
         Assert.Equal(1, doc.SelectNodes("Agenda/ItemList/Item").Count);
         Assert.Equal("Three", doc.SelectSingleNode("Agenda/ItemList/Item[1]/Title").FirstChild.Value);
+        // An item may have no comment.
+        Click(gui, 3);
+        doc = Read(saved);
+        Assert.Equal("Four", doc.SelectSingleNode("Agenda/ItemList/Item[2]/Title").FirstChild.Value);
+        Assert.Equal("", doc.SelectSingleNode("Agenda/ItemList/Item[2]/Comment").InnerText);
+        Assert.Empty(runner.Messages);
         gui.Dispose();
       }
     }

@@ -986,9 +986,11 @@ namespace FlexPlugIn
             catch (Exception e)
             {
                 m_iFlexPlugIn.FlexPlugInError((FlexPlugInBase)this, "Exception error in FlexPluginDatabaseVoting while calculation progress", e.StackTrace.ToString());
-                // If the loop fails, a new progress thread replaces this one unless the plug-in is
-                // disposed. Dispose sets the flag first so that this restart stops.
-                if (m_b_isDisposed == false)
+                // If the loop fails, a new progress thread replaces this one after a pass's pause, while
+                // voting runs and unless the plug-in is disposed. Dispose sets the flag first so that
+                // this restart stops.
+                Thread.Sleep(1000);
+                if (m_b_isDisposed == false && ((m_votingState == VOTINGSTATE.STARTED) || (m_votingState == VOTINGSTATE.STARTEDMANUALLY)))
                 {
                     Thread t = new Thread(new ThreadStart(ThreadCalculateProgress));
                     t.Start();

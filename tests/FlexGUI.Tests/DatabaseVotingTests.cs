@@ -148,6 +148,17 @@ INSERT INTO delegatespergroup (delegategroup_id, delegate_id) VALUES (1, 2), (1,
         Assert.Equal("1 closed", Var(gui, "status"));
         Assert.Equal("closed\n", m_server.Sql("SELECT status FROM agendaitem WHERE id=1"));
         Assert.Empty(m_runner.Messages);
+
+        // A count that keeps failing while voting runs is reported once a pass of the progress.
+        m_server.Sql("DROP PROCEDURE SELECT_NUMBER_OF_VOTES");
+        Run(gui, "SetAgendaItem", "agendaItemId", "M::2", "votingItemId", "M::2");
+        Run(gui, "AddUser", "id", "1");
+        Stopwatch watch = Stopwatch.StartNew();
+        Run(gui, "StartVoting", "manualEntrance", "false");
+        WaitFor(() => watch.ElapsedMilliseconds > 2500);
+        Run(gui, "StopVoting");
+        int failures = m_runner.Messages.FindAll(m => m.Contains("while calculation progress")).Count;
+        Assert.InRange(failures, 1, watch.ElapsedMilliseconds / 1000 + 1);
       }
     }
 

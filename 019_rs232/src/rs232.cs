@@ -1089,11 +1089,11 @@ namespace rs232
                         for (int i = 0; i < count; i++)
                         {
                             m_protocolTX.Echo = send[offset + i];   // bufer the requested echo
-                            m_protocolTX.TimeoutEvent.Reset();      // reset the timeout manual event
                             int retry = 0;                          // number of retries
                             m_b_ack = false;                        // reset ack flag
                             do
                             {
+                                m_protocolTX.TimeoutEvent.Reset();      // reset the timeout manual event, for each try
                                 m_protocolTX.Wait4Echo = true;
                                 retry++;                                                // retry count
                                 Write(send, (int)(offset + i), 1);                      // send single byte
@@ -1116,12 +1116,12 @@ namespace rs232
                     {
                         // DALVATOR with ACK sends the whole frame and blocks until ACK, NACK or
                         // timeout. It tries up to 4 times in all.
-                        m_protocolTX.TimeoutEvent.Reset();             // timeout event is manual
                         int retry = 0;                                 // number of retries
                         m_b_ack = false;                               // reset ACK flag
 						m_protocolTX.IsFree = false;                   // busy
                         do
                         {
+                            m_protocolTX.TimeoutEvent.Reset();             // timeout event is manual, reset for each try
                             m_protocolTX.Wait4ACK = true;
                             Write(send, (int)offset, (int)count);      // send full buffer
                             retry++;                                              // count transmits
@@ -1156,9 +1156,8 @@ namespace rs232
                 }
             }
 
-            // Reached when the port is closed or an exception is caught. Both cases return true,
-            // as a success would.
-            return true;
+            // Reached when the port is closed or an exception is caught: nothing was sent.
+            return false;
         }
 
 		// -------------------------------------------------------------------------

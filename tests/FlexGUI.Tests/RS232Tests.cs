@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Forms;
 using FlexInterop;
 using FlexPlugIn;
+using rs232;
 using Xunit;
 
 namespace FlexGUI.Tests
@@ -13,6 +14,12 @@ namespace FlexGUI.Tests
   /// </summary>
   public class RS232Tests
   {
+    class LineErrors : IRS232
+    {
+      public bool Error(RS232 rs232, string error, string info) { return true; }
+      public bool DataIn(RS232 rs232, DataBuffer buffer, string data, string dataHex) { return true; }
+    }
+
     static readonly string Dll = Path.Combine(Path.GetDirectoryName(typeof(RS232Tests).Assembly.Location), "FlexPlugInRS232.dll");
 
     // One rs232 plug-in per name; its datain events are appended to the variable in_<name> as
@@ -99,6 +106,19 @@ namespace FlexGUI.Tests
           Call(gui, "a.Stop");
           Assert.Empty(runner.Messages);
         });
+        // On a closed port nothing is sent; a frame that the device answers with NACK goes once
+        // more, and the ACK to it ends the send.
+        RS232 line = new RS232(new LineErrors());
+        Assert.False(line.Send(new byte[] { 0x41 }, 0, 1));
+        Assert.True(line.Start(pty.PortA, 9600, "none", 8, "1", "none", 0, 0, 0, 0));
+        line.SetProtocol(RS232_PROTOCOL_TYPE.DALVATOR, "37,13,6,21,3000", true);
+        string frames = null;
+        System.Threading.Thread device = new System.Threading.Thread(() => { frames = pty.Read(8); pty.Write("\x15"); frames += pty.Read(8); pty.Write("\x06"); frames += pty.Read(1, 500); });
+        device.Start();
+        Assert.True(line.Send("AB", false));
+        device.Join();
+        line.Stop();
+        Assert.Equal("%AB0083\r%AB0083\r", frames);
       }
     }
 

@@ -141,7 +141,7 @@ namespace FlexPlugIn
 		}
 
 		/// <summary>
-		/// A step with Repeat n is returned n times in a row, and one with Repeat 0 once; null is
+		/// A step with Repeat n is returned n + 1 times in a row, and one with Repeat 0 once; null is
 		/// returned once every step is used up, until Reset.
 		/// </summary>
 		public TimerSequenceStep GetNextStep()
